@@ -1,0 +1,8 @@
+namespace WSObjects
+{
+    public enum PhysicalInventorySummaryFilter
+    {
+        Unfiltered,
+        StatusOpen
+    }
+}

@@ -1,0 +1,9 @@
+using System.Web;
+
+
+namespace WSObjects
+{
+    public class ItemListDataEx : ListData<ItemListDetailEx>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace WSObjects
+{
+    public static class CustomPropertyTypes
+    {
+        public const string EACUSTOMPROP_LASTFMAAUDITDATE = "Last FMAudit";
+    }
+}

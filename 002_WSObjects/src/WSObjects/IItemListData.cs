@@ -1,0 +1,10 @@
+using System;
+
+namespace WSObjects
+{
+    public interface IItemListData<T>
+    {
+        String TimeStamp { get; set; }
+        T[] Details { get; set; }
+    }
+}

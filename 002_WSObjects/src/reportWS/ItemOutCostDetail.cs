@@ -1,0 +1,22 @@
+namespace WSObjects
+{
+	/// <summary>
+	/// Summary description for ItemOutCostDetail.
+	/// </summary>
+	public class ItemOutCostDetail : IItem
+    {
+		public ItemOutCostDetail()
+		{
+		}
+    public string Code { get; set; }
+    public string Name { get; set; }
+ 		public string Remarks { get; set; }
+    public string SerialNumber { get; set; }
+    public string Description { get; set; }
+    public decimal Yield { get; set; }
+    public string Model { get; set; }
+    public string Make { get; set; }
+    public decimal OutCost { get; set; }
+    public string Message { get; set; }
+	}
+}
