@@ -648,7 +648,7 @@ namespace PublicAPI
 					//they make a dataset with data on the primary key of the specific table incomming
 					DataSet keychain = new DataSet();
 					
-					keychain = service.GetDSQuery(query, auth.CompanyID, auth.User, "pass", auth);
+					keychain = WS_Utils.GetDSfromQuery(query, auth.CompanyID, auth);
 					
 					string keyname = ""; // var for to store the specific name of the primary key of the current table sent in
 
@@ -692,7 +692,7 @@ namespace PublicAPI
 								DataSet vehiclevariationchecker = new DataSet();
 								
 								//make the dataset to check the results
-								vehiclevariationchecker = service.GetDSQuery(query2, auth.CompanyID, auth.User, "pass", auth);
+								vehiclevariationchecker = WS_Utils.GetDSfromQuery(query2, auth.CompanyID, auth);
 								//determine if there is a itemid and related item idd
 								if(vehiclevariationchecker.Tables[0].Rows.Count.ToString().Equals("0"))
 								{
@@ -771,7 +771,7 @@ namespace PublicAPI
 			DataSet tempDs = new DataSet();
 			try
 			{
-				tempDs = service.GetDSQuery(query, auth.CompanyID, auth.User, "pass", auth);
+				tempDs = WS_Utils.GetDSfromQuery(query, auth.CompanyID, auth);
 			}
 			catch(Exception e)
 			{

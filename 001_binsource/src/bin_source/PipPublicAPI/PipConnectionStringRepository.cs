@@ -32,7 +32,7 @@ namespace PublicAPI.api
                 companyIDFromToken = splitID[1];
 
                 //get the server name from the current connection info.
-                WS_Utils.GetDBAuthInfo(ref user, ref password, ref stgConnectionString);
+                WS_Utils.GetDBAuthInfo(out user, out password, out stgConnectionString);
 
                 if (tenantIdFromToken != stgConnectionString)
                 {

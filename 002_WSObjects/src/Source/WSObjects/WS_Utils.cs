@@ -105,7 +105,8 @@ namespace WSObjects
       rSelect = 1,
       rInsert = 2,
       rUpdate = 4,
-      rDelete = 8
+      rDelete = 8,
+      VIEW = rSelect, INSERT = rInsert, EDIT = rUpdate, AR_APPLICATION_WEBSERVICE = rSelect
     }
 
     public static void ValidateRights(AuthInfo Auth, string sSecuredObjectID, CO_RIGHTS_ENUM nRightsFlag)
@@ -1026,7 +1027,7 @@ namespace WSObjects
       }
     }
 
-    internal static void GetDBAuthInfo(out string sUserID, out string sPassword, out string sServer)
+    public static void GetDBAuthInfo(out string sUserID, out string sPassword, out string sServer)
     {
       //read the value from the config file first
       try
