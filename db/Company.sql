@@ -209,12 +209,56 @@ BEGIN
 END
 GO
 
--- Master data that DGISupport GetInfo/UpdateInfo maps to master numbers.
+-- Registry values the code reads without a fallback.
+-- getTaxCalculationMethod throws unless ReconcileAndAdjustTaxCalculations is '1' (US) or '0' (Canada).
+INSERT INTO CoRegValues (ParentID, SubKey, Name, Type, Value) VALUES (NULL, NULL, 'ReconcileAndAdjustTaxCalculations', 'S', '1')
+GO
+
+-- Menu add-ins; rows come from Co_InsertAddIn / Co_InsertListDialogAddIn, the code deletes them by DestKeyName/AddInName/DisplayName.
+CREATE TABLE CoAddIns (
+  AddInID int IDENTITY(1,1) PRIMARY KEY,
+  AddInName nvarchar(64) NOT NULL DEFAULT '',
+  DisplayName nvarchar(64) NOT NULL DEFAULT '',
+  MenuType int NOT NULL DEFAULT 0,
+  DestKeyName nvarchar(64) NOT NULL DEFAULT '',
+  SortOrder int NOT NULL DEFAULT 0,
+  FileName nvarchar(255) NOT NULL DEFAULT '',
+  RunMode int NOT NULL DEFAULT 0,
+  SecuredObjectID nvarchar(50) NULL,
+  RightName nvarchar(16) NULL,
+  Description nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+
+-- Master data that DGISupport GetInfo/UpdateInfo maps to master numbers (it adds MasterID/MasterNumber/MasterDefault itself).
 CREATE TABLE APVendors (
   VendorID int IDENTITY(1,1) PRIMARY KEY,
   VendorNumber nvarchar(32) NOT NULL,
   VendorName nvarchar(64) NOT NULL DEFAULT '',
   Active bit NOT NULL DEFAULT 1,
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  Country nvarchar(50) NOT NULL DEFAULT '',
+  Contact nvarchar(64) NOT NULL DEFAULT '',
+  Phone nvarchar(32) NOT NULL DEFAULT '',
+  Fax nvarchar(32) NOT NULL DEFAULT '',
+  Email nvarchar(255) NOT NULL DEFAULT '',
+  WebSite nvarchar(255) NOT NULL DEFAULT '',
+  PurchaseContact nvarchar(64) NOT NULL DEFAULT '',
+  PurchasePhone nvarchar(32) NOT NULL DEFAULT '',
+  PurchaseFax nvarchar(32) NOT NULL DEFAULT '',
+  EIN nvarchar(32) NOT NULL DEFAULT '',
+  VendorAccountNumber nvarchar(32) NOT NULL DEFAULT '',
+  CreditLimit money NOT NULL DEFAULT 0,
+  Do1099 bit NOT NULL DEFAULT 0,
+  Hold bit NOT NULL DEFAULT 0,
+  OnHoldCodeID int NULL,
+  ShipMethodID int NULL,
+  TermID int NULL,
+  DefaultBranchID int NULL,
+  Remarks nvarchar(255) NOT NULL DEFAULT '',
   CreatorID nvarchar(8) NULL,
   UpdatorID nvarchar(8) NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE(),
@@ -240,6 +284,14 @@ CREATE TABLE ICModels (
   ModelCategoryID int NULL,
   Remarks nvarchar(64) NOT NULL DEFAULT '',
   Active bit NOT NULL DEFAULT 1,
+  IsHost bit NOT NULL DEFAULT 0,
+  IsAccessory bit NOT NULL DEFAULT 0,
+  IsMetered bit NOT NULL DEFAULT 0,
+  RequireMeteronServiceCalls bit NOT NULL DEFAULT 0,
+  MeterInstructions nvarchar(max) NULL,
+  IntroductionDate datetime NULL,
+  MfgDiscontinuedDate datetime NULL,
+  ServiceDiscontinuedDate datetime NULL,
   CreatorID nvarchar(8) NULL,
   UpdatorID nvarchar(8) NULL,
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
@@ -250,6 +302,42 @@ CREATE TABLE ICItems (
   Item nvarchar(32) NOT NULL,
   Description nvarchar(255) NOT NULL DEFAULT '',
   Active bit NOT NULL DEFAULT 1,
+  Cost money NOT NULL DEFAULT 0,
+  AvgCost money NOT NULL DEFAULT 0,
+  BarCode nvarchar(64) NOT NULL DEFAULT '',
+  Serialized bit NOT NULL DEFAULT 0,
+  WebEnabled bit NOT NULL DEFAULT 0,
+  UMID int NULL,
+  Weight decimal(18,4) NOT NULL DEFAULT 0,
+  WeightUMID int NULL,
+  CategoryID int NULL,
+  InventoryCodeID int NULL,
+  ExpenseCodeID int NULL,
+  SalesCodeID int NULL,
+  ServiceCodeID int NULL,
+  EquipmentCodeID int NULL,
+  ModelID int NULL,
+  Yield int NOT NULL DEFAULT 0,
+  TaxFlag int NOT NULL DEFAULT 0,
+  OnHandQty decimal(18,4) NOT NULL DEFAULT 0,
+  Ordered decimal(18,4) NOT NULL DEFAULT 0,
+  Allocated decimal(18,4) NOT NULL DEFAULT 0,
+  StandardQty decimal(18,4) NOT NULL DEFAULT 0,
+  DefectiveQty decimal(18,4) NOT NULL DEFAULT 0,
+  UnavailableQty decimal(18,4) NOT NULL DEFAULT 0,
+  EnableDefaultPrice bit NOT NULL DEFAULT 0,
+  DefaultPrice money NOT NULL DEFAULT 0,
+  Remarks nvarchar(max) NULL,
+  OEMNumber nvarchar(64) NOT NULL DEFAULT '',
+  IsOEMCompatibleItem bit NOT NULL DEFAULT 0,
+  IsReturnable bit NOT NULL DEFAULT 0,
+  PrefMfgNumber nvarchar(64) NOT NULL DEFAULT '',
+  OutCostGroupID int NULL,
+  UseBaseOutCost bit NOT NULL DEFAULT 0,
+  BaseOutCost money NOT NULL DEFAULT 0,
+  NoteID int NULL,
+  NoteCount int NOT NULL DEFAULT 0,
+  NoteFlag int NOT NULL DEFAULT 0,
   CreatorID nvarchar(8) NULL,
   UpdatorID nvarchar(8) NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE(),
@@ -265,5 +353,1499 @@ CREATE TABLE ICItemRelatedItems (
   UpdatorID nvarchar(8) NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE(),
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+
+-- A/P: vendor properties, vouchers and payments.
+CREATE TABLE APVendorCustomProperties (
+  VendorCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  VendorID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(255) NOT NULL DEFAULT '',
+  IDVal int NULL
+)
+GO
+CREATE TABLE APVouchers (
+  VoucherID int IDENTITY(1,1) PRIMARY KEY,
+  VoucherNumber nvarchar(32) NOT NULL,
+  VendorID int NOT NULL,
+  InvoiceNumber nvarchar(32) NOT NULL DEFAULT '',
+  Type nvarchar(2) NOT NULL DEFAULT 'I',
+  VoidID int NULL,
+  TransactionTypeID int NOT NULL DEFAULT 40,
+  Total money NOT NULL DEFAULT 0,
+  Due money NOT NULL DEFAULT 0,
+  ReceivablePayableID int NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE APPayments (
+  ReceivablePayableID int NOT NULL PRIMARY KEY,
+  Method nvarchar(16) NOT NULL DEFAULT '',
+  CheckDate datetime NULL,
+  CheckNumber nvarchar(32) NOT NULL DEFAULT '',
+  EFTReference nvarchar(64) NOT NULL DEFAULT '',
+  CardNumber nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+
+-- A/R: customers, charge accounts, invoices, receipts and the receivable/payable ledger.
+CREATE TABLE ARCustomers (
+  CustomerID int IDENTITY(1,1) PRIMARY KEY,
+  CustomerNumber nvarchar(32) NOT NULL,
+  CustomerName nvarchar(100) NOT NULL DEFAULT '',
+  Attn nvarchar(64) NOT NULL DEFAULT '',
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  County nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  Country nvarchar(50) NOT NULL DEFAULT '',
+  Phone1 nvarchar(32) NOT NULL DEFAULT '',
+  Phone2 nvarchar(32) NOT NULL DEFAULT '',
+  Fax nvarchar(32) NOT NULL DEFAULT '',
+  Email nvarchar(255) NOT NULL DEFAULT '',
+  Website nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  Prospect bit NOT NULL DEFAULT 0,
+  AllowAutoMeterRequests bit NOT NULL DEFAULT 0,
+  AllowAutoOnHoldUpdates bit NOT NULL DEFAULT 0,
+  RequirePONum bit NOT NULL DEFAULT 0,
+  Hold bit NOT NULL DEFAULT 0,
+  OnHoldCodeID int NULL,
+  Remarks nvarchar(max) NOT NULL DEFAULT '',
+  LocationID int NULL,
+  MailToID int NULL,
+  BillToID int NULL,
+  UseBillToAddress bit NOT NULL DEFAULT 0,
+  BillToAttn nvarchar(64) NOT NULL DEFAULT '',
+  BillToAddress nvarchar(255) NOT NULL DEFAULT '',
+  BillToCity nvarchar(50) NOT NULL DEFAULT '',
+  BillToCounty nvarchar(50) NOT NULL DEFAULT '',
+  BillToState nvarchar(32) NOT NULL DEFAULT '',
+  BillToZip nvarchar(20) NOT NULL DEFAULT '',
+  BillToCountry nvarchar(50) NOT NULL DEFAULT '',
+  CustomerTypeID int NULL,
+  SalesRepID int NULL,
+  ShipMethodID int NULL,
+  InvoiceMethod int NULL,
+  TermID int NULL,
+  TerritoryID int NULL,
+  Taxable bit NOT NULL DEFAULT 1,
+  TaxCodeID int NULL,
+  ARContactID int NULL,
+  DecisionContactID int NULL,
+  EquipmentContactID int NULL,
+  MeterContactID int NULL,
+  BranchID int NOT NULL DEFAULT 1,
+  EIN nvarchar(32) NOT NULL DEFAULT '',
+  TaxNumber nvarchar(32) NOT NULL DEFAULT '',
+  BlanketPO nvarchar(32) NOT NULL DEFAULT '',
+  PriceLevelID int NULL,
+  CreditLimit money NOT NULL DEFAULT 0,
+  DoFinCharges bit NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ARCustomerTypes (
+  CustomerTypeID int NOT NULL PRIMARY KEY,
+  CustomerType nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ARCustomerContact (
+  CustomerID int NOT NULL,
+  ContactID int NOT NULL,
+  ContactTypeID int NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE(),
+  PRIMARY KEY (CustomerID, ContactID)
+)
+GO
+CREATE TABLE ARCustomerCustomProperties (
+  CustomerCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  CustomerID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(64) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL
+)
+GO
+CREATE TABLE ARSalesReps (
+  SalesRepID int NOT NULL PRIMARY KEY,
+  Active bit NOT NULL DEFAULT 1
+)
+GO
+CREATE TABLE ARChargeAccountTypes (
+  ChargeAccountTypeID int NOT NULL PRIMARY KEY,
+  [Type] nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ARChargeAccounts (
+  ChargeAccountID int IDENTITY(1,1) PRIMARY KEY,
+  ChargeAccountInfo nvarchar(64) NOT NULL DEFAULT '',
+  CustomerID int NOT NULL,
+  ChargeAccountTypeID int NOT NULL,
+  BnCdNumber nvarchar(255) NULL,
+  CCVaultID int NULL,
+  BnPaymentAccountID int NULL,
+  Active bit NOT NULL DEFAULT 1,
+  Name nvarchar(64) NOT NULL DEFAULT '',
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  CardNumber nvarchar(32) NOT NULL DEFAULT '',
+  SecurityCode nvarchar(16) NOT NULL DEFAULT '',
+  ExpDate datetime NULL,
+  Remarks nvarchar(255) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ARChargeAccountTransactions (
+  ChargeAccountTransactionID int IDENTITY(1,1) PRIMARY KEY,
+  ChargeAccountID int NULL,
+  ChargeAccountTypeID int NULL,
+  ChargeAccountInfo nvarchar(64) NOT NULL DEFAULT '',
+  Name nvarchar(64) NOT NULL DEFAULT '',
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  BnCdNumber nvarchar(255) NULL,
+  CardNumber nvarchar(32) NOT NULL DEFAULT '',
+  SecurityCode nvarchar(16) NULL,
+  ExpDate datetime NULL,
+  AuthorizationNumber nvarchar(64) NOT NULL DEFAULT '',
+  TempAmount money NOT NULL DEFAULT 0,
+  PNREF nvarchar(64) NOT NULL DEFAULT '',
+  Results nvarchar(255) NOT NULL DEFAULT '',
+  ResultCode int NOT NULL DEFAULT 0,
+  TransactionNumber nvarchar(64) NOT NULL DEFAULT '',
+  DelayedAuthorization bit NOT NULL DEFAULT 0,
+  Active bit NOT NULL DEFAULT 1,
+  BnPaymentAccountID int NULL,
+  CCVaultID int NULL,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ARInvoices (
+  InvoiceID int IDENTITY(1,1) PRIMARY KEY,
+  InvoiceNumber nvarchar(32) NOT NULL,
+  Type nvarchar(2) NOT NULL DEFAULT 'I',
+  Void bit NOT NULL DEFAULT 0,
+  ApplyToID int NULL,
+  ExtReferenceNumber nvarchar(64) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ARReceipts (
+  ReceiptID int IDENTITY(1,1) PRIMARY KEY,
+  ReceiptNumber nvarchar(32) NOT NULL,
+  SOID int NULL
+)
+GO
+CREATE TABLE ARAPReceivablePayables (
+  ReceivablePayableID int IDENTITY(1,1) PRIMARY KEY,
+  Reference nvarchar(64) NOT NULL DEFAULT '',
+  TransactionTypeID int NOT NULL,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  Period int NOT NULL DEFAULT 0,
+  Amount money NOT NULL DEFAULT 0,
+  TermDiscount money NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ARAPReceivablePayableApplications (
+  ReceivablePayableApplicationID int IDENTITY(1,1) PRIMARY KEY,
+  ReceivablePayableID int NOT NULL,
+  MasterReceivablePayableID int NOT NULL,
+  ApplyToReceivablePayableID int NOT NULL,
+  Amount money NOT NULL DEFAULT 0,
+  TermDiscount money NOT NULL DEFAULT 0
+)
+GO
+
+-- Contact management.
+CREATE TABLE CMContacts (
+  ContactID int IDENTITY(1,1) PRIMARY KEY,
+  ContactNumber nvarchar(32) NOT NULL,
+  Active bit NOT NULL DEFAULT 1,
+  FirstName nvarchar(50) NOT NULL DEFAULT '',
+  LastName nvarchar(50) NOT NULL DEFAULT '',
+  MiddleName nvarchar(50) NOT NULL DEFAULT '',
+  PrefName nvarchar(50) NOT NULL DEFAULT '',
+  PrefFullName nvarchar(100) NOT NULL DEFAULT '',
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  Country nvarchar(50) NOT NULL DEFAULT '',
+  Phone1 nvarchar(32) NOT NULL DEFAULT '',
+  Phone2 nvarchar(32) NOT NULL DEFAULT '',
+  Fax nvarchar(32) NOT NULL DEFAULT '',
+  Email nvarchar(255) NOT NULL DEFAULT '',
+  HomePhone nvarchar(32) NOT NULL DEFAULT '',
+  OfficeExt nvarchar(16) NOT NULL DEFAULT '',
+  MobilePhone nvarchar(32) NOT NULL DEFAULT '',
+  Remarks nvarchar(max) NOT NULL DEFAULT '',
+  SalesRepID int NULL,
+  PreferedContactMethodID int NULL,
+  EmailType bit NOT NULL DEFAULT 0,
+  IncludeMeterInstructions bit NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE CMContactMethods (
+  ContactMethodID int NOT NULL PRIMARY KEY,
+  ContactMethod nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE CMContactTypes (
+  ContactTypeID int NOT NULL PRIMARY KEY,
+  ContactType nvarchar(32) NOT NULL DEFAULT '',
+  Description nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+
+-- General ledger: the codes vouchers, journals and memos refer to.
+CREATE TABLE GLAccounts (
+  AccountID int NOT NULL PRIMARY KEY,
+  AccountNumber nvarchar(32) NOT NULL
+)
+GO
+CREATE TABLE GLBranches (
+  BranchID int NOT NULL PRIMARY KEY,
+  BranchNumber nvarchar(32) NOT NULL,
+  BranchName nvarchar(64) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  MainBranch bit NOT NULL DEFAULT 0,
+  CustomerID int NULL,
+  DefaultWarehouseID int NULL,
+  DefaultARBranchID int NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE GLDepts (
+  DeptId int NOT NULL PRIMARY KEY,
+  DeptNumber nvarchar(32) NOT NULL
+)
+GO
+CREATE TABLE GLDivisions (
+  DivisionID int NOT NULL PRIMARY KEY,
+  DivisionNumber nvarchar(32) NOT NULL
+)
+GO
+
+-- Inventory: item code tables, units, warehouses, bins, stock, vendors, notes and physical inventory.
+CREATE TABLE ICCategories (
+  CategoryID int NOT NULL PRIMARY KEY,
+  Category nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICModelCategories (
+  ModelCategoryID int NOT NULL PRIMARY KEY,
+  ModelCategory nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICSalesCodes (
+  SalesCodeID int NOT NULL PRIMARY KEY,
+  SalesCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICInventoryCodes (
+  InventoryCodeID int NOT NULL PRIMARY KEY,
+  InventoryCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICEquipmentCodes (
+  EquipmentCodeID int NOT NULL PRIMARY KEY,
+  EquipmentCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICExpenseCodes (
+  ExpenseCodeID int NOT NULL PRIMARY KEY,
+  ExpenseCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICServiceCodes (
+  ServiceCodeID int NOT NULL PRIMARY KEY,
+  ServiceCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Category nvarchar(32) NOT NULL DEFAULT '',
+  SalesDeptID int NULL,
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICUnits (
+  ID int NOT NULL PRIMARY KEY,
+  TextID nvarchar(255) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Type nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICWarehouseTypes (
+  WarehouseTypeID int NOT NULL PRIMARY KEY,
+  WarehouseType nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+-- 6 is the drop-ship type: WS_Sales/WS_PurchaseOrder test WarehouseTypeID = 6 (and read a missing type as 6).
+INSERT INTO ICWarehouseTypes (WarehouseTypeID, WarehouseType) VALUES (6, 'Drop Ship')
+GO
+CREATE TABLE ICWarehouses (
+  WarehouseID int NOT NULL PRIMARY KEY,
+  Warehouse nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  Country nvarchar(50) NOT NULL DEFAULT '',
+  NameExternal nvarchar(64) NULL,
+  WarehouseTypeID int NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICStockTypes (
+  StockTypeID int NOT NULL PRIMARY KEY,
+  StockType nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ICBins (
+  BinID int NOT NULL PRIMARY KEY,
+  Bin nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  WarehouseID int NOT NULL,
+  StockTypeID int NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICInventory (
+  InventoryID int IDENTITY(1,1) PRIMARY KEY,
+  ItemID int NOT NULL,
+  WarehouseID int NOT NULL,
+  BinID int NOT NULL,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT '',
+  Quantity decimal(18,4) NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE ICItemVendors (
+  ItemID int NOT NULL,
+  VendorID int NOT NULL,
+  MfgNumber nvarchar(64) NOT NULL DEFAULT '',
+  PurchaseUM nvarchar(32) NOT NULL DEFAULT '',
+  Cost money NOT NULL DEFAULT 0,
+  ConvFactor decimal(18,4) NOT NULL DEFAULT 1,
+  MinOrder decimal(18,4) NOT NULL DEFAULT 0,
+  LeadTime int NOT NULL DEFAULT 0,
+  Preferred bit NOT NULL DEFAULT 0,
+  PRIMARY KEY (ItemID, VendorID)
+)
+GO
+CREATE TABLE ICItemVendorMfgNumbers (
+  ItemVendorMfgNumberID int IDENTITY(1,1) PRIMARY KEY,
+  ItemID int NOT NULL,
+  VendorID int NULL,
+  MfgNumber nvarchar(64) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICItemCustomProperties (
+  ItemCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  ItemID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(255) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL
+)
+GO
+CREATE TABLE ICItemNotes (
+  NoteID int IDENTITY(1,1) PRIMARY KEY,
+  Note nvarchar(max) NULL,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICItemNoteDetails (
+  NoteDetailID int IDENTITY(1,1) PRIMARY KEY,
+  NoteID int NOT NULL,
+  Note nvarchar(max) NULL,
+  TypeID int NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICDeliveryMethods (
+  DeliveryMethodID int NOT NULL PRIMARY KEY,
+  DeliveryMethod nvarchar(32) NOT NULL
+)
+GO
+CREATE TABLE ICJobs (
+  JobID int NOT NULL PRIMARY KEY,
+  JobNumber nvarchar(32) NOT NULL
+)
+GO
+CREATE TABLE ICTransferOrders (
+  TOID int NOT NULL PRIMARY KEY,
+  TONumber nvarchar(32) NOT NULL
+)
+GO
+CREATE TABLE ICAdjustmentCodes (
+  AdjustmentCodeID int NOT NULL PRIMARY KEY,
+  AdjustmentCode nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ICPhysicalInventoryListStatuses (
+  StatusID int NOT NULL PRIMARY KEY,
+  Status nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+-- getPhysicalInventorySummary filters the lists on Status = 'Open'.
+INSERT INTO ICPhysicalInventoryListStatuses (StatusID, Status) VALUES (1, 'Open')
+GO
+CREATE TABLE ICPhysicalInventoryLists (
+  PhysicalInventoryListID int NOT NULL PRIMARY KEY,
+  PhysicalInventoryNo nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  BranchID int NOT NULL,
+  StatusID int NOT NULL DEFAULT 1,
+  AdjustmentCodeID int NOT NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+
+-- Meters: types, sources, the meters on equipment and their readings.
+CREATE TABLE MTMeterTypeCategories (
+  MeterTypeCategoryID int NOT NULL PRIMARY KEY,
+  MeterTypeCategory nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE MTMeterTypes (
+  MeterTypeID int NOT NULL PRIMARY KEY,
+  MeterType nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  MeterTypeCategoryID int NULL,
+  IsSystemType bit NOT NULL DEFAULT 0,
+  [Precision] int NOT NULL DEFAULT 0,
+  UpdateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE MTMeterSources (
+  MeterSourceID int NOT NULL PRIMARY KEY,
+  MeterSource nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  IsSystemSource bit NOT NULL DEFAULT 0,
+  IsSelectable bit NOT NULL DEFAULT 1,
+  UpdateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE MTMeters (
+  MeterID int NOT NULL PRIMARY KEY,
+  EquipmentID int NOT NULL,
+  Description nvarchar(64) NOT NULL DEFAULT '',
+  MeterTypeID int NOT NULL,
+  MeterDigits int NOT NULL DEFAULT 0,
+  Active bit NOT NULL DEFAULT 1,
+  AvgMonthlyVolume3Mo float NOT NULL DEFAULT 0,
+  MfgSuggestedMonthlyVolume float NOT NULL DEFAULT 0,
+  TargetMonthlyVolume float NOT NULL DEFAULT 0,
+  IncludeInMeterRequests bit NOT NULL DEFAULT 0,
+  RequireReading bit NOT NULL DEFAULT 0,
+  MeterFormula nvarchar(255) NULL,
+  MostRecentMeterReadingID int NULL,
+  InterfaceName nvarchar(64) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE MTMeterReadingGroups (
+  MeterReadingGroupID int IDENTITY(1,1) PRIMARY KEY,
+  ReadingDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE MTMeterReadings (
+  MeterReadingID int IDENTITY(1,1) PRIMARY KEY,
+  MeterReadingGroupID int NULL,
+  MeterID int NOT NULL,
+  Display float NOT NULL DEFAULT 0,
+  Credits float NOT NULL DEFAULT 0,
+  Remarks nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+
+-- Purchasing: purchase orders, their lines, bins, messages and receipts.
+CREATE TABLE POStatuses (
+  StatusID int NOT NULL PRIMARY KEY,
+  Status nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+-- 1 is an open PO: getPurchaseOrdersByVendor/AwaitingShipment select StatusID = 1 (inner join), receipts test StatusID == 1.
+INSERT INTO POStatuses (StatusID, Status) VALUES (1, 'Open')
+GO
+CREATE TABLE POOrders (
+  POID int IDENTITY(1,1) PRIMARY KEY,
+  PONumber nvarchar(32) NOT NULL,
+  POMajor nvarchar(32) NOT NULL DEFAULT '',
+  POMinor int NOT NULL DEFAULT 0,
+  VendorID int NOT NULL,
+  WarehouseID int NULL,
+  CustomerID int NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  ReqDate datetime NULL,
+  ShipToTypeID int NOT NULL DEFAULT 1,
+  ShipToID int NULL,
+  ShipToName nvarchar(100) NOT NULL DEFAULT '',
+  ShipToAttn nvarchar(64) NOT NULL DEFAULT '',
+  ShipToAddress nvarchar(255) NOT NULL DEFAULT '',
+  ShipToCity nvarchar(50) NOT NULL DEFAULT '',
+  ShipToState nvarchar(32) NOT NULL DEFAULT '',
+  ShipToZip nvarchar(20) NOT NULL DEFAULT '',
+  ShipToCountry nvarchar(50) NOT NULL DEFAULT '',
+  HBPONumber nvarchar(32) NULL,
+  PurchaserUserID nvarchar(8) NULL,
+  Remarks nvarchar(1024) NOT NULL DEFAULT '',
+  Locked bit NOT NULL DEFAULT 0,
+  ShipMethodID int NULL,
+  StatusID int NOT NULL DEFAULT 1,
+  SendStatusID int NOT NULL DEFAULT 0,
+  Sent int NOT NULL DEFAULT 0,
+  ConfirmationNumber nvarchar(64) NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE POOrderDetails (
+  POID int NOT NULL,
+  DetailID int NOT NULL,
+  ItemID int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Price money NOT NULL DEFAULT 0,
+  DisplayPrice money NOT NULL DEFAULT 0,
+  Quantity float NOT NULL DEFAULT 0,
+  Canceled float NOT NULL DEFAULT 0,
+  Received float NOT NULL DEFAULT 0,
+  Shipped float NOT NULL DEFAULT 0,
+  Notes nvarchar(max) NOT NULL DEFAULT '',
+  UpdateVendorCost bit NOT NULL DEFAULT 0,
+  PRIMARY KEY (POID, DetailID)
+)
+GO
+CREATE TABLE POOrderDetailBins (
+  PODetailBinID int IDENTITY(1,1) PRIMARY KEY,
+  POID int NOT NULL,
+  DetailID int NOT NULL,
+  SOID int NULL,
+  WarehouseID int NULL,
+  BinID int NULL,
+  SODetailBinID int NULL
+)
+GO
+CREATE TABLE POOrderMessages (
+  POMessageID int IDENTITY(1,1) PRIMARY KEY,
+  POID int NOT NULL,
+  Message nvarchar(max) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE POOrderCustomProperties (
+  POCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  POID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(255) NOT NULL DEFAULT '',
+  IDVal int NULL
+)
+GO
+CREATE TABLE POReceipts (
+  ReceiptID int IDENTITY(1,1) PRIMARY KEY,
+  ReceiptNumber nvarchar(32) NOT NULL
+)
+GO
+CREATE TABLE POReceiptDetails (
+  ReceiptDetailID int IDENTITY(1,1) PRIMARY KEY,
+  ReceiptID int NULL,
+  POID int NOT NULL,
+  PODetailID int NOT NULL,
+  Vouchered float NOT NULL DEFAULT 0
+)
+GO
+
+-- Service: call statuses and code tables.
+CREATE TABLE SCCallStatusTypes (
+  TypeID int NOT NULL PRIMARY KEY,
+  Type nvarchar(3) NOT NULL,
+  Description nvarchar(64) NOT NULL DEFAULT '',
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- Call status codes SCIntegration writes and tests (call lists inner-join SCCalls.Status to Type); TypeID 8 = invoiced is tested.
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (1, 'P', 'Pending')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (2, 'S', 'Scheduled')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (3, 'D', 'Dispatched')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (4, 'H', 'On Hold')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (5, 'CMP', 'Completed')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (6, 'C', 'Closed')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (7, 'OKB', 'Closed, follow-up call')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (8, 'I', 'Invoiced')
+INSERT INTO SCCallStatusTypes (TypeID, Type, Description) VALUES (9, 'X', 'Canceled')
+GO
+CREATE TABLE SCCallTypes (
+  CallTypeID int NOT NULL PRIMARY KEY,
+  CallType nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  Category nvarchar(32) NOT NULL DEFAULT '',
+  PriorityID int NULL,
+  Escalate bit NOT NULL DEFAULT 0,
+  EstDuration int NOT NULL DEFAULT 0,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCProblemCodes (
+  ProblemCodeID int NOT NULL PRIMARY KEY,
+  ProblemCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCRepairCodes (
+  RepairCodeID int NOT NULL PRIMARY KEY,
+  RepairCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCCancelCodes (
+  CancelCodeID int NOT NULL PRIMARY KEY,
+  CancelCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCIncompleteCodes (
+  IncompleteCodeID int NOT NULL PRIMARY KEY,
+  IncompleteCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  OnHoldCodeID int NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCPriorities (
+  PriorityID int NOT NULL PRIMARY KEY,
+  Priority nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Rank int NOT NULL DEFAULT 0,
+  Active bit NOT NULL DEFAULT 1,
+  Locks int NOT NULL DEFAULT 0,
+  Color int NOT NULL DEFAULT 0,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCTerritories (
+  TerritoryID int NOT NULL PRIMARY KEY,
+  Territory nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  Locks int NOT NULL DEFAULT 0,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCBillCodes (
+  BillCodeID int NOT NULL PRIMARY KEY,
+  BillCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  LaborRate money NOT NULL DEFAULT 0,
+  OvertimeRate money NOT NULL DEFAULT 0,
+  MinHours float NOT NULL DEFAULT 0,
+  TravelBase money NOT NULL DEFAULT 0,
+  TravelRate money NOT NULL DEFAULT 0,
+  MileageRate money NOT NULL DEFAULT 0,
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCSLACodes (
+  SLACodeID int NOT NULL PRIMARY KEY,
+  ResponseTime int NOT NULL DEFAULT 0
+)
+GO
+
+-- Service: technicians and their availability and GPS trail.
+CREATE TABLE SCTechnicians (
+  TechnicianID int NOT NULL PRIMARY KEY,
+  BackupTechnicianID int NULL,
+  WarehouseID int NULL,
+  BinID int NULL,
+  TerritoryID int NULL,
+  DeliveryMethodID int NULL,
+  Active bit NOT NULL DEFAULT 1,
+  Latitude float NULL,
+  Longitude float NULL,
+  GPSUpdateTime datetime NULL,
+  GPSSystemInfo nvarchar(255) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCTechnicianGPSDataHistory (
+  GPSDataHistoryID int IDENTITY(1,1) PRIMARY KEY,
+  TechnicianID int NOT NULL,
+  Latitude float NOT NULL DEFAULT 0,
+  Longitude float NOT NULL DEFAULT 0,
+  GPSUpdateTime datetime NOT NULL DEFAULT GETDATE(),
+  GPSSystemInfo nvarchar(255) NULL
+)
+GO
+CREATE TABLE SHAgentUnavailableHistory (
+  AgentUnavailableHistoryID int IDENTITY(1,1) PRIMARY KEY,
+  AgentID int NOT NULL,
+  BackupTechnicianID int NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  UnavailableFrom datetime NOT NULL DEFAULT GETDATE(),
+  UnavailableTo datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+
+-- Service: calls, their notes, dispatches, work orders and reports.
+CREATE TABLE SCWorkOrders (
+  WorkOrderID int IDENTITY(1,1) PRIMARY KEY,
+  WorkOrderNumber nvarchar(32) NOT NULL,
+  Remarks nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCCalls (
+  CallID int IDENTITY(1,1) PRIMARY KEY,
+  CallNumber nvarchar(32) NOT NULL,
+  Status nvarchar(3) NOT NULL DEFAULT 'P',
+  WorkOrderID int NULL,
+  TechnicianID int NULL,
+  EquipmentID int NULL,
+  CustomerID int NULL,
+  BillToID int NULL,
+  ContractID int NULL,
+  JobID int NULL,
+  BillCodeID int NULL,
+  CallTypeID int NULL,
+  PriorityID int NULL,
+  CancelCodeID int NULL,
+  OnHoldCodeID int NULL,
+  RescheduledCallID int NULL,
+  MasterCallID int NULL,
+  Caller nvarchar(64) NOT NULL DEFAULT '',
+  CallerContactID int NULL,
+  Description nvarchar(max) NOT NULL DEFAULT '',
+  PONumber nvarchar(32) NOT NULL DEFAULT '',
+  NoteID int NULL,
+  Notes nvarchar(max) NULL,
+  NoteCount int NOT NULL DEFAULT 0,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  ReqDate datetime NULL,
+  EstStartDate datetime NULL,
+  EstDuration nvarchar(32) NULL,
+  CloseDate datetime NULL,
+  Dispatched int NOT NULL DEFAULT 0,
+  Callback bit NOT NULL DEFAULT 0,
+  AddressStreet nvarchar(255) NOT NULL DEFAULT '',
+  AddressCity nvarchar(50) NOT NULL DEFAULT '',
+  AddressState nvarchar(32) NOT NULL DEFAULT '',
+  AddressZip nvarchar(20) NOT NULL DEFAULT '',
+  AddressCountry nvarchar(50) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCCallNotes (
+  NoteID int IDENTITY(1,1) PRIMARY KEY,
+  Note nvarchar(max) NULL,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCCallNoteDetails (
+  NoteDetailID int IDENTITY(1,1) PRIMARY KEY,
+  NoteID int NOT NULL,
+  Note nvarchar(max) NULL,
+  TypeID int NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCDispatches (
+  DispatchID int IDENTITY(1,1) PRIMARY KEY,
+  CallID int NOT NULL,
+  TechnicianID int NOT NULL,
+  DispatchDate datetime NULL,
+  CreatorID nvarchar(8) NULL
+)
+GO
+CREATE TABLE SCReports (
+  ReportID int IDENTITY(1,1) PRIMARY KEY,
+  CallID int NOT NULL,
+  IncompleteCodeID int NULL,
+  IncompleteDescription nvarchar(255) NULL,
+  DelayCodeID int NULL,
+  MiscAmount money NOT NULL DEFAULT 0,
+  MiscDescription nvarchar(255) NOT NULL DEFAULT '',
+  PreventativeMaintenance bit NOT NULL DEFAULT 0,
+  CloseDate datetime NULL
+)
+GO
+CREATE TABLE SCReportProblemCodes (
+  ReportID int NOT NULL,
+  ProblemCodeID int NOT NULL,
+  PRIMARY KEY (ReportID, ProblemCodeID)
+)
+GO
+CREATE TABLE SCReportRepairCodes (
+  ReportID int NOT NULL,
+  RepairCodeID int NOT NULL,
+  PRIMARY KEY (ReportID, RepairCodeID)
+)
+GO
+CREATE TABLE SCQReportProblemCodes (
+  CallID int NOT NULL,
+  ProblemCodeID int NOT NULL,
+  CreatorID nvarchar(8) NULL,
+  PRIMARY KEY (CallID, ProblemCodeID)
+)
+GO
+CREATE TABLE SCQReportRepairCodes (
+  CallID int NOT NULL,
+  RepairCodeID int NOT NULL,
+  CreatorID nvarchar(8) NULL,
+  PRIMARY KEY (CallID, RepairCodeID)
+)
+GO
+
+-- Service: equipment and its properties, conditions and spiffs.
+CREATE TABLE SCEquipments (
+  EquipmentID int IDENTITY(1,1) PRIMARY KEY,
+  EquipmentNumber nvarchar(32) NOT NULL,
+  ItemID int NULL,
+  ModelID int NULL,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT '',
+  CustomerID int NULL,
+  BillToID int NULL,
+  LocationID int NULL,
+  BillCodeID int NULL,
+  SLACodeID int NULL,
+  Address nvarchar(64) NOT NULL DEFAULT '',
+  City nvarchar(32) NOT NULL DEFAULT '',
+  State nvarchar(16) NOT NULL DEFAULT '',
+  Zip nvarchar(16) NOT NULL DEFAULT '',
+  Country nvarchar(16) NOT NULL DEFAULT '',
+  Location nvarchar(64) NOT NULL DEFAULT '',
+  OfficeOpen datetime NULL,
+  OfficeClose datetime NULL,
+  InstallDate datetime NULL,
+  Contact nvarchar(50) NOT NULL DEFAULT '',
+  ContactPhone nvarchar(50) NOT NULL DEFAULT '',
+  ContactFax nvarchar(50) NOT NULL DEFAULT '',
+  DecisionMaker nvarchar(50) NOT NULL DEFAULT '',
+  DecisionMakerPhone nvarchar(50) NOT NULL DEFAULT '',
+  DecisionMakerFax nvarchar(50) NOT NULL DEFAULT '',
+  TerritoryID int NULL,
+  TechnicianID int NULL,
+  WarrantyDate datetime NULL,
+  WarrantyMeter int NOT NULL DEFAULT 0,
+  PMMeterDue int NOT NULL DEFAULT 0,
+  PMDateDue datetime NULL,
+  PMUseMeter bit NOT NULL DEFAULT 0,
+  PMUseDate bit NOT NULL DEFAULT 0,
+  Remarks nvarchar(64) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  StatusID int NULL,
+  ConditionID int NULL,
+  ParentID int NULL,
+  Hosting bit NOT NULL DEFAULT 0,
+  Attached bit NOT NULL DEFAULT 0,
+  IsMetered bit NOT NULL DEFAULT 0,
+  RequireMeteronServiceCalls bit NOT NULL DEFAULT 0,
+  PriorityID int NULL,
+  PriorityWeight float NOT NULL DEFAULT 0,
+  EquipmentContactID int NULL,
+  DecisionContactID int NULL,
+  ShipToContactID int NULL,
+  EinfoEnabled bit NOT NULL DEFAULT 0,
+  AllowAutoMeterRequests bit NOT NULL DEFAULT 0,
+  MACAddress nvarchar(32) NOT NULL DEFAULT '',
+  IPAddress nvarchar(32) NOT NULL DEFAULT '',
+  Locks bit NOT NULL DEFAULT 0,
+  BranchID int NULL,
+  LeaseID int NULL,
+  UseContractOverageCycle bit NOT NULL DEFAULT 0,
+  NextMeterReading datetime NULL,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCEquipmentConditions (
+  SCEquipmentConditionID int NOT NULL PRIMARY KEY,
+  ConditionName nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCEquipmentCustomProperties (
+  EquipmentCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  EquipmentID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(255) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL
+)
+GO
+CREATE TABLE SCSpiffs (
+  SpiffID int NOT NULL PRIMARY KEY,
+  LanguageID int NULL,
+  scpMeterIPBlack int NULL,
+  scpMeterIPMono int NULL,
+  scpMeterIPColor int NULL,
+  scpMeterIPFullColor int NULL,
+  scpMeterIPScan int NULL,
+  scpMeterIPColorScan int NULL,
+  scpMeterPrintBlack int NULL,
+  scpMeterPrintColor int NULL
+)
+GO
+CREATE TABLE SCSpiffAssignments (
+  SpiffAssignmentID int IDENTITY(1,1) PRIMARY KEY,
+  DetailID int NOT NULL,
+  SpiffID int NOT NULL,
+  BeginDate datetime NOT NULL DEFAULT GETDATE(),
+  EndDate datetime NULL
+)
+GO
+
+-- Service: contracts, their lines, codes and leases.
+CREATE TABLE SCContractCodes (
+  ContractCodeID int NOT NULL PRIMARY KEY,
+  ContractCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1
+)
+GO
+CREATE TABLE SCContractStatuses (
+  ContractStatusID int NOT NULL PRIMARY KEY,
+  ContractStatus nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCBillingCycles (
+  BillingCycleID int NOT NULL PRIMARY KEY,
+  BillingCycle nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCContractBillGroups (
+  GroupID int NOT NULL PRIMARY KEY,
+  BillGroup nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCContracts (
+  ContractID int NOT NULL PRIMARY KEY,
+  ContractNumber nvarchar(32) NOT NULL,
+  CustomerID int NOT NULL,
+  Active bit NOT NULL DEFAULT 1,
+  Terminated bit NOT NULL DEFAULT 0,
+  Contact nvarchar(64) NOT NULL DEFAULT '',
+  Phone nvarchar(32) NOT NULL DEFAULT '',
+  Fax nvarchar(32) NOT NULL DEFAULT '',
+  StartDate datetime NULL,
+  ExpDate datetime NULL,
+  BaseNextBillingDate datetime NULL,
+  BaseLastBillingDate datetime NULL,
+  OverageNextBillingDate datetime NULL,
+  OverageLastBillingDate datetime NULL,
+  ExpCopies int NOT NULL DEFAULT 0,
+  ContractCodeID int NULL,
+  ContractStatusID int NULL,
+  Remarks nvarchar(max) NOT NULL DEFAULT '',
+  BaseRate money NOT NULL DEFAULT 0,
+  BaseRatePeriod int NOT NULL DEFAULT 0,
+  UnearnedBalance money NOT NULL DEFAULT 0,
+  LeaseSchedule nvarchar(64) NOT NULL DEFAULT '',
+  BaseBillingCycleID int NULL,
+  OverageBillingCycleID int NULL,
+  TermID int NULL,
+  BillCodeID int NULL,
+  BaseArrears bit NOT NULL DEFAULT 0,
+  BillGroupID int NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCContractDetails (
+  ContractDetailID int NOT NULL PRIMARY KEY,
+  ContractID int NOT NULL,
+  EquipmentID int NULL,
+  LocationID int NULL,
+  BillCodeID int NULL,
+  EndDate datetime NULL,
+  SKU nvarchar(64) NOT NULL DEFAULT '',
+  SKUDescription nvarchar(255) NOT NULL DEFAULT '',
+  CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCContractCustomProperties (
+  ContractCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  ContractID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCLeaseCodes (
+  LeaseCodeID int NOT NULL PRIMARY KEY,
+  LeaseCode nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE SCContractLeases (
+  ContractLeaseID int NOT NULL PRIMARY KEY,
+  LeaseNumber nvarchar(32) NOT NULL,
+  Active bit NOT NULL DEFAULT 1,
+  CustomerID int NOT NULL,
+  LeaseCompanyID int NULL,
+  LeaseCodeID int NULL,
+  StartDate datetime NULL,
+  Term int NOT NULL DEFAULT 0,
+  TerminationDate datetime NULL,
+  PaymentAmount money NOT NULL DEFAULT 0,
+  FinancedAmount money NOT NULL DEFAULT 0,
+  DepositAmount money NOT NULL DEFAULT 0,
+  InterestRate float NOT NULL DEFAULT 0,
+  Notes nvarchar(max) NOT NULL DEFAULT '',
+  [timestamp] datetime NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCContractLeaseDetails (
+  ContractLeaseDetailID int NOT NULL PRIMARY KEY,
+  ContractLeaseID int NOT NULL,
+  EquipmentID int NOT NULL,
+  FinancedAmount money NOT NULL DEFAULT 0,
+  PaymentAmount money NOT NULL DEFAULT 0,
+  LeaseEquipmentNumber nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+
+-- Shared: agents (technicians and sales reps) and code tables used across modules.
+CREATE TABLE SHAgents (
+  AgentID int NOT NULL PRIMARY KEY,
+  AgentNumber nvarchar(32) NOT NULL,
+  FirstName nvarchar(50) NOT NULL DEFAULT '',
+  LastName nvarchar(50) NOT NULL DEFAULT '',
+  MiddleName nvarchar(50) NOT NULL DEFAULT '',
+  PrefFullName nvarchar(100) NULL,
+  Email nvarchar(255) NOT NULL DEFAULT '',
+  Address nvarchar(255) NOT NULL DEFAULT '',
+  City nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT '',
+  UserID nvarchar(8) NULL,
+  BranchID int NULL,
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SHOnHoldCodes (
+  OnHoldCodeID int NOT NULL PRIMARY KEY,
+  OnHoldCode nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- SCIntegration.FindBadParts puts calls with bad parts on hold under code 'BadSync' (WS_SCUpdateCallHeader gets @BadSyncData).
+INSERT INTO SHOnHoldCodes (OnHoldCodeID, OnHoldCode, Description) VALUES (1, 'BadSync', 'Bad parts in a technician sync')
+GO
+CREATE TABLE SHShipMethods (
+  ShipMethodID int NOT NULL PRIMARY KEY,
+  ShipMethod nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SHTerms (
+  TermID int NOT NULL PRIMARY KEY,
+  Term nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  DiscountPeriod smallint NOT NULL DEFAULT 0,
+  DiscountRate float NOT NULL DEFAULT 0,
+  DuePeriod smallint NOT NULL DEFAULT 0,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ShAttributes (
+  ShAttributeID int NOT NULL PRIMARY KEY,
+  AttributeName nvarchar(64) NOT NULL,
+  IsActive bit NOT NULL DEFAULT 1,
+  LookUpCtrlType nvarchar(64) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ShTrackingGroups (
+  ShTrackingGroupID int NOT NULL PRIMARY KEY,
+  GroupName nvarchar(64) NOT NULL DEFAULT ''
+)
+GO
+-- Group ids the code passes: 1 = item/equipment tracking configs (getEquipmentConfigTrackingList, item links), 12 = sales orders (SH_InsertCustomProperty).
+INSERT INTO ShTrackingGroups (ShTrackingGroupID, GroupName) VALUES (1, 'Items and Equipment')
+INSERT INTO ShTrackingGroups (ShTrackingGroupID, GroupName) VALUES (12, 'Sales Orders')
+GO
+CREATE TABLE ShTrackingConfigs (
+  ShTrackingConfigID int NOT NULL PRIMARY KEY,
+  TrackingConfigName nvarchar(64) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  IsActive bit NOT NULL DEFAULT 1,
+  ShTrackingGroupID int NOT NULL
+)
+GO
+CREATE TABLE ShTrackingConfigLinks (
+  ShTrackingConfigLinkID int IDENTITY(1,1) PRIMARY KEY,
+  ShTrackingConfigID int NOT NULL,
+  LinkID int NOT NULL,
+  ShTrackingGroupID int NOT NULL
+)
+GO
+CREATE TABLE ShTrackingConfigEntryTypes (
+  ShTrackingConfigEntryTypeID int NOT NULL PRIMARY KEY,
+  ShTrackingConfigID int NOT NULL,
+  ShEntryTypeID int NOT NULL
+)
+GO
+CREATE TABLE ShTrackingConfigAttributes (
+  ShTrackingConfigEntryTypeID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  Required bit NOT NULL DEFAULT 0,
+  PRIMARY KEY (ShTrackingConfigEntryTypeID, ShAttributeID)
+)
+GO
+CREATE TABLE SHEntryTypes (
+  ShEntryTypeID int NOT NULL PRIMARY KEY,
+  EntryName nvarchar(64) NOT NULL DEFAULT '',
+  TypeID int NOT NULL
+)
+GO
+CREATE TABLE SHCultures (
+  CultureID int NOT NULL PRIMARY KEY,
+  Culture nvarchar(16) NOT NULL DEFAULT ''
+)
+GO
+-- getFMAEquipmentUpdateList reads culture 3 (English-US) when a spiff names no language.
+INSERT INTO SHCultures (CultureID, Culture) VALUES (3, 'en-US')
+GO
+CREATE TABLE SHDocSendMethods (
+  DocSendMethodID int NOT NULL PRIMARY KEY,
+  DocSendMethod nvarchar(32) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ShTransactionTypes (
+  TransactionTypeID int NOT NULL PRIMARY KEY,
+  TransactionType nvarchar(64) NOT NULL DEFAULT ''
+)
+GO
+-- Ids the code gives vouchers (WS_Vouchers: 40 invoice, 41 credit memo; WS_PurchaseOrder: 43 PO voucher); voucher lists inner-join them.
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (40, 'A/P Invoice')
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (41, 'A/P Credit Memo')
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (43, 'P/O Voucher')
+GO
+
+-- Shared: sales tax codes and authorities.
+CREATE TABLE ShTaxCodes (
+  TaxCodeID int NOT NULL PRIMARY KEY,
+  TaxCode nvarchar(15) NOT NULL,
+  Description nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  County nvarchar(32) NOT NULL DEFAULT '',
+  City nvarchar(32) NOT NULL DEFAULT '',
+  LinkID nvarchar(15) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ShTaxAuthorities (
+  TaxAuthorityID int NOT NULL PRIMARY KEY,
+  TaxAuthority nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  State nvarchar(32) NOT NULL DEFAULT '',
+  Rate decimal(14,9) NOT NULL DEFAULT 0,
+  AuthorityTypeID int NOT NULL DEFAULT 4
+)
+GO
+CREATE TABLE ShTaxCodeDetails (
+  TaxCodeID int NOT NULL,
+  TaxAuthorityID int NOT NULL,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  PRIMARY KEY (TaxCodeID, TaxAuthorityID)
+)
+GO
+
+-- Shared: export modules and the PO Processor vendor/ship-method maps.
+CREATE TABLE SHExportModules (
+  SHExportModuleID int IDENTITY(1,1) PRIMARY KEY,
+  ModuleName nvarchar(64) NOT NULL,
+  Name nvarchar(64) NOT NULL DEFAULT '',
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  TypeID int NOT NULL DEFAULT 0,
+  Configurable bit NOT NULL DEFAULT 0,
+  ConfigureCall nvarchar(64) NOT NULL DEFAULT '',
+  ExportCall nvarchar(64) NOT NULL DEFAULT '',
+  FileName nvarchar(255) NOT NULL DEFAULT '',
+  BatchCapable bit NOT NULL DEFAULT 0,
+  ConfigString nvarchar(max) NULL,
+  ExportModes int NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SHExportModulePOProcessorVendorMap (
+  eautomateVendorID int NOT NULL PRIMARY KEY,
+  POProcessorVendor nvarchar(64) NOT NULL DEFAULT '',
+  DefaultShipViaCode nvarchar(32) NULL
+)
+GO
+CREATE TABLE SHExportModulePOProcessorShipMethodMap (
+  ShipMethodMapID int IDENTITY(1,1) PRIMARY KEY,
+  eautomateShipMethodID int NOT NULL,
+  POProcessorShipViaCode nvarchar(32) NULL,
+  POProcessorCarrier nvarchar(64) NULL,
+  POProcessorVendor nvarchar(64) NULL
+)
+GO
+
+-- Sales: order types and statuses, orders, their lines, bins, messages and properties.
+CREATE TABLE SOOrderTypes (
+  OrderTypeID int NOT NULL PRIMARY KEY,
+  OrderType nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- _addOrderHeader sends @OrderTypeID = 1 when the caller names no order type.
+INSERT INTO SOOrderTypes (OrderTypeID, OrderType, Description) VALUES (1, 'Standard', 'Standard sales order')
+GO
+CREATE TABLE SOStatuses (
+  StatusID int NOT NULL PRIMARY KEY,
+  Status nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  OrderStatusID int NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- A status for new orders (WS_SOAdd/SO_PostOrder need one); OrderStatusID repeats StatusID because getSalesOrderStatus filters on OrderStatusID.
+INSERT INTO SOStatuses (StatusID, Status, Description, OrderStatusID) VALUES (1, 'Open', 'Open', 1)
+GO
+CREATE TABLE SOOrders (
+  SOID int IDENTITY(1,1) PRIMARY KEY,
+  SONumber nvarchar(32) NOT NULL,
+  CustomerID int NOT NULL,
+  BillToID int NULL,
+  LocationID int NULL,
+  MailToID int NULL,
+  SalesRepID int NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  ReqDate datetime NULL,
+  ShipToATTN nvarchar(64) NOT NULL DEFAULT '',
+  ShipToName nvarchar(100) NOT NULL DEFAULT '',
+  ShipToAddress nvarchar(255) NOT NULL DEFAULT '',
+  ShipToCity nvarchar(50) NOT NULL DEFAULT '',
+  ShipToState nvarchar(32) NOT NULL DEFAULT '',
+  ShipToZip nvarchar(20) NOT NULL DEFAULT '',
+  ShipToCountry nvarchar(50) NOT NULL DEFAULT '',
+  MailToAttn nvarchar(64) NOT NULL DEFAULT '',
+  MailToName nvarchar(100) NOT NULL DEFAULT '',
+  MailToAddress nvarchar(255) NOT NULL DEFAULT '',
+  MailToCity nvarchar(50) NOT NULL DEFAULT '',
+  MailToState nvarchar(32) NOT NULL DEFAULT '',
+  MailToZip nvarchar(20) NOT NULL DEFAULT '',
+  MailToCountry nvarchar(50) NOT NULL DEFAULT '',
+  Remarks nvarchar(max) NOT NULL DEFAULT '',
+  PONumber nvarchar(32) NOT NULL DEFAULT '',
+  DiscountRate float NOT NULL DEFAULT 0,
+  Discount money NOT NULL DEFAULT 0,
+  Freight money NOT NULL DEFAULT 0,
+  BilledFreight money NOT NULL DEFAULT 0,
+  Tax money NOT NULL DEFAULT 0,
+  Total money NOT NULL DEFAULT 0,
+  TaxCodeID int NULL,
+  OrderTypeID int NOT NULL DEFAULT 1,
+  StatusID int NOT NULL DEFAULT 1,
+  OnHold bit NOT NULL DEFAULT 0,
+  OnHoldCodeID int NULL,
+  TermID int NULL,
+  ShipMethodID int NULL,
+  WarehouseID int NULL,
+  BranchID int NULL,
+  ShTrackingConfigID int NULL,
+  ChargeMethodID int NOT NULL DEFAULT 0,
+  ChargeAccountInfo nvarchar(64) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SOOrderDetails (
+  SOID int NOT NULL,
+  DetailID int NOT NULL,
+  ItemID int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Price money NOT NULL DEFAULT 0,
+  Quantity float NOT NULL DEFAULT 0,
+  BackOrdered float NOT NULL DEFAULT 0,
+  Billed float NOT NULL DEFAULT 0,
+  Canceled float NOT NULL DEFAULT 0,
+  Picketed float NOT NULL DEFAULT 0,
+  Shipped float NOT NULL DEFAULT 0,
+  CalculatedOutCost money NOT NULL DEFAULT 0,
+  ContractID int NULL,
+  EquipmentID int NULL,
+  ShipToContactID int NULL,
+  Notes nvarchar(max) NOT NULL DEFAULT '',
+  ParentID int NULL,
+  LineNumber nvarchar(32) NOT NULL DEFAULT '',
+  Depth int NOT NULL DEFAULT 0,
+  SortOrder int NOT NULL DEFAULT 0,
+  RollUpPrice bit NOT NULL DEFAULT 0,
+  Hidden bit NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  PRIMARY KEY (SOID, DetailID)
+)
+GO
+CREATE TABLE SOOrderDetailBins (
+  SODetailBinID int IDENTITY(1,1) PRIMARY KEY,
+  SOID int NOT NULL,
+  DetailID int NOT NULL,
+  WarehouseID int NULL,
+  BinID int NULL,
+  StockingCodeID int NOT NULL DEFAULT 1
+)
+GO
+CREATE TABLE SOOrderMessages (
+  MessageID int IDENTITY(1,1) PRIMARY KEY,
+  SOID int NOT NULL,
+  MessageTypeID int NOT NULL DEFAULT 1,
+  Subject nvarchar(255) NOT NULL DEFAULT '',
+  Message nvarchar(max) NOT NULL DEFAULT '',
+  Recurring bit NOT NULL DEFAULT 0,
+  Active bit NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SOOrderCustomProperties (
+  SOCustomPropertyID int IDENTITY(1,1) PRIMARY KEY,
+  SOID int NOT NULL,
+  ShAttributeID int NOT NULL,
+  TextVal nvarchar(255) NOT NULL DEFAULT '',
+  IDVal int NULL,
+  Required bit NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL
+)
+GO
+CREATE TABLE SOOrderChargeTransactions (
+  SOID int NOT NULL,
+  ChargeAccountTransactionID int NOT NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  PRIMARY KEY (SOID, ChargeAccountTransactionID)
+)
+GO
+
+-- Sales: quotes, fulfillments and shipments.
+CREATE TABLE SOQuotes (
+  QuoteID int IDENTITY(1,1) PRIMARY KEY,
+  QuoteNumber nvarchar(32) NOT NULL,
+  CustomerID int NOT NULL,
+  BillToID int NULL,
+  MailToID int NULL,
+  ShipToID int NULL,
+  ShipToATTN nvarchar(64) NOT NULL DEFAULT '',
+  EMail nvarchar(255) NOT NULL DEFAULT '',
+  TaxCodeID int NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  PONumber nvarchar(32) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SOQuoteDetails (
+  QuoteID int NOT NULL,
+  DetailID int NOT NULL,
+  ItemID int NOT NULL,
+  Price money NOT NULL DEFAULT 0,
+  Quantity float NOT NULL DEFAULT 0,
+  EquipmentID int NULL,
+  ContractID int NULL,
+  LineNumber nvarchar(32) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  PRIMARY KEY (QuoteID, DetailID)
+)
+GO
+CREATE TABLE SOFulfills (
+  FulfillID int IDENTITY(1,1) PRIMARY KEY,
+  SOID int NULL,
+  InvoiceID int NULL
+)
+GO
+CREATE TABLE SOShipments (
+  ShipmentID int IDENTITY(1,1) PRIMARY KEY,
+  FulfillID int NOT NULL,
+  Date datetime NOT NULL DEFAULT GETDATE()
 )
 GO

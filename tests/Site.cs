@@ -69,9 +69,9 @@ namespace Tests
                 return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(user.ToLowerInvariant() + ":" + password)).Select(b => b.ToString("X2")));
         }
 
-        public XElement Auth(string user = User, string password = Password, string company = null)
+        public XElement Auth(string user = User, string password = Password, string company = null, string name = "Auth")
         {
-            return new XElement("Auth", new XElement("User", user), new XElement("Password", password), new XElement("CompanyID", company ?? CompanyID));
+            return new XElement(name, new XElement("User", user), new XElement("Password", password), new XElement("CompanyID", company ?? CompanyID), new XElement("Version", "20.1"));
         }
 
         /// <summary>Calls a web method with SOAP 1.1; returns the HTTP status and the method's response element or the soap:Fault.</summary>
@@ -103,13 +103,18 @@ namespace Tests
         {
             var e = arg as XElement;
             if (e == null) return arg;
+            if (e.Elements().Any(c => c.Name.NamespaceName == "http://www.w3.org/2001/XMLSchema"))
+                return new XElement(n + e.Name.LocalName, e.Nodes());
             var copy = new XElement(n + e.Name.LocalName, e.Attributes(), e.Nodes().Select(c => Qualify(c, n)));
             return copy;
         }
 
         public static string Fault(XElement result)
         {
-            return result.Name == Soap + "Fault" ? (string)result.Element("faultstring") : null;
+            if (result.Name != Soap + "Fault") return null;
+            string text = (string)result.Element("faultstring");
+            var inner = Regex.Match(text, @"---> [\w.]+: (.*)");
+            return inner.Success ? inner.Groups[1].Value.Trim() : text;
         }
     }
 

@@ -53,6 +53,14 @@ namespace SqlServerStandIn
         public object EngineState;   // the engine's own per-session data (connection, variables, …)
     }
 
+    /// <remarks>Program.cs constructs the engine as <c>new Engine(string dataDir, string user, string password)</c>: dataDir is
+    /// where it keeps its databases, user/password the only login it accepts (the --run-script mode passes "sa" and "" unless
+    /// --user/--password are given). Calls come from one thread per connection, so calls on different sessions may overlap.
+    /// The front end relies on: ExecuteBatch of <c>USE [db]</c> updating Session.Database (and Outcome.NewDatabase);
+    /// <c>CREATE DATABASE [db]</c> from a master session (--run-script on a database that does not exist yet: Login throws 4060);
+    /// <c>SAVE TRANSACTION [name]</c> and <c>ROLLBACK TRANSACTION [name]</c> (SqlTransaction.Save/Rollback(name));
+    /// TranCount kept current by batches and the three transaction calls (the front end sends the begin/commit ENVCHANGEs from it);
+    /// an SqlError with Severity 10 or less in Outcome.Items is an informational message (PRINT), sent as INFO.</remarks>
     public interface IEngine
     {
         /// <summary>Checks the login and opens a session on the database (CoSystem/master when empty). Throws SqlError 18456 on a bad login, 4060 on an unknown database.</summary>

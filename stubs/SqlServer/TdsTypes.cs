@@ -42,10 +42,18 @@ namespace SqlServerStandIn
             if (clr == typeof(System.Guid)) return new TdsType { Type = Guid, Length = 16 };
             if (clr == typeof(decimal))
             {
-                int scale = 0;
+                // decimal(38, s): s is the largest scale among the values, kept small enough that every value still fits System.Decimal
+                int scale = 0, digits = 1;
                 foreach (var v in values)
-                    if (v != null && !(v is DBNull)) { try { scale = Math.Max(scale, (decimal.GetBits(Convert.ToDecimal(v, Inv))[3] >> 16) & 0xFF); } catch { } }
-                return new TdsType { Type = DecimalN, Length = 17, Precision = 38, Scale = (byte)scale };
+                    if (v != null && !(v is DBNull))
+                        try
+                        {
+                            decimal d = Convert.ToDecimal(v, Inv);
+                            scale = Math.Max(scale, (decimal.GetBits(d)[3] >> 16) & 0xFF);
+                            digits = Math.Max(digits, Math.Truncate(Math.Abs(d)).ToString(Inv).Length);
+                        }
+                        catch (Exception) { }
+                return new TdsType { Type = DecimalN, Length = 17, Precision = 38, Scale = (byte)Math.Min(scale, Math.Max(0, 28 - digits)) };
             }
             if (clr == typeof(byte[]))
             {

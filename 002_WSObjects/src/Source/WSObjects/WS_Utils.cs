@@ -1300,7 +1300,7 @@ namespace WSObjects
       if (!objector.GetTechBin(ToTechnicianNumber, out DestWhs, out DestBin))
         throw new Exception("Can't find Warehouse and Bin for Destination Technician.");
 
-      TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, new WSObjects.WSTypes.String_ex("Web Service Tech to Tech Part Transfer."));
+      TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, (WSObjects.WSTypes.String_ex)"Web Service Tech to Tech Part Transfer.");
     }
 
     /// <summary> Do a item transfer from warehouse to tech.</summary>
@@ -1320,7 +1320,7 @@ namespace WSObjects
       if (!objector.GetTechBin(ToTechnicianNumber, out DestWhs, out DestBin))
         throw new Exception("Can't find Warehouse and Bin for Destination Technician.");
 
-      objector.TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, new WSObjects.WSTypes.String_ex("Web Service Warehouse to Tech Transfer."));
+      objector.TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, (WSObjects.WSTypes.String_ex)"Web Service Warehouse to Tech Transfer.");
     }
 
     /// <summary> Do a item transfer from one tech to another.</summary>
