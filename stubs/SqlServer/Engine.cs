@@ -186,7 +186,7 @@ namespace SqlServerStandIn
         public List<string> Attached = new List<string>();
         public object Identity = DBNull.Value;
         public int RowCount, Error, Spid, TryDepth, TempSeq;
-        public bool NoCount, XactAbort, DdlInTran;
+        public bool NoCount, XactAbort;
         public string DateFormat = "mdy";
         public SqlError Caught; public Exception UdfError;
         public List<string> Savepoints = new List<string>();
@@ -233,11 +233,12 @@ namespace SqlServerStandIn
             if (!DbExists(database))
                 throw new SqlError(4060, "Cannot open database \"" + database + "\" requested by the login. The login failed.", 11);
             var st = new Sess { Spid = System.Threading.Interlocked.Increment(ref spids) };
-            st.Conn = new SqliteConnection("Data Source=:memory:;Pooling=False;Default Timeout=60");
+            st.Conn = new SqliteConnection("Data Source=:memory:;Pooling=False;Default Timeout=30");
             st.Conn.Open();
             RegisterFunctions(st);
             Attach(st, database);
             st.Db = CanonicalName(st, database);
+            if (DbExists("CoSystem")) Attach(st, "CoSystem");   // so CoSystem..X also works inside a transaction (no ATTACH there)
             var s = new Session { User = u, Database = st.Db, EngineState = st };
             st.S = s;
             return s;
@@ -250,7 +251,6 @@ namespace SqlServerStandIn
             session.EngineState = null;
             try { if (session.TranCount > 0) Raw(st, "ROLLBACK"); } catch (Exception) { }
             session.TranCount = 0;
-            if (st.DdlInTran) InvalidateAll(st);
             st.Conn.Dispose();
         }
 
@@ -274,7 +274,7 @@ namespace SqlServerStandIn
         {
             SyncTran(st);
             if (st.S.TranCount == 0) throw new SqlError(3902, "The COMMIT TRANSACTION request has no corresponding BEGIN TRANSACTION.");
-            if (st.S.TranCount == 1) { Raw(st, "COMMIT"); if (st.DdlInTran) InvalidateAll(st); st.DdlInTran = false; }
+            if (st.S.TranCount == 1) Raw(st, "COMMIT");
             st.S.TranCount--;
         }
 
@@ -285,13 +285,10 @@ namespace SqlServerStandIn
             if (name != null && st.Savepoints.Contains(name, StringComparer.OrdinalIgnoreCase))
             {
                 Raw(st, "ROLLBACK TO " + Q(name));
-                if (st.DdlInTran) InvalidateAll(st);
                 return;
             }
             Raw(st, "ROLLBACK");
             st.S.TranCount = 0; st.Savepoints.Clear();
-            if (st.DdlInTran) InvalidateAll(st);
-            st.DdlInTran = false;
         }
 
         internal void Save(Sess st, string name)
@@ -444,11 +441,7 @@ namespace SqlServerStandIn
             return cat;
         }
 
-        internal void Invalidate(Sess st, string dbl)
-        {
-            lock (gate) catalogs.Remove(dbl);
-            if (st.S.TranCount > 0) st.DdlInTran = true;
-        }
+        internal void Invalidate(Sess st, string dbl) { lock (gate) catalogs.Remove(dbl); }
 
         void InvalidateAll(Sess st) { lock (gate) foreach (var a in st.Attached) catalogs.Remove(a); }
 
@@ -522,7 +515,7 @@ namespace SqlServerStandIn
         {
             st.UdfError = null;
             try { using (var cmd = Cmd(st, sql, ps)) return cmd.ExecuteNonQuery(); }
-            catch (SqliteException e) { throw MapError(st, e); }
+            catch (SqliteException e) { throw MapError(st, e, sql.StartsWith("UPDATE", StringComparison.Ordinal) ? "UPDATE" : "INSERT"); }
         }
 
         /// <summary>Runs a query and converts its rows to the columns' SQL Server types.</summary>
@@ -570,19 +563,18 @@ namespace SqlServerStandIn
             return !any ? TType.String : allInt ? TType.Int : TType.BigInt;
         }
 
-        internal SqlError MapError(Sess st, SqliteException e)
+        internal SqlError MapError(Sess st, SqliteException e, string verb = "INSERT")
         {
             if (st.UdfError is SqlError se) { st.UdfError = null; return se; }
             st.UdfError = null;
             string m = e.Message;
-            int i = m.IndexOf("SQLite Error", StringComparison.Ordinal);
             string msg = m.Contains(": '") ? m.Substring(m.IndexOf(": '", StringComparison.Ordinal) + 3).TrimEnd('.', '\'') : m;
             if (e.SqliteErrorCode == 19)
             {
                 if (msg.StartsWith("NOT NULL constraint failed: "))
                 {
                     var tc = msg.Substring(28).Split('.');
-                    return new SqlError(515, "Cannot insert the value NULL into column '" + tc.Last() + "', table '" + st.Db + ".dbo." + tc[0] + "'; column does not allow nulls. INSERT fails.");
+                    return new SqlError(515, "Cannot insert the value NULL into column '" + tc.Last() + "', table '" + st.Db + ".dbo." + tc[0] + "'; column does not allow nulls. " + verb + " fails.");
                 }
                 if (msg.StartsWith("UNIQUE constraint failed: "))
                 {

@@ -283,6 +283,19 @@ namespace SqlServerStandIn
                             sc.Sources.Add(new Source { Alias = alias, HasAlias = true, Table = alias, Cols = cols });
                             return sql + " AS " + Q(alias);
                         }
+                    case InlineDerivedTable iv:
+                        {
+                            var rows = iv.RowValues.Select(r => r.ColumnValues.Select(v => X(v, sc.Parent)).ToList()).ToList();
+                            int n = rows[0].Count;
+                            var cols = Enumerable.Range(0, n).Select(i => new OutCol
+                            {
+                                Name = i < iv.Columns.Count ? iv.Columns[i].Value : "column" + (i + 1),
+                                Type = rows.Aggregate(TType.Null, (a, r) => TType.Higher(a, r[i].Type))
+                            }).ToList();
+                            string values = string.Join(", ", rows.Select(r => "(" + string.Join(", ", r.Select((x, i) => Coerce(x, cols[i].Type, false).Sql)) + ")"));
+                            sc.Sources.Add(new Source { Alias = iv.Alias.Value, HasAlias = true, Table = iv.Alias.Value, Cols = cols });
+                            return "(SELECT " + string.Join(", ", cols.Select((c, i) => "column" + (i + 1) + " AS " + Q(c.Name))) + " FROM (VALUES " + values + ")) AS " + Q(iv.Alias.Value);
+                        }
                     case VariableTableReference vt:
                         {
                             var t = TableVariable(vt.Variable.Name);
@@ -735,7 +748,7 @@ namespace SqlServerStandIn
                     case "@@TRANCOUNT": return Lit(St.S.TranCount, TType.Int);
                     case "@@ERROR": return Lit(St.Error, TType.Int);
                     case "@@SPID": return Lit((short)St.Spid, TType.SmallInt);
-                    case "@@VERSION": return Lit("Microsoft SQL Server 2019 (RTM) - 15.0.2000.5 (stand-in over SQLite)", TType.Str(300));
+                    case "@@VERSION": return Lit("Microsoft SQL Server 2005 - 9.00.5000.00 (stand-in over SQLite)", TType.Str(300));
                     case "@@SERVERNAME": return Lit("localhost", TType.Str(128));
                     case "@@SERVICENAME": return Lit("MSSQLSERVER", TType.Str(128));
                     case "@@LANGUAGE": return Lit("us_english", TType.Str(128));
@@ -818,7 +831,10 @@ namespace SqlServerStandIn
             {
                 string name = fc.FunctionName.Value.ToUpperInvariant();
                 if (fc.CallTarget != null)
-                    throw new SqlError(4121, "Cannot find either column \"" + Text(fc.CallTarget).TrimEnd('.') + "\" or the user-defined function or aggregate \"" + Text(fc.CallTarget) + fc.FunctionName.Value + "\", or the name is ambiguous.");
+                {
+                    string target = Text(fc.CallTarget).TrimEnd('.');
+                    throw new SqlError(4121, "Cannot find either column \"" + target + "\" or the user-defined function or aggregate \"" + target + "." + fc.FunctionName.Value + "\", or the name is ambiguous.");
+                }
                 var ps = fc.Parameters;
                 Func<int, Expr> A = i => X(ps[i], sc);
                 Action<int> N = n => { if (ps.Count != n) throw new SqlError(174, "The " + name.ToLowerInvariant() + " function requires " + n + " argument(s)."); };
@@ -958,7 +974,8 @@ namespace SqlServerStandIn
                     case "SERVERPROPERTY":
                         {
                             string p = (Eval(ps[0], sc) as string ?? "").ToLowerInvariant();
-                            string v = p == "productversion" ? "15.0.2000.5" : p == "productlevel" ? "RTM" : p == "edition" ? "Developer Edition (64-bit)"
+                            // Reported as SQL Server 2005 (9.x): DGISupport.UpdateInfo picks its catalog query by the major version (8 or 9).
+                            string v = p == "productversion" ? "9.00.5000.00" : p == "productlevel" ? "RTM" : p == "edition" ? "Developer Edition (64-bit)"
                                 : p == "servername" || p == "machinename" ? "localhost" : p == "collation" ? "SQL_Latin1_General_CP1_CI_AS" : p == "engineedition" ? "3" : null;
                             return Lit(v == null ? (object)DBNull.Value : v, TType.Str(128));
                         }
