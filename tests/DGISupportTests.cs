@@ -149,9 +149,11 @@ namespace Tests
             var ds = new DataSet("Update");
             ds.Tables.Add(info.Copy());
             ds.Tables.Add(related);
-            var sw = new StringWriter();
-            ds.WriteXml(sw, XmlWriteMode.WriteSchema);
-            var dsElement = new XElement("ds", XElement.Parse(sw.ToString()).Elements());
+            var schema = new StringWriter();
+            var diffgram = new StringWriter();
+            ds.WriteXmlSchema(schema);
+            ds.WriteXml(diffgram, XmlWriteMode.DiffGram);
+            var dsElement = new XElement("ds", XElement.Parse(schema.ToString()), XElement.Parse(diffgram.ToString()));
 
             Assert.Equal("Incorrect internal password.", Result(Site.Call("DGISupport.asmx", Ns, "UpdateInfo", dsElement, new XElement("reserved", "x"), site.Auth(name: "auth"))));
             Assert.Equal("", Result(Site.Call("DGISupport.asmx", Ns, "UpdateInfo", dsElement, new XElement("reserved", "test"), site.Auth(name: "auth"))) ?? "");
