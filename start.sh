@@ -68,4 +68,4 @@ CONF
 nginx -c "$RUN/nginx/nginx.conf" >"$RUN/nginx.log" 2>&1 &
 echo $! >"$RUN/nginx.pid"
 wait_port "$PORT"
-echo "PIP Public API: http://127.0.0.1:$PORT/ (Probe.asmx, PipSoapProbe.asmx, DGISupport.asmx)"
+echo "PIP Public API: http://127.0.0.1:$PORT/ (PublicAPIService.asmx, DQM.asmx, DGISupport.asmx, Probe.asmx, PipSoapProbe.asmx)"

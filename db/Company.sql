@@ -257,6 +257,7 @@ CREATE TABLE APVendors (
   OnHoldCodeID int NULL,
   ShipMethodID int NULL,
   TermID int NULL,
+  OrderMethodID int NULL,
   DefaultBranchID int NULL,
   Remarks nvarchar(255) NOT NULL DEFAULT '',
   CreatorID nvarchar(8) NULL,
@@ -365,6 +366,7 @@ CREATE TABLE APVendorCustomProperties (
   IDVal int NULL
 )
 GO
+-- A vendor's invoice or credit memo (Module A/P, or P/O when it vouchers PO receipts); Total is the amount, Due what is still owed.
 CREATE TABLE APVouchers (
   VoucherID int IDENTITY(1,1) PRIMARY KEY,
   VoucherNumber nvarchar(32) NOT NULL,
@@ -373,10 +375,55 @@ CREATE TABLE APVouchers (
   Type nvarchar(2) NOT NULL DEFAULT 'I',
   VoidID int NULL,
   TransactionTypeID int NOT NULL DEFAULT 40,
+  Module nvarchar(8) NOT NULL DEFAULT 'A/P',
+  POID int NULL,
+  PONumber nvarchar(32) NOT NULL DEFAULT '',
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Remarks nvarchar(max) NOT NULL DEFAULT '',
+  TransDate datetime NOT NULL DEFAULT GETDATE(),
+  DatePeriod int NOT NULL DEFAULT 0,
+  Period int NOT NULL DEFAULT 0,
+  DueDate datetime NULL,
+  TermID int NULL,
+  TermDiscountRate float NOT NULL DEFAULT 0,
+  TermDiscountDate datetime NULL,
+  ExcludeFreightFromTermsDisc bit NOT NULL DEFAULT 1,
+  ExcludeItemFromTermsDisc bit NOT NULL DEFAULT 0,
+  BranchID int NULL,
+  APBranchID int NULL,
   Total money NOT NULL DEFAULT 0,
   Due money NOT NULL DEFAULT 0,
   ReceivablePayableID int NULL,
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- A voucher's lines: G/L distributions (A/P vouchers) or vouchered PO receipt lines and non-stock lines (P/O vouchers).
+-- Amount is the line's total: Quantity * Price - Discount + Freight on P/O lines.
+CREATE TABLE APVoucherDetails (
+  VoucherDetailID int IDENTITY(1,1) PRIMARY KEY,
+  VoucherID int NOT NULL,
+  DetailID int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  GLID int NULL,
+  DeptID int NULL,
+  BranchID int NULL,
+  DivisionID int NULL,
+  BalanceSheetGroupID int NULL,
+  POID int NULL,
+  PODetailID int NULL,
+  ReceiptDetailID int NULL,
+  ItemID int NULL,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT '',
+  Quantity float NOT NULL DEFAULT 0,
+  Price money NOT NULL DEFAULT 0,
+  DisplayPrice money NOT NULL DEFAULT 0,
+  Discount float NOT NULL DEFAULT 0,
+  Freight money NOT NULL DEFAULT 0,
+  Amount money NOT NULL DEFAULT 0,
+  ExcludeFreightFromTermsDisc bit NOT NULL DEFAULT 1,
+  ExcludeItemFromTermsDisc bit NOT NULL DEFAULT 0
 )
 GO
 CREATE TABLE APPayments (
@@ -535,38 +582,170 @@ CREATE TABLE ARChargeAccountTransactions (
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
+-- A/R invoices and memos (Type I invoice, CM credit memo, DM debit memo); CoARInvoice saves and loads them.
 CREATE TABLE ARInvoices (
   InvoiceID int IDENTITY(1,1) PRIMARY KEY,
   InvoiceNumber nvarchar(32) NOT NULL,
   Type nvarchar(2) NOT NULL DEFAULT 'I',
   Void bit NOT NULL DEFAULT 0,
   ApplyToID int NULL,
-  ExtReferenceNumber nvarchar(64) NOT NULL DEFAULT ''
+  ExtReferenceNumber nvarchar(64) NOT NULL DEFAULT '',
+  TransactionTypeID int NULL,
+  CustomerID int NULL,
+  BillToID int NULL,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  DueDate datetime NULL,
+  DatePeriod int NOT NULL DEFAULT 0,
+  Period int NOT NULL DEFAULT 0,
+  Module nvarchar(16) NOT NULL DEFAULT '',
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  PONumber nvarchar(32) NOT NULL DEFAULT '',
+  Remarks nvarchar(max) NOT NULL DEFAULT '',
+  TermID int NULL,
+  SalesRepID int NULL,
+  TaxCodeID int NULL,
+  GLID int NULL,
+  DiscountRate float NOT NULL DEFAULT 0,
+  DiscountGLID int NULL,
+  FreightGLID int NULL,
+  SubTotal money NOT NULL DEFAULT 0,
+  Freight money NOT NULL DEFAULT 0,
+  Total money NOT NULL DEFAULT 0,
+  BranchID int NULL,
+  ARBranchID int NULL,
+  ReceivablePayableID int NULL,
+  MailToName nvarchar(100) NOT NULL DEFAULT '',
+  MailToAttn nvarchar(64) NOT NULL DEFAULT '',
+  MailToAddress nvarchar(255) NOT NULL DEFAULT '',
+  MailToCity nvarchar(50) NOT NULL DEFAULT '',
+  MailToState nvarchar(32) NOT NULL DEFAULT '',
+  MailToZip nvarchar(20) NOT NULL DEFAULT '',
+  MailToCountry nvarchar(50) NOT NULL DEFAULT '',
+  ShipToName nvarchar(100) NOT NULL DEFAULT '',
+  ShipToAttn nvarchar(64) NOT NULL DEFAULT '',
+  ShipToAddress nvarchar(255) NOT NULL DEFAULT '',
+  ShipToCity nvarchar(50) NOT NULL DEFAULT '',
+  ShipToState nvarchar(32) NOT NULL DEFAULT '',
+  ShipToZip nvarchar(20) NOT NULL DEFAULT '',
+  ShipToCountry nvarchar(50) NOT NULL DEFAULT '',
+  UserStr1 nvarchar(64) NOT NULL DEFAULT '',
+  UserStr2 nvarchar(64) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
+-- An invoice's lines: the amount goes to GLID/DeptID; Cost moves from CostGLID to CostAppliedGLID.
+CREATE TABLE ARInvoiceDetails (
+  InvoiceID int NOT NULL,
+  DetailID int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  GLID int NULL,
+  DeptID int NULL,
+  BranchID int NULL,
+  DivisionID int NULL,
+  BalanceSheetGroupID int NULL,
+  Amount money NOT NULL DEFAULT 0,
+  TaxFlag int NOT NULL DEFAULT 0,
+  Cost money NOT NULL DEFAULT 0,
+  CostGLID int NULL,
+  CostDeptID int NULL,
+  CostAppliedGLID int NULL,
+  CostAppliedDeptID int NULL,
+  PRIMARY KEY (InvoiceID, DetailID)
+)
+GO
+-- A/R receipts (ReceiptType R: money received; AI: a credit applied to invoices). Unapplied: what the receipt did not apply,
+-- left open on its receivable (ReceivablePayableID). JournalID: the receipt's G/L entry.
 CREATE TABLE ARReceipts (
   ReceiptID int IDENTITY(1,1) PRIMARY KEY,
   ReceiptNumber nvarchar(32) NOT NULL,
-  SOID int NULL
+  SOID int NULL,
+  ReceiptType nvarchar(2) NOT NULL DEFAULT 'R',
+  TransactionTypeID int NULL,
+  CustomerID int NULL,
+  TransDate datetime NOT NULL DEFAULT GETDATE(),
+  DatePeriod int NOT NULL DEFAULT 0,
+  Period int NOT NULL DEFAULT 0,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Method nvarchar(8) NOT NULL DEFAULT '',
+  CheckNumber nvarchar(32) NOT NULL DEFAULT '',
+  CheckDate datetime NULL,
+  CardNumber nvarchar(32) NOT NULL DEFAULT '',
+  EFTReference nvarchar(64) NOT NULL DEFAULT '',
+  ChargeAccountID int NULL,
+  ChargeAccountTransactionID int NULL,
+  Amount money NOT NULL DEFAULT 0,
+  Fee money NOT NULL DEFAULT 0,
+  Unapplied money NOT NULL DEFAULT 0,
+  GLID int NULL,
+  UnappliedGLID int NULL,
+  FeeGLID int NULL,
+  FeeDeptID int NULL,
+  BranchID int NULL,
+  DivisionID int NULL,
+  BalanceSheetGroupID int NULL,
+  AppliedID int NULL,
+  AppliedReceivablePayableID int NULL,
+  ReceivablePayableID int NULL,
+  JournalID int NULL,
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
-CREATE TABLE ARAPReceivablePayables (
-  ReceivablePayableID int IDENTITY(1,1) PRIMARY KEY,
-  Reference nvarchar(64) NOT NULL DEFAULT '',
-  TransactionTypeID int NOT NULL,
-  Date datetime NOT NULL DEFAULT GETDATE(),
-  Period int NOT NULL DEFAULT 0,
+-- A receipt's lines: what it applied to an invoice (InvoiceID) or put on an account (GLID).
+CREATE TABLE ARReceiptDetails (
+  DetailID int IDENTITY(1,1) PRIMARY KEY,
+  ReceiptID int NOT NULL,
+  InvoiceID int NULL,
   Amount money NOT NULL DEFAULT 0,
   TermDiscount money NOT NULL DEFAULT 0,
+  OpenAmount money NOT NULL DEFAULT 0,
+  GLID int NULL,
+  TermDiscountGLID int NULL,
+  TermDiscountDeptID int NULL,
+  TaxAdjustment bit NOT NULL DEFAULT 0,
+  ReceivablePayableApplicationID int NULL
+)
+GO
+-- The receivable/payable ledger: one row per A/R or A/P document. Amount is what the customer owes (+) or is owed (-);
+-- OpenAmount what of it is still open (applications move it toward zero). BaseTypeID 1: a document to apply to (invoice,
+-- memo, voucher); 2: unapplied money (a receipt or payment). GLID/BranchID/DivisionID: the account the open amount sits on.
+CREATE TABLE ARAPReceivablePayables (
+  ReceivablePayableID int IDENTITY(1,1) PRIMARY KEY,
+  BaseTypeID int NOT NULL DEFAULT 1,
+  Reference nvarchar(64) NOT NULL DEFAULT '',
+  TransactionTypeID int NOT NULL,
+  CustomerID int NULL,
+  VendorID int NULL,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  DueDate datetime NULL,
+  Period int NOT NULL DEFAULT 0,
+  Amount money NOT NULL DEFAULT 0,
+  OpenAmount money NOT NULL DEFAULT 0,
+  TermDiscount money NOT NULL DEFAULT 0,
+  TermDiscountDate datetime NULL,
+  GLID int NULL,
+  BranchID int NULL,
+  DivisionID int NULL,
+  MasterReceivablePayableID int NULL,
   CreatorID nvarchar(8) NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
+-- What one document (ReceivablePayableID, under its master) applied to another: Amount + TermDiscount moved the
+-- applied-to document's OpenAmount. ApplyToBaseTypeID 2: a draw on unapplied money (a receipt's or credit memo's credit).
 CREATE TABLE ARAPReceivablePayableApplications (
   ReceivablePayableApplicationID int IDENTITY(1,1) PRIMARY KEY,
   ReceivablePayableID int NOT NULL,
   MasterReceivablePayableID int NOT NULL,
   ApplyToReceivablePayableID int NOT NULL,
+  ApplyToBaseTypeID int NOT NULL DEFAULT 1,
+  IsMasterUnapplied bit NOT NULL DEFAULT 0,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  Period int NOT NULL DEFAULT 0,
   Amount money NOT NULL DEFAULT 0,
   TermDiscount money NOT NULL DEFAULT 0
 )
@@ -631,6 +810,7 @@ CREATE TABLE GLBranches (
   CustomerID int NULL,
   DefaultWarehouseID int NULL,
   DefaultARBranchID int NOT NULL DEFAULT 1,
+  DefaultAPBranchID int NULL,
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
@@ -641,7 +821,59 @@ CREATE TABLE GLDepts (
 GO
 CREATE TABLE GLDivisions (
   DivisionID int NOT NULL PRIMARY KEY,
-  DivisionNumber nvarchar(32) NOT NULL
+  DivisionNumber nvarchar(32) NOT NULL,
+  MainDivision bit NOT NULL DEFAULT 0
+)
+GO
+-- Balance sheet groups: each branch/division pair belongs to one group.
+CREATE TABLE GLBalanceSheetGroups (
+  BalanceSheetGroupID int NOT NULL PRIMARY KEY,
+  BalanceSheetGroupNumber nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE GLBalanceSheetGroupDetails (
+  BranchID int NOT NULL,
+  DivisionID int NOT NULL,
+  BalanceSheetGroupID int NOT NULL,
+  PRIMARY KEY (BranchID, DivisionID)
+)
+GO
+-- Fiscal periods (Period = year * 100 + number) and which modules have closed them. A date no row covers falls in the
+-- calendar month's period (yyyymm); a module posts into its first open period, or into the date's period when none is closed.
+CREATE TABLE GLPeriods (
+  Period int NOT NULL PRIMARY KEY,
+  StartDate datetime NOT NULL,
+  EndDate datetime NOT NULL,
+  GLClosed bit NOT NULL DEFAULT 0,
+  ARClosed bit NOT NULL DEFAULT 0,
+  ICClosed bit NOT NULL DEFAULT 0
+)
+GO
+-- Posted journals (G/L entries and the G/L side of A/R receipts); their lines sum to zero.
+CREATE TABLE GLJournals (
+  JournalID int IDENTITY(1,1) PRIMARY KEY,
+  Module nvarchar(8) NOT NULL DEFAULT 'G/L',
+  TransDate datetime NOT NULL,
+  DatePeriod int NOT NULL,
+  Period int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Reference nvarchar(64) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE GLJournalDetails (
+  JournalDetailID int IDENTITY(1,1) PRIMARY KEY,
+  JournalID int NOT NULL,
+  GLID int NOT NULL,
+  DeptID int NULL,
+  BranchID int NULL,
+  DivisionID int NULL,
+  BalanceSheetGroupID int NULL,
+  CustomerID int NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Amount money NOT NULL
 )
 GO
 
@@ -775,6 +1007,24 @@ CREATE TABLE ICItemVendors (
   PRIMARY KEY (ItemID, VendorID)
 )
 GO
+-- Out-cost groups (ICItems.OutCostGroupID) and their rates by date, for every sales rep (SalesRepID NULL) or one rep.
+-- Rate is a fraction: an item's out cost is (1 + Rate) * its base out cost or average cost.
+CREATE TABLE ICOutCostGroups (
+  OutCostGroupID int NOT NULL PRIMARY KEY,
+  OutCostGroup nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Active bit NOT NULL DEFAULT 1,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE ICOutCostRates (
+  OutCostRateID int IDENTITY(1,1) PRIMARY KEY,
+  OutCostGroupID int NOT NULL,
+  SalesRepID int NULL,
+  EffectiveDate datetime NOT NULL,
+  Rate float NOT NULL DEFAULT 0
+)
+GO
 CREATE TABLE ICItemVendorMfgNumbers (
   ItemVendorMfgNumberID int IDENTITY(1,1) PRIMARY KEY,
   ItemID int NOT NULL,
@@ -899,7 +1149,11 @@ CREATE TABLE MTMeters (
 GO
 CREATE TABLE MTMeterReadingGroups (
   MeterReadingGroupID int IDENTITY(1,1) PRIMARY KEY,
-  ReadingDate datetime NOT NULL DEFAULT GETDATE()
+  ReadingDate datetime NOT NULL DEFAULT GETDATE(),
+  EquipmentID int NULL,
+  MeterSourceID int NULL,
+  Remarks nvarchar(255) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL
 )
 GO
 CREATE TABLE MTMeterReadings (
@@ -920,6 +1174,8 @@ CREATE TABLE POStatuses (
 GO
 -- 1 is an open PO: getPurchaseOrdersByVendor/AwaitingShipment select StatusID = 1 (inner join), receipts test StatusID == 1.
 INSERT INTO POStatuses (StatusID, Status) VALUES (1, 'Open')
+-- 2: every line received (CoPOReceipt.Save closes the PO); its receipts can still be vouchered.
+INSERT INTO POStatuses (StatusID, Status) VALUES (2, 'Closed')
 GO
 CREATE TABLE POOrders (
   POID int IDENTITY(1,1) PRIMARY KEY,
@@ -994,16 +1250,39 @@ CREATE TABLE POOrderCustomProperties (
   IDVal int NULL
 )
 GO
+-- Receipts of PO lines into stock (CoPOReceipt); a receipt line's Vouchered is how much of it A/P vouchers have taken.
 CREATE TABLE POReceipts (
   ReceiptID int IDENTITY(1,1) PRIMARY KEY,
-  ReceiptNumber nvarchar(32) NOT NULL
+  ReceiptNumber nvarchar(32) NOT NULL,
+  POID int NULL,
+  VendorID int NULL,
+  TransDate datetime NOT NULL DEFAULT GETDATE(),
+  DatePeriod int NOT NULL DEFAULT 0,
+  Period int NOT NULL DEFAULT 0,
+  BaseTypeID int NOT NULL DEFAULT 1,
+  TransactionTypeID int NULL,
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
+-- Quantity in the PO's (purchase) unit, ConvFactor stocking units per purchase unit; Price per purchase unit.
 CREATE TABLE POReceiptDetails (
   ReceiptDetailID int IDENTITY(1,1) PRIMARY KEY,
   ReceiptID int NULL,
   POID int NOT NULL,
   PODetailID int NOT NULL,
+  ItemID int NULL,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT '',
+  Quantity float NOT NULL DEFAULT 0,
+  ConvFactor float NOT NULL DEFAULT 1,
+  Price money NOT NULL DEFAULT 0,
+  DisplayPrice money NOT NULL DEFAULT 0,
+  Discount float NOT NULL DEFAULT 0,
+  Freight money NOT NULL DEFAULT 0,
+  BranchID int NULL,
+  DivisionID int NULL,
+  BalanceSheetGroupID int NULL,
   Vouchered float NOT NULL DEFAULT 0
 )
 GO
@@ -1591,9 +1870,18 @@ CREATE TABLE ShTransactionTypes (
 )
 GO
 -- Ids the code gives vouchers (WS_Vouchers: 40 invoice, 41 credit memo; WS_PurchaseOrder: 43 PO voucher); voucher lists inner-join them.
+-- 30: PO receipts (WS_PurchaseOrder loads them with CoPOReceipt.LoadFromPO(POID, 1, 30)).
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (30, 'P/O Receipt')
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (40, 'A/P Invoice')
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (41, 'A/P Credit Memo')
 INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (43, 'P/O Voucher')
+-- A/R receipts (CoARReceipt.SetTransactionType): 25 a receipt of money (R), 26 a credit applied to invoices (AI).
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (25, 'A/R Receipt')
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (26, 'A/R Credit Application')
+-- A/R invoices by ARInvoices.Type (CoARInvoice.TransactionTypeID): 20 invoice (I), 21 credit memo (CM), 22 debit memo (DM).
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (20, 'A/R Invoice')
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (21, 'A/R Credit Memo')
+INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (22, 'A/R Debit Memo')
 GO
 
 -- Shared: sales tax codes and authorities.
@@ -1837,15 +2125,138 @@ CREATE TABLE SOQuoteDetails (
   PRIMARY KEY (QuoteID, DetailID)
 )
 GO
+-- DQM quoting service: configurations saved onto a quote's host line (their item lines in the details),
+-- lease rate card lines of a quote's lease options, and customers' credit applications.
+CREATE TABLE DQMConfigurations (
+  ConfigID int IDENTITY(1,1) PRIMARY KEY,
+  QuoteID int NOT NULL,
+  HostDetailID int NOT NULL,
+  HostItemID int NOT NULL,
+  Quantity int NOT NULL DEFAULT 1,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE DQMConfigurationDetails (
+  ConfigID int NOT NULL,
+  DetailID int NOT NULL,
+  ItemID int NOT NULL,
+  Quantity float NOT NULL DEFAULT 0,
+  Price money NOT NULL DEFAULT 0,
+  PRIMARY KEY (ConfigID, DetailID)
+)
+GO
+CREATE TABLE DQMRateCards (
+  RateCardID int IDENTITY(1,1) PRIMARY KEY,
+  QuoteID int NOT NULL,
+  LeaseOptionDetailID int NOT NULL DEFAULT 0,
+  Term int NOT NULL DEFAULT 0,
+  Rate float NOT NULL DEFAULT 0,
+  Amount money NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE DQMCreditApps (
+  CreditAppID int IDENTITY(1,1) PRIMARY KEY,
+  CustomerID int NOT NULL,
+  QuoteID int NULL,
+  Amount money NOT NULL DEFAULT 0,
+  Term int NOT NULL DEFAULT 0,
+  Status nvarchar(32) NOT NULL DEFAULT '',
+  StatusDate datetime NULL,
+  CreatorID nvarchar(8) NULL,
+  UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- A fulfillment gathers what was shipped of a sales order until it is invoiced (InvoiceID set).
 CREATE TABLE SOFulfills (
   FulfillID int IDENTITY(1,1) PRIMARY KEY,
   SOID int NULL,
-  InvoiceID int NULL
+  InvoiceID int NULL,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- A fulfillment's lines, one per sales-order line (DetailID = SOOrderDetails.DetailID): quantity shipped, price and unit cost.
+CREATE TABLE SOFulfillDetails (
+  FulfillDetailID int IDENTITY(1,1) PRIMARY KEY,
+  FulfillID int NOT NULL,
+  SOID int NOT NULL,
+  DetailID int NOT NULL,
+  ItemID int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Quantity float NOT NULL DEFAULT 0,
+  Price money NOT NULL DEFAULT 0,
+  Cost money NOT NULL DEFAULT 0,
+  EquipmentID int NULL
 )
 GO
 CREATE TABLE SOShipments (
   ShipmentID int IDENTITY(1,1) PRIMARY KEY,
   FulfillID int NOT NULL,
-  Date datetime NOT NULL DEFAULT GETDATE()
+  SOID int NULL,
+  Date datetime NOT NULL DEFAULT GETDATE(),
+  DeliveryDate datetime NULL,
+  EstDeliveryDate datetime NULL,
+  ShipMethodID int NULL,
+  Freight money NOT NULL DEFAULT 0,
+  FreightCost money NOT NULL DEFAULT 0,
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
+GO
+-- What a shipment shipped of each sales-order line (one row per serial number for serialized items).
+CREATE TABLE SOShipmentDetails (
+  ShipmentDetailID int IDENTITY(1,1) PRIMARY KEY,
+  ShipmentID int NOT NULL,
+  SOID int NOT NULL,
+  SODetailID int NOT NULL,
+  FulfillDetailID int NULL,
+  ItemID int NOT NULL,
+  Quantity float NOT NULL DEFAULT 0,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT ''
+)
+GO
+-- The bins a shipment line was taken from.
+CREATE TABLE SOShipmentDetailBins (
+  ShipmentDetailID int NOT NULL,
+  WarehouseID int NOT NULL,
+  BinID int NOT NULL,
+  Quantity float NOT NULL DEFAULT 0
+)
+GO
+-- A shipment's packages and their tracking numbers.
+CREATE TABLE SOShipmentPackages (
+  ShipmentPackageID int IDENTITY(1,1) PRIMARY KEY,
+  ShipmentID int NOT NULL,
+  TrackingNumber nvarchar(64) NOT NULL DEFAULT '',
+  DeliveryDate datetime NULL,
+  Weight float NOT NULL DEFAULT 0
+)
+GO
+-- An item's price for a customer/equipment/quantity (WS_Item.getPriceForItem, WS_DQM): the item's default (list)
+-- price; no table here holds customer or contract prices, so @ContractID stays 0.
+CREATE PROCEDURE Web_SOCalculateItemPrice
+  @CustomerID int,
+  @EquipmentID int,
+  @ItemID int,
+  @Quantity float,
+  @Price float OUTPUT,
+  @ContractID int OUTPUT
+AS
+BEGIN
+  SET @Price = 0
+  SET @ContractID = 0
+  SELECT @Price = DefaultPrice FROM ICItems WHERE ItemID = @ItemID
+END
 GO

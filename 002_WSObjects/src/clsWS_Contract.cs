@@ -732,7 +732,7 @@ namespace WSObjects
                 {
                     ContractRateScheduleData rateSchedule = new ContractRateScheduleData();
                     rateSchedule.BeginDate = results.NZFieldValueDateTime("BeginDate");
-                    rateSchedule.Method = (results.NZFieldValueInt("Method") == 1 ? RateScheduleMethod.Percent : RateScheduleMethod.Amount);
+                    rateSchedule.Method = (results.NZFieldValueInt("Method") == 1 ? RateScheduleMethod.Percent : RateScheduleMethod.Absolute);
                     rateSchedule.RoundNoDigits = results.NZFieldValueInt("RoundNoDigits");
                     rateSchedule.DetailID = results.NZFieldValueInt("DetailID");
                     rateSchedule.RateIncreaseValue = results.NZFieldValueDouble("RateIncreaseValue");

@@ -340,4 +340,15 @@ namespace WSObjects.WSTypes {
 			Code.clearValue();
 		}
 	}
+	// a SKU's text fields (coverage SKU and its description), read straight from a string
+	public class eaSkuType {
+		public struct eaStringType {
+			public string Value;
+			public static explicit operator eaStringType (string you) {
+				eaStringType retval = new eaStringType();
+				retval.Value = you;
+				return retval;
+			}
+		}
+	}
 }

@@ -190,6 +190,8 @@ namespace WSObjects
             if (ship.TransDate.Year < 2000)
             { ship.TransDate = System.DateTime.Now; }
             ship.Save();
+            Shipment.ShipmentID = new WSTypes.eaCodeType(ship.ShipmentID);
+            Shipment.FulFillmentID = new WSTypes.eaCodeType(ship.FulfillID);
             ship = null;
 
             return Shipment;

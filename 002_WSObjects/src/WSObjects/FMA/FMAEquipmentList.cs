@@ -139,5 +139,29 @@ namespace WSObjects
         /// Is Active
         /// </summary>
         public WSTypes.Bool_ex IsActive;
+
+        // Coverage SKU (contract detail), meter procedures, equipment contact, make codes, language
+        public WSTypes.eaSkuType.eaStringType CoverageSKU;
+        public WSTypes.eaSkuType.eaStringType CoverageSKUDescription;
+        public WSTypes.String_ex BlackMFPProcedure;
+        public WSTypes.String_ex MonoMFPProcedure;
+        public WSTypes.String_ex ColorMFPProcedure;
+        public WSTypes.String_ex FullColorMFPProcedure;
+        public WSTypes.String_ex BlackScanProcedure;
+        public WSTypes.String_ex ColorScanProcedure;
+        public WSTypes.String_ex BlackPrinterProcedure;
+        public WSTypes.String_ex ColorPrinterProcedure;
+        public WSTypes.String_ex EquipmentContact;
+        public WSTypes.String_ex EquipmentContactPhone;
+        public WSTypes.String_ex EquipmentContactFax;
+        public WSTypes.String_ex EquipmentContactEmail;
+        public WSTypes.String_ex EquipmentContactHomePhone;
+        public WSTypes.String_ex EquipmentContactOfficeExt;
+        public WSTypes.String_ex EquipmentContactMobilePhone;
+        public WSTypes.String_ex Make2DCode;
+        public WSTypes.String_ex Make2DCodeValue;
+        public WSTypes.String_ex Make40DCode;
+        public WSTypes.String_ex Make40DCodeValue;
+        public WSTypes.String_ex Language;
     }
 }

@@ -962,7 +962,7 @@ namespace WSObjects
 			return returnData;
 		}
 
-		public FMAMeterResults DRABENEXUpdateDevice(FMAAssetMeterReadings AssetMeterReadings, string apiUser)
+		public FMAMeterResults ECIFMAUpdateDevice(FMAAssetMeterReadings AssetMeterReadings, string apiUser)
 		{
 
 			FMAMeterResults returnData = new FMAMeterResults();
@@ -1020,7 +1020,7 @@ namespace WSObjects
 				}
 
 				WS_Meter wsmeter = new WS_Meter();
-				returnData = wsmeter.DRABENEXAddReadings(AssetMeterReadings, apiUser, false);
+				returnData = wsmeter.ECIFMAAddReadings(AssetMeterReadings, apiUser, false);
 
 				return returnData;
 

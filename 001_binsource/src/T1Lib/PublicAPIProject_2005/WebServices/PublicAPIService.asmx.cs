@@ -1518,7 +1518,7 @@ namespace WebServices
 			try
 			{
 				WSObjects.WS_Utils.ValidateRights(Auth, "ICPhysInv", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
-				return (new WSObjects.WS_Item()).getPhysicalInventorySummary(WSObjects.PhysicalInventorySummaryFilter.OPEN);
+				return (new WSObjects.WS_Item()).getPhysicalInventorySummary(WSObjects.PhysicalInventorySummaryFilter.StatusOpen);
 			}
 			finally
 			{

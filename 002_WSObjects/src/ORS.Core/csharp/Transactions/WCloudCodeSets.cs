@@ -66,17 +66,17 @@ namespace WSObjects
     }
     public class TaxCodeListDetail
     {
-        public eaCodeType TaxCode = null;
+        public eaCodeType TaxCode;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
 
     public class TaxCodeData //"Details", "Tax Authorities"
     {
-        public eaCodeType TaxCode = null;
+        public eaCodeType TaxCode;
         public String_ex Description = null;
-        public Decimal_ex TaxRate = null;
-        public Bool_ex Active = null;
+        public Decimal_ex TaxRate;
+        public Bool_ex Active;
         public String_ex optState = null;
         public String_ex optCounty = null;
         public String_ex optCity = null;
@@ -85,11 +85,11 @@ namespace WSObjects
 
     public class TaxAuthorityData //"Details", "Tax Authorities"
     {
-        public eaCodeType TaxAuthority = null;
+        public eaCodeType TaxAuthority;
         public String_ex Description = null;
-        public Decimal_ex Rate = null;
+        public Decimal_ex Rate;
         public String_ex Type = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
         public String_ex optState = null;
     }
 
@@ -146,17 +146,17 @@ namespace WSObjects
     }
     public class UnitListDetail
     {
-        public eaCodeType Unit = null;
+        public eaCodeType Unit;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
 
     public class UnitData
     {
-        public eaCodeType Unit = null;
+        public eaCodeType Unit;
         public String_ex Description = null;
         public String_ex Type = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
 
 
@@ -210,17 +210,17 @@ namespace WSObjects
     }
     public class MeterSourceListDetail
     {
-        public eaCodeType MeterSource = null;
+        public eaCodeType MeterSource;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
     public class MeterSourceData
     {
-        public eaCodeType MeterSource = null;
+        public eaCodeType MeterSource;
         public String_ex Description = null;
-        public Bool_ex IsSystemSource = null;
-        public Bool_ex IsSelectable = null;
-        public Bool_ex Active = null;
+        public Bool_ex IsSystemSource;
+        public Bool_ex IsSelectable;
+        public Bool_ex Active;
     }
 
 
@@ -274,34 +274,34 @@ namespace WSObjects
     }
     public class MeterTypeListDetail
     {
-        public eaCodeType MeterType = null;
+        public eaCodeType MeterType;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
     public class MeterTypeData
     {
-        public eaCodeType MeterType = null;
-        public eaCodeType MeterTypeCategory = null;
+        public eaCodeType MeterType;
+        public eaCodeType MeterTypeCategory;
         public String_ex Description = null;
-        public Bool_ex IsSystemType = null;
-        public Int_ex Precision = null;
-        public Bool_ex Active = null;
+        public Bool_ex IsSystemType;
+        public Int_ex Precision;
+        public Bool_ex Active;
     }
 
 
     public class ExportModuleData //"ExportModule" table data
     {
-        public eaCodeType ExportModule = null;
+        public eaCodeType ExportModule;
         public String_ex Name = null;
         public String_ex Description = null;
         public String_ex ConfigureCall = null;
         public String_ex ExportCall = null;
         public String_ex FileName = null;
         public String_ex ConfigString = null;
-        public Int_ex TypeID = null;
-        public Int_ex ExportModes = null;
-        public Bool_ex Configurable = null;
-        public Bool_ex BatchCapable = null;
+        public Int_ex TypeID;
+        public Int_ex ExportModes;
+        public Bool_ex Configurable;
+        public Bool_ex BatchCapable;
     }
 
 
@@ -355,21 +355,21 @@ namespace WSObjects
     }
     public class TechnicianListDetail
     {
-        public eaCodeType Technician = null;
+        public eaCodeType Technician;
         public String_ex FirstName = null;
         public String_ex LastName = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
     public class TechnicianData
     {
-        public eaCodeType Technician = null;
+        public eaCodeType Technician;
         public String_ex FirstName = null;
         public String_ex LastName = null;
-        public eaCodeType Warehouse = null;
-        public eaCodeType Bin = null;
-        public eaCodeType Territory = null;
-        public eaCodeType DeliveryMethod = null;
-        public Bool_ex Active = null;
+        public eaCodeType Warehouse;
+        public eaCodeType Bin;
+        public eaCodeType Territory;
+        public eaCodeType DeliveryMethod;
+        public Bool_ex Active;
 
     }
 
@@ -424,22 +424,22 @@ namespace WSObjects
     }
     public class BillCodeListDetail
     {
-        public eaCodeType BillCode = null;
+        public eaCodeType BillCode;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
 
     public class BillCodeData //"Details"
     {
-        public eaCodeType BillCode = null;
+        public eaCodeType BillCode;
         public String_ex Description = null;
-        public Double_ex LaborRate = null;
-        public Double_ex OvertimeRate = null;
-        public Double_ex MinHours = null;
-        public Double_ex TravelBase = null;
-        public Double_ex TravelRate = null;
-        public Double_ex MileageRate = null;
-        public Bool_ex Active = null;
+        public Double_ex LaborRate;
+        public Double_ex OvertimeRate;
+        public Double_ex MinHours;
+        public Double_ex TravelBase;
+        public Double_ex TravelRate;
+        public Double_ex MileageRate;
+        public Bool_ex Active;
     }
 
 
@@ -493,18 +493,18 @@ namespace WSObjects
     }
     public class PriorityListDetail
     {
-        public eaCodeType Priority = null;
+        public eaCodeType Priority;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
     public class PriorityData
     {
-        public eaCodeType Priority = null;
+        public eaCodeType Priority;
         public String_ex Description = null;
-        public Int_ex Rank = null;
-        public Int_ex Locks = null;
-        public Decimal_ex Color = null;
-        public Bool_ex Active = null;
+        public Int_ex Rank;
+        public Int_ex Locks;
+        public Decimal_ex Color;
+        public Bool_ex Active;
     }
 
 
@@ -558,16 +558,16 @@ namespace WSObjects
     }
     public class TerritoryListDetail
     {
-        public eaCodeType Territory = null;
+        public eaCodeType Territory;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
     public class TerritoryData
     {
-        public eaCodeType Territory = null;
+        public eaCodeType Territory;
         public String_ex Description = null;
-        public Int_ex Locks = null;
-        public Bool_ex Active = null;
+        public Int_ex Locks;
+        public Bool_ex Active;
     }
 
     public class EquipmentTrackingListData //"EquipmentTrackingConfig" table data
@@ -620,15 +620,15 @@ namespace WSObjects
     }
     public class EquipmentTrackingListDetail
     {
-        public eaCodeType TrackingConfigName = null;
+        public eaCodeType TrackingConfigName;
         public String_ex Description = null;
-        public Bool_ex Active = null;
+        public Bool_ex Active;
     }
     public class EquipmentTrackingConfigData
     {
-        public eaCodeType TrackingConfigName = null;
+        public eaCodeType TrackingConfigName;
         public String_ex Description = null;
-        public eaCodeType TrackingGroupName = null;
-        public Bool_ex Active = null;
+        public eaCodeType TrackingGroupName;
+        public Bool_ex Active;
     }
 }

@@ -173,7 +173,7 @@ namespace WSObjects
 						pdet.ReceivablePayableApplication.Amount = -pdet.Amount;
 						pdet.ReceivablePayableApplication.TermDiscount = 0;
 						
-						totalAmount += pdet.Amount;
+						totalAmount += (currency)pdet.Amount;
 
 						receipt.Details.Add(pdet);
 						pdet = null;

@@ -87,10 +87,10 @@ namespace WSObjects
 			{
 				Connection.BeginTrans("WS_GL.AddGLJournal");
 				
-				CoGLJournal journal = new CoGLJournal();
 				
 				foreach (GLJournal GLDetail in Journals.Details)
 				{
+					CoGLJournal journal = new CoGLJournal();
 					journal.TransDate = (DateTime)GLDetail.Date;
 					journal.DatePeriod = CoConnection.Instance.GL.MakeDatePeriod(CoConnection.Instance.GL.GetPostPeriod(), journal.TransDate);
 					journal.Period = CoConnection.Instance.GL.MakePostPeriod(CoConnection.Instance.GL.GetPostPeriod(), journal.DatePeriod);
