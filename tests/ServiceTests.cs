@@ -50,6 +50,7 @@ namespace Tests
             Assert.Equal("true", Value(Site.Call("PublicAPIService.asmx", Api, "Authorize", site.Auth())));
             Assert.Equal("false", Value(Site.Call("PublicAPIService.asmx", Api, "Authorize", site.Auth(password: "wrong"))));
             Assert.Equal("false", Value(Site.Call("PublicAPIService.asmx", Api, "Authorize", site.Auth(company: "NOSUCHCO"))));
+            Assert.Equal("false", Value(Site.Call("PublicAPIService.asmx", Api, "Authorize", site.Auth(version: "19.5"))));
             Assert.Equal("true", Value(Site.Call("DQM.asmx", Dqm, "Authorize", site.Auth())));
             var r = Site.Call("PublicAPIService.asmx", Api, "Authorize2", site.Auth(password: "wrong"));
             Assert.Equal("false", Value(r));
@@ -61,6 +62,19 @@ namespace Tests
         {
             Assert.Equal("1.0.0", Value(Site.Call("PublicAPIService.asmx", Api, "getServerVersion", site.Auth())));
             Assert.Equal(site.CompanyID, Value(Site.Call("PublicAPIService.asmx", Api, "getCompanyIDByDBName", new XElement("DBName", "pip_" + site.CompanyID))));
+        }
+    
+        [Fact]
+        public void RightsDecideAccess()
+        {
+            string db = "pip_" + site.CompanyID;
+            Site.Scalar(db, "INSERT INTO CoUsers (UserID, UserName, Password) VALUES ('clerk', 'Clerk', '" + Site.Hash("clerk", "Pw2") + "')");
+            var clerk = site.Auth(user: "clerk", password: "Pw2");
+            Assert.Equal("Insufficient rights for requested action.  (note: you need view rights to Users to perform the requested action.)",
+                Site.Fault(Site.Call("PublicAPIService.asmx", Api, "getUserList", clerk, new XElement("TimeStamp", "")).Item2));
+            Site.Scalar(db, "INSERT INTO CoRights (UserID, SecuredObjectID, Rights) VALUES ('clerk', 'CoUsers', 1)");
+            var users = Site.Call("PublicAPIService.asmx", Api, "getUserList", clerk, new XElement("TimeStamp", "")).Item2;
+            Assert.Equal(new[] { "admin", "clerk" }, Site.Values(users, "UserName").OrderBy(v => v));
         }
     }
 }

@@ -69,9 +69,9 @@ namespace Tests
                 return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(user.ToLowerInvariant() + ":" + password)).Select(b => b.ToString("X2")));
         }
 
-        public XElement Auth(string user = User, string password = Password, string company = null, string name = "Auth")
+        public XElement Auth(string user = User, string password = Password, string company = null, string name = "Auth", string version = "20.1")
         {
-            return new XElement(name, new XElement("User", user), new XElement("Password", password), new XElement("CompanyID", company ?? CompanyID), new XElement("Version", "20.1"));
+            return new XElement(name, new XElement("User", user), new XElement("Password", password), new XElement("CompanyID", company ?? CompanyID), new XElement("Version", version));
         }
 
         /// <summary>Calls a web method with SOAP 1.1; returns the HTTP status and the method's response element or the soap:Fault.</summary>
@@ -107,6 +107,13 @@ namespace Tests
                 return new XElement(n + e.Name.LocalName, e.Nodes());
             var copy = new XElement(n + e.Name.LocalName, e.Attributes(), e.Nodes().Select(c => Qualify(c, n)));
             return copy;
+        }
+
+        /// <summary>The values of the descendants named name (the Value child of a WSTypes _ex element).</summary>
+        public static string[] Values(XElement root, string name)
+        {
+            return root.Descendants().Where(e => e.Name.LocalName == name)
+                .Select(e => e.Elements().Where(c => c.Name.LocalName == "Value").Select(c => c.Value).DefaultIfEmpty(e.Value).First()).ToArray();
         }
 
         public static string Fault(XElement result)
