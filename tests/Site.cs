@@ -54,8 +54,9 @@ namespace Tests
             using (var con = Open("master")) Exec(con, "CREATE DATABASE " + db);
             using (var con = Open(db))
             {
-                foreach (string batch in Regex.Split(File.ReadAllText(Path.Combine(Root, "db/Company.sql")), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
-                    if (batch.Trim().Length > 0) Exec(con, batch);
+                foreach (string script in new[] { Path.Combine(Root, "db/Company.sql") }.Concat(Directory.GetFiles(Path.Combine(Root, "db/procs"), "*.sql").OrderBy(f => f, StringComparer.Ordinal)))
+                    foreach (string batch in Regex.Split(File.ReadAllText(script), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
+                        if (batch.Trim().Length > 0) Exec(con, batch);
                 Exec(con, "UPDATE CoVersion SET Version = '" + version + "'");
                 Exec(con, "INSERT INTO CoUsers (UserID, UserName, Password, Active, IsAdmin) VALUES ('" + User + "', 'Administrator', '" + Hash(User, Password) + "', 1, 1)");
             }
