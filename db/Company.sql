@@ -117,6 +117,9 @@ CREATE TABLE CoRegValues (
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
+-- SCIntegration.CalculateHours reads this setting for every labor line saved on a call (0: interruptions come off regular time).
+INSERT INTO CoRegValues (ParentID, SubKey, Name, Type, Value) VALUES (NULL, 'Config\S/C', 'InterruptHours', 'D', '0')
+GO
 CREATE PROCEDURE Co_GetRegValue
   @vi_ParentID int = NULL,
   @vs_SubKey nvarchar(255) = NULL,
@@ -183,15 +186,18 @@ CREATE PROCEDURE Co_GetCounter
   @ri_Counter int OUTPUT
 AS
 BEGIN
+  DECLARE @max int, @sql nvarchar(4000)
   SET @ri_Counter = NULL
   SELECT @ri_Counter = Counter FROM CoCounters WHERE TableName = @vs_TableName AND ColumnName = @vs_ColumnName
-  IF @ri_Counter IS NULL
-  BEGIN
-    SET @ri_Counter = 1
-    INSERT INTO CoCounters (TableName, ColumnName, Counter) VALUES (@vs_TableName, @vs_ColumnName, 2)
-  END
+  -- Never hand out an id that rows written without the counter (imports, scripts) already hold.
+  SET @sql = N'SELECT @max = ISNULL(MAX([' + @vs_ColumnName + N']), 0) FROM [' + @vs_TableName + N']'
+  EXEC sp_executesql @sql, N'@max int OUTPUT', @max = @max OUTPUT
+  IF @ri_Counter IS NULL OR @ri_Counter <= @max
+    SET @ri_Counter = @max + 1
+  IF EXISTS (SELECT * FROM CoCounters WHERE TableName = @vs_TableName AND ColumnName = @vs_ColumnName)
+    UPDATE CoCounters SET Counter = @ri_Counter + 1 WHERE TableName = @vs_TableName AND ColumnName = @vs_ColumnName
   ELSE
-    UPDATE CoCounters SET Counter = Counter + 1 WHERE TableName = @vs_TableName AND ColumnName = @vs_ColumnName
+    INSERT INTO CoCounters (TableName, ColumnName, Counter) VALUES (@vs_TableName, @vs_ColumnName, @ri_Counter + 1)
 END
 GO
 
@@ -985,6 +991,10 @@ CREATE TABLE ICBins (
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
+-- WS_Sales._addOrderDetails sends warehouse 1 and bin 1 (the general warehouse and its bin) for a sales-order line that names none.
+INSERT INTO ICWarehouses (WarehouseID, Warehouse, Description) VALUES (1, 'Main', 'General warehouse')
+INSERT INTO ICBins (BinID, Bin, Description, WarehouseID) VALUES (1, 'Main', 'General bin', 1)
+GO
 CREATE TABLE ICInventory (
   InventoryID int IDENTITY(1,1) PRIMARY KEY,
   ItemID int NOT NULL,
@@ -992,6 +1002,14 @@ CREATE TABLE ICInventory (
   BinID int NOT NULL,
   SerialNumber nvarchar(30) NOT NULL DEFAULT '',
   Quantity decimal(18,4) NOT NULL DEFAULT 0
+)
+GO
+-- An item's default bin in a warehouse (WS_FindTechBranchWarehouseBin: the source of a warehouse-to-technician transfer).
+CREATE TABLE ICItemWarehouses (
+  ItemID int NOT NULL,
+  WarehouseID int NOT NULL,
+  DefaultBinID int NOT NULL,
+  PRIMARY KEY (ItemID, WarehouseID)
 )
 GO
 CREATE TABLE ICItemVendors (
@@ -1079,6 +1097,21 @@ CREATE TABLE ICTransferOrders (
   TONumber nvarchar(32) NOT NULL
 )
 GO
+-- Stock moved between warehouse/bins (WS_ICTransfer), one row a move.
+CREATE TABLE ICTransfers (
+  TransferID int IDENTITY(1,1) PRIMARY KEY,
+  ItemID int NOT NULL,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT '',
+  Quantity decimal(18,4) NOT NULL,
+  SrcWarehouseID int NOT NULL,
+  SrcBinID int NOT NULL,
+  DestWarehouseID int NOT NULL,
+  DestBinID int NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  CreatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
 CREATE TABLE ICAdjustmentCodes (
   AdjustmentCodeID int NOT NULL PRIMARY KEY,
   AdjustmentCode nvarchar(32) NOT NULL DEFAULT ''
@@ -1100,6 +1133,19 @@ CREATE TABLE ICPhysicalInventoryLists (
   StatusID int NOT NULL DEFAULT 1,
   AdjustmentCodeID int NOT NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+-- The lines of a physical inventory list (IC_GetPhysicalInventory) and what was counted (WS_ICPhysicalInventoryListDetail_Save).
+CREATE TABLE ICPhysicalInventoryListDetails (
+  PhysicalInventoryListDetailID int IDENTITY(1,1) PRIMARY KEY,
+  PhysicalInventoryListID int NOT NULL,
+  ItemID int NOT NULL,
+  WarehouseID int NOT NULL,
+  BinID int NOT NULL,
+  SerialNumber nvarchar(30) NOT NULL DEFAULT '',
+  QuantityCounted float NULL,
+  UpdatorID nvarchar(8) NULL,
+  LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
 
@@ -1162,6 +1208,7 @@ CREATE TABLE MTMeterReadings (
   MeterID int NOT NULL,
   Display float NOT NULL DEFAULT 0,
   Credits float NOT NULL DEFAULT 0,
+  IsEstimate bit NOT NULL DEFAULT 0,
   Remarks nvarchar(255) NOT NULL DEFAULT ''
 )
 GO
@@ -1456,6 +1503,9 @@ CREATE TABLE SCCalls (
   CallerContactID int NULL,
   Description nvarchar(max) NOT NULL DEFAULT '',
   PONumber nvarchar(32) NOT NULL DEFAULT '',
+  CancelDescription nvarchar(255) NULL,
+  UnknownDescription nvarchar(255) NULL,
+  UnknownSerialNumber nvarchar(30) NULL,
   NoteID int NULL,
   Notes nvarchar(max) NULL,
   NoteCount int NOT NULL DEFAULT 0,
@@ -1514,7 +1564,13 @@ CREATE TABLE SCReports (
   MiscAmount money NOT NULL DEFAULT 0,
   MiscDescription nvarchar(255) NOT NULL DEFAULT '',
   PreventativeMaintenance bit NOT NULL DEFAULT 0,
-  CloseDate datetime NULL
+  CloseDate datetime NULL,
+  LaborHours float NOT NULL DEFAULT 0,
+  OvertimeHours float NOT NULL DEFAULT 0,
+  TravelHours float NOT NULL DEFAULT 0,
+  Miles float NOT NULL DEFAULT 0,
+  PartsQuantity float NOT NULL DEFAULT 0,
+  UpdatorID nvarchar(8) NULL
 )
 GO
 CREATE TABLE SCReportProblemCodes (
@@ -1542,6 +1598,82 @@ CREATE TABLE SCQReportRepairCodes (
   CreatorID nvarchar(8) NULL,
   PRIMARY KEY (CallID, RepairCodeID)
 )
+GO
+-- Meter readings entered on a call (WSRT_CallMeterInsert), read back by WS_SCLoadCallMeters.
+CREATE TABLE SCQReportMeters (
+  CallID int NOT NULL,
+  MeterID int NOT NULL,
+  Display float NOT NULL DEFAULT 0,
+  Credits float NOT NULL DEFAULT 0,
+  Remarks nvarchar(255) NOT NULL DEFAULT '',
+  ReadingDate datetime NOT NULL DEFAULT GETDATE(),
+  PRIMARY KEY (CallID, MeterID)
+)
+GO
+-- A call's labor lines (WS_SCSaveCallLabor); LaborType 1 is entered on the call, 2 is invoiced labor.
+CREATE TABLE SCCallLabors (
+  LaborID int IDENTITY(1,1) PRIMARY KEY,
+  CallID int NOT NULL,
+  LaborType int NOT NULL DEFAULT 1,
+  TechnicianID int NOT NULL,
+  Assist bit NOT NULL DEFAULT 0,
+  DispatchDate datetime NULL,
+  ArrivalDate datetime NULL,
+  DepartureDate datetime NULL,
+  OdometerStart int NOT NULL DEFAULT 0,
+  OdometerEnd int NOT NULL DEFAULT 0,
+  LaborHours float NOT NULL DEFAULT 0,
+  OvertimeHours float NOT NULL DEFAULT 0,
+  TravelHours float NOT NULL DEFAULT 0,
+  MilesTravelled float NOT NULL DEFAULT 0,
+  LaborOverride float NOT NULL DEFAULT 0,
+  InterruptHours float NOT NULL DEFAULT 0,
+  LaborRate float NOT NULL DEFAULT 0,
+  OvertimeRate float NOT NULL DEFAULT 0,
+  BillableMileage float NOT NULL DEFAULT 0,
+  Remarks nvarchar(255) NOT NULL DEFAULT '',
+  Notes nvarchar(max) NOT NULL DEFAULT '',
+  TaxAs int NOT NULL DEFAULT 0,
+  ActivityCodeID int NULL
+)
+GO
+CREATE TABLE SCCallLaborInterruptions (
+  LaborID int NOT NULL,
+  DetailID int NOT NULL,
+  InterruptionCode nvarchar(32) NOT NULL DEFAULT '',
+  Hours float NOT NULL DEFAULT 0,
+  PRIMARY KEY (LaborID, DetailID)
+)
+GO
+-- A call's parts (WS_SCSaveCallMaterial); UsageStatusID 1 used, 2 needed.
+CREATE TABLE SCCallMaterials (
+  CallID int NOT NULL,
+  DetailID int NOT NULL,
+  ItemID int NOT NULL,
+  SerialNumber nvarchar(30) NULL,
+  Quantity float NOT NULL DEFAULT 0,
+  UsageStatusID int NOT NULL DEFAULT 1,
+  DeliveryMethodID int NULL,
+  ReqDate datetime NULL,
+  PRIMARY KEY (CallID, DetailID)
+)
+GO
+-- Regular working hours of a service-hour code by weekday (1 Sunday … 7 Saturday), in minutes after midnight;
+-- Sh_DiffWorkHours counts time outside them as overtime.
+CREATE TABLE SHServiceHours (
+  ServiceHourCodeID int NOT NULL,
+  WeekDay int NOT NULL,
+  StartMinute int NOT NULL,
+  EndMinute int NOT NULL,
+  PRIMARY KEY (ServiceHourCodeID, WeekDay)
+)
+GO
+-- SCIntegration.CalculateHours always asks for service-hour code 1: 8:00 to 17:00, Monday to Friday.
+INSERT INTO SHServiceHours (ServiceHourCodeID, WeekDay, StartMinute, EndMinute) VALUES (1, 2, 480, 1020)
+INSERT INTO SHServiceHours (ServiceHourCodeID, WeekDay, StartMinute, EndMinute) VALUES (1, 3, 480, 1020)
+INSERT INTO SHServiceHours (ServiceHourCodeID, WeekDay, StartMinute, EndMinute) VALUES (1, 4, 480, 1020)
+INSERT INTO SHServiceHours (ServiceHourCodeID, WeekDay, StartMinute, EndMinute) VALUES (1, 5, 480, 1020)
+INSERT INTO SHServiceHours (ServiceHourCodeID, WeekDay, StartMinute, EndMinute) VALUES (1, 6, 480, 1020)
 GO
 
 -- Service: equipment and its properties, conditions and spiffs.
@@ -1604,6 +1736,7 @@ CREATE TABLE SCEquipments (
   NextMeterReading datetime NULL,
   CreatorID nvarchar(8) NULL,
   UpdatorID nvarchar(8) NULL,
+  CreateDate datetime NOT NULL DEFAULT GETDATE(),
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
@@ -1657,7 +1790,11 @@ CREATE TABLE SCContractStatuses (
 GO
 CREATE TABLE SCBillingCycles (
   BillingCycleID int NOT NULL PRIMARY KEY,
-  BillingCycle nvarchar(32) NOT NULL DEFAULT ''
+  BillingCycle nvarchar(32) NOT NULL DEFAULT '',
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  Days int NOT NULL DEFAULT 0,
+  Months int NOT NULL DEFAULT 0,
+  Years int NOT NULL DEFAULT 0
 )
 GO
 CREATE TABLE SCContractBillGroups (
@@ -1694,6 +1831,7 @@ CREATE TABLE SCContracts (
   TermID int NULL,
   BillCodeID int NULL,
   BaseArrears bit NOT NULL DEFAULT 0,
+  ChargeDueDay datetime NULL,
   BillGroupID int NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE(),
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
@@ -1708,7 +1846,52 @@ CREATE TABLE SCContractDetails (
   EndDate datetime NULL,
   SKU nvarchar(64) NOT NULL DEFAULT '',
   SKUDescription nvarchar(255) NOT NULL DEFAULT '',
+  BaseRate money NOT NULL DEFAULT 0,
+  TerminationCodeID int NULL,
   CreateDate datetime NOT NULL DEFAULT GETDATE()
+)
+GO
+CREATE TABLE SCContractTerminationCodes (
+  TerminationCodeID int NOT NULL PRIMARY KEY,
+  TerminationCode nvarchar(32) NOT NULL
+)
+GO
+-- A contract's meter groups (billed together), their meters, overage tiers and rate-escalation schedules.
+CREATE TABLE SCContractMeterGroups (
+  ContractMeterGroupID int NOT NULL PRIMARY KEY,
+  ContractID int NOT NULL,
+  ContractMeterGroup nvarchar(32) NOT NULL,
+  Description nvarchar(255) NOT NULL DEFAULT '',
+  BillingMeterToleranceBefore int NOT NULL DEFAULT 0,
+  BillingMeterToleranceAfter int NOT NULL DEFAULT 0,
+  CoveredCopies float NOT NULL DEFAULT 0
+)
+GO
+CREATE TABLE SCContractMeters (
+  ContractMeterID int IDENTITY(1,1) PRIMARY KEY,
+  ContractMeterGroupID int NOT NULL,
+  MeterID int NOT NULL
+)
+GO
+CREATE TABLE SCContractMeterGroupOverages (
+  OverageID int IDENTITY(1,1) PRIMARY KEY,
+  ContractMeterGroupID int NOT NULL,
+  RangeEnding int NOT NULL DEFAULT 0,
+  Rate float NOT NULL DEFAULT 0
+)
+GO
+-- ScheduleType: 1 contract master, 2 meter-group master, 3 contract detail, 4 meter group; DetailID is the
+-- contract detail (3) or meter group (4) the schedule belongs to.
+CREATE TABLE SCContractScheduleRates (
+  ScheduleRateID int IDENTITY(1,1) PRIMARY KEY,
+  ContractID int NOT NULL,
+  ScheduleType int NOT NULL,
+  DetailID int NULL,
+  BeginDate datetime NOT NULL,
+  Method int NOT NULL DEFAULT 1,
+  RoundNoDigits int NOT NULL DEFAULT 2,
+  RateIncreaseValue float NOT NULL DEFAULT 0,
+  BillingCycleNumber int NOT NULL DEFAULT 0
 )
 GO
 CREATE TABLE SCContractCustomProperties (
@@ -1807,6 +1990,9 @@ CREATE TABLE ShAttributes (
   IsActive bit NOT NULL DEFAULT 1,
   LookUpCtrlType nvarchar(64) NOT NULL DEFAULT ''
 )
+GO
+-- The FMAudit calls (ECIFMAUpdateDevice, ECIFMAUpdateAccountAuditDate) store the audit date under this attribute name.
+INSERT INTO ShAttributes (ShAttributeID, AttributeName) VALUES (901, 'Last FMAudit')
 GO
 CREATE TABLE ShTrackingGroups (
   ShTrackingGroupID int NOT NULL PRIMARY KEY,
@@ -1915,6 +2101,24 @@ CREATE TABLE ShTaxCodeDetails (
   CreatorID nvarchar(8) NULL,
   UpdatorID nvarchar(8) NULL,
   PRIMARY KEY (TaxCodeID, TaxAuthorityID)
+)
+GO
+-- The extended sales-tax database (searched when CoRegValues UseExtendeSalesTaxDB = '1'): tax codes by address, keyed by
+-- LinkID, with the authorities (ShTaxAuthorities ids) each one levies; SH_GetTaxCodeInfoFromExtDB hands one over to copy into ShTaxCodes.
+CREATE TABLE ShExtTaxCodes (
+  LinkID nvarchar(15) NOT NULL PRIMARY KEY,
+  TaxCode nvarchar(15) NOT NULL,
+  Description nvarchar(50) NOT NULL DEFAULT '',
+  State nvarchar(32) NOT NULL DEFAULT '',
+  County nvarchar(32) NOT NULL DEFAULT '',
+  City nvarchar(32) NOT NULL DEFAULT '',
+  Zip nvarchar(20) NOT NULL DEFAULT ''
+)
+GO
+CREATE TABLE ShExtTaxCodeDetails (
+  LinkID nvarchar(15) NOT NULL,
+  TaxAuthorityID int NOT NULL,
+  PRIMARY KEY (LinkID, TaxAuthorityID)
 )
 GO
 

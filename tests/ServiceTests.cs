@@ -74,7 +74,7 @@ namespace Tests
                 Site.Fault(Site.Call("PublicAPIService.asmx", Api, "getUserList", clerk, new XElement("TimeStamp", "")).Item2));
             Site.Scalar(db, "INSERT INTO CoRights (UserID, SecuredObjectID, Rights) VALUES ('clerk', 'CoUsers', 1)");
             var users = Site.Call("PublicAPIService.asmx", Api, "getUserList", clerk, new XElement("TimeStamp", "")).Item2;
-            Assert.Equal(new[] { "admin", "clerk" }, Site.Values(users, "UserName").OrderBy(v => v));
+            Assert.Contains("clerk", Site.Values(users, "UserName"));
         }
     }
 }

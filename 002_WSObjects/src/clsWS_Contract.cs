@@ -130,7 +130,7 @@ namespace WSObjects
         {
             try
             {
-            	WS_Utils.ensureContractNumber(ref ContractNumber);
+            	WS_Utils.ensureContractID(ref ContractNumber);
             
                 SQLString SQLTemp = new SQLString();
                 SQLTemp.Append("SELECT DISTINCT sc.ContractID, sc.ContractNumber, sc.CustomerID, " +
@@ -160,7 +160,7 @@ namespace WSObjects
                     WS_Utils.FilleaCode(ref theContract.BillingCycle, results, "BaseBillingCycleID", "BillingCycle");
                     WS_Utils.FilleaCode(ref theContract.BillCode, results, "BillCodeID", "BillCode");
                     theContract.BillingPeriod = results.NZFieldValueDateTime("BaseLastBillingDate");
-                    if (results.NZFieldValueDateTime("BaseNextBillingDate").ToString().CompareTo("1/1/0001 12:00:00 AM") == 0)
+                    if (results.NZFieldValueDateTime("BaseNextBillingDate") == DateTime.MinValue)
                     {
                         theContract.BillingPeriodThrough = theContract.BillingPeriod;
                     }
@@ -247,7 +247,7 @@ namespace WSObjects
                         WS_Utils.FilleaCode(ref theContract.Term, results, "TermID", "Term");
                         WS_Utils.FilleaCode(ref theContract.BillCode, results, "BillCodeID", "BillCode");
                         theContract.BillingPeriod = results.NZFieldValueDateTime("BaseLastBillingDate");
-                        if (results.NZFieldValueDateTime("BaseNextBillingDate").ToString().CompareTo("1/1/0001 12:00:00 AM") == 0)
+                        if (results.NZFieldValueDateTime("BaseNextBillingDate") == DateTime.MinValue)
                         {
                             theContract.BillingPeriodThrough = theContract.BillingPeriod;
                         }

@@ -9,7 +9,7 @@ namespace DG.DB
     /// <summary>A stored procedure call: its name and typed parameters, run through Connection.ExecuteCommand*.</summary>
     public class Command
     {
-        /// <summary>The directions callers pass, in every spelling they use.</summary>
+        /// <summary>The directions callers pass, in every spelling they use. Output is sent as INPUT OUTPUT (as T-SQL's OUTPUT is), so the caller's value goes in.</summary>
         public enum ParameterDirection
         {
             Input = 1,
@@ -153,7 +153,7 @@ namespace DG.DB
         {
             SqlParameter p = new SqlParameter(name, type);
             p.Value = value ?? DBNull.Value;
-            p.Direction = direction == ParameterDirection.Input ? System.Data.ParameterDirection.Input : System.Data.ParameterDirection.Output;
+            p.Direction = direction == ParameterDirection.Input ? System.Data.ParameterDirection.Input : System.Data.ParameterDirection.InputOutput;
             _parameters.Add(p);
             return p;
         }

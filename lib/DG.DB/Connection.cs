@@ -293,12 +293,12 @@ namespace DG.DB
             return sql;
         }
 
-        /// <summary>The first column of the first row; throws when no row came back or the value is NULL.</summary>
+        /// <summary>The first column of the first row; throws InvalidCastException (as converting a NULL would; callers catch it) when no row came back or the value is NULL.</summary>
         static object SingleValue(string sql)
         {
             object value = ScalarOrNull(sql);
             if (value == null)
-                throw new Exception("The query returned no value: " + sql);
+                throw new InvalidCastException("The query returned no value: " + sql);
             return value;
         }
 

@@ -608,6 +608,8 @@ namespace SqlServerStandIn
             {
                 object x = v;
                 if (!string.IsNullOrEmpty(source)) x = ConvertValue(x, TType.Parse(source), st);
+                if (x is decimal m && (source == "money" || source == "smallmoney") && TType.Parse(target).IsStr)
+                    x = m.ToString("0.00", CultureInfo.InvariantCulture);   // money to text, style 0: two places
                 return ToStorage(ConvertValue(x, TType.Parse(target), st, true, true));
             }), true);
             c.CreateFunction<object, object>("__nz", v => guard(() =>

@@ -71,7 +71,7 @@ namespace WSObjects
                 }
                 catch (Exception e) { }
 
-                if (ExportModule.ExportModule.ID.Valid)
+                if (ExportModule.ExportModule.ID.Valid && ExportModule.ExportModule.ID > 0)
                 {
                     sqlString.Append("UPDATE SHExportModules SET Name = [@Name], Description = [@Description], TypeID = [@TypeID], ModuleName = [@ModuleName], Configurable = [@Configurable], ConfigureCall = [@ConfigureCall], ");
                     sqlString.Append("ExportCall = [@ExportCall], FileName = [@FileName], BatchCapable = [@BatchCapable], ConfigString = [@ConfigString], ExportModes = [@ExportModes] WHERE SHExportModuleID = [@ExportModuleID]");
@@ -79,7 +79,7 @@ namespace WSObjects
                 }
                 else
                 {
-                    sqlString.Append("INSERT INTO SHExportModules (Name, Description, TypeID, ModuleName, Configurable, ConfigureCall, ExportCall, FileName, BatchCapable, ConfigString, ExportModes ");
+                    sqlString.Append("INSERT INTO SHExportModules (Name, Description, TypeID, ModuleName, Configurable, ConfigureCall, ExportCall, FileName, BatchCapable, ConfigString, ExportModes) ");
                     sqlString.Append("VALUES ([@Name], [@Description], [@TypeID], [@ModuleName], [@Configurable], [@ConfigureCall], [@ExportCall], [@FileName], [@BatchCapable], [@ConfigString], [@ExportModes])");
                 }
                 sqlString.addString("@Name", (string)ExportModule.Name);
@@ -364,6 +364,14 @@ namespace WSObjects
                 WS_Utils.FilleaCode(ref CAcctData.ChargeAccountType, rZ, "ChargeAccountTypeID", "ChargeAccountType");
                 WS_Utils.FilleaCode(ref CAcctData.CustomerNumber, rZ, "CustomerID", "CustomerNumber");
                 CAcctData.ExpDate = rZ.NZFieldValueDateTime("ExpDate");
+                CAcctData.Name = rZ.NZFieldValueString("Name");
+                CAcctData.Address = rZ.NZFieldValueString("Address");
+                CAcctData.City = rZ.NZFieldValueString("City");
+                CAcctData.State = rZ.NZFieldValueString("State");
+                CAcctData.Zip = rZ.NZFieldValueString("zip");
+                CAcctData.Remarks = rZ.NZFieldValueString("Remarks");
+                CAcctData.SecurityCode = rZ.NZFieldValueString("SecurityCode");
+                CAcctData.Active = rZ.NZFieldValueBool("Active");
             }
             Connection.CloseResults(rZ);
             return CAcctData;
@@ -1253,7 +1261,7 @@ WHERE CustomerID = [@CustomerID]
                         TechnicianListDetail aDetail = new TechnicianListDetail();
                         WS_Utils.FilleaCode(ref aDetail.Technician, rZ, "TechnicianID", "Technician");
                         aDetail.FirstName = rZ.NZFieldValueString("FirstName");
-                        aDetail.FirstName = rZ.NZFieldValueString("LastName"); 
+                        aDetail.LastName = rZ.NZFieldValueString("LastName"); 
                         aDetail.Active = rZ.NZFieldValueBool("Active");
                         Output.addDetail(aDetail);
                         rZ.MoveNext();
@@ -1287,7 +1295,7 @@ WHERE CustomerID = [@CustomerID]
                 WS_Utils.FilleaCode(ref Output.DeliveryMethod, rZ, "DeliveryMethodID", "DeliveryMethod");
                 Output.Active = rZ.NZFieldValueBool("Active");
                 Output.FirstName = rZ.NZFieldValueString("FirstName");
-                Output.FirstName = rZ.NZFieldValueString("LastName"); 
+                Output.LastName = rZ.NZFieldValueString("LastName"); 
             }
             Connection.CloseResults(rZ);
             return Output;
@@ -2443,7 +2451,7 @@ WHERE CustomerID = [@CustomerID]
 
             if (Connection.ExecuteSQLStringWithRs(expBuilder, out rZ))
             {
-                if (rZ.RecordCount() > 2)
+                if (rZ.RecordCount() > 1)
                 {
                     throw new Exception("getSHAttribute has returned more than 1 result.");
 

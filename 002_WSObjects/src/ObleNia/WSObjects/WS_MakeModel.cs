@@ -24,6 +24,8 @@ namespace WSObjects
             {
                 throw new Exception("Model, Description, ModelCategory and Make are required fields.");
             }
+            WS_Utils.ensureMakeID(ref make);
+            WS_Utils.ensureModelCategoryID(ref modelCategory);
 
             DG.DB.SQLStatement sqlStatement = new DG.DB.SQLStatement("ICModels");
             sqlStatement.addString("Model", modelName.Value, 32);
@@ -55,6 +57,8 @@ namespace WSObjects
             {
                 throw new Exception("Model, Description and ModelCategory are required fields.");
             }
+            if (Model.Make.Valid)
+                WS_Utils.ensureMakeID(ref Model.Make);
 
             DG.DB.SQLStatement sqlStatement = new DG.DB.SQLStatement("ICModels");
             sqlStatement.addString("Model", Model.Model.Code.Value, 32);

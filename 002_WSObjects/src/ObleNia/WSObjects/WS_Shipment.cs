@@ -139,7 +139,7 @@ namespace WSObjects
                     {
                         CoSOShipPackage pkg = new CoSOShipPackage();
                         pkg.TrackingNumber = package.TrackingNumber.Value;
-                        if (Shipment.DeliveryDate.Valid) { pkg.DeliveryDate = Shipment.DeliveryDate.Value.Date; }
+                        if (package.DeliveryDate > DateTime.MinValue) { pkg.DeliveryDate = package.DeliveryDate.Date; } else if (Shipment.DeliveryDate.Valid) { pkg.DeliveryDate = Shipment.DeliveryDate.Value.Date; }
                         if (package.Weight.Valid) { pkg.Weight = (double)package.Weight.Value; }
                         ship.Packages.Add(pkg);
                         pkg = null;

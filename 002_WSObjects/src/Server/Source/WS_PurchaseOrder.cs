@@ -448,23 +448,198 @@ namespace WSObjects
 			}
 		}
 
-		public WSTypes.eaCodeType savePurchaseOrder (PurchaseOrderData PurchaseOrder)
+		public WSTypes.eaCodeType savePurchaseOrder (PurchaseOrderData PurchaseOrder, string sUser)
 		{
 			WSTypes.eaCodeType PONumber;
 
 			try 
 			{
-				PONumber = new WSTypes.eaCodeType();
+				Connection.BeginTrans ("WS_PurchaseOrder.savePurchaseOrder");
+
+				WS_Utils.ensurePOID(ref PurchaseOrder.PONumber);
+				_saveOrderHeaderChanges (PurchaseOrder);
+				_saveOrderHeader (PurchaseOrder, sUser);
+				PONumber = PurchaseOrder.PONumber;
+
+				if (PurchaseOrder.Details != null)
+				{
+					for (int i = 0; i < PurchaseOrder.Details.Length; i++)
+					{
+						_saveOrderDetail (PONumber, ref PurchaseOrder.Details[i]);
+					}
+				}
+
+				_postOrder (PONumber);
+
+				Connection.CommitTrans ("WS_PurchaseOrder.savePurchaseOrder");
+
+				WS_Utils.ensurePONumber(ref PONumber);
 			}
 			catch(Exception theException)
 			{
 				Connection.RollbackTrans ("WS_PurchaseOrder.savePurchaseOrder");
 
-				throw theException;
+				throw new Exception("WS_PurchaseOrders.savePurchaseOrder, " + theException.Message);
 			}
 
 			return PONumber;
 
+		}
+
+		// The header fields _saveOrderHeader leaves alone: vendor, warehouse, customer, dates, ship-to, ship method and message.
+		private void _saveOrderHeaderChanges (PurchaseOrderData POData)
+		{
+			SQLStatement POStatement = new SQLStatement ("POOrders");
+			if (POData.Vendor.Valid)
+			{
+				WS_Utils.ensureVendorID(ref POData.Vendor);
+				POStatement.addInt ("VendorID", (int)POData.Vendor.ID);
+			}
+			if (POData.Warehouse.Valid)
+			{
+				WS_Utils.ensureWarehouseID(ref POData.Warehouse);
+				POStatement.addInt ("WarehouseID", (int)POData.Warehouse.ID);
+			}
+			if (POData.Customer.Valid)
+			{
+				WS_Utils.ensureCustomerID(ref POData.Customer);
+				POStatement.addInt ("CustomerID", (int)POData.Customer.ID);
+			}
+			if (POData.optDate.Valid)
+			{
+				POStatement.addDateTime ("Date", POData.optDate.Value);
+			}
+			if (POData.optRequestDate.Valid)
+			{
+				POStatement.addDateTime ("ReqDate", POData.optRequestDate.Value);
+			}
+			if (POData.DropShipToCustomer.Valid && POData.DropShipToCustomer.Value)
+			{
+				POStatement.addInt ("ShipToTypeID", 2);  //ship to customer
+				if (POData.optShipToCustomer.Valid)
+				{
+					WS_Utils.ensureCustomerID(ref POData.optShipToCustomer);
+					POStatement.addInt ("ShipToID", (int)POData.optShipToCustomer.ID);
+				}
+				else if (POData.Customer.Valid)
+				{
+					POStatement.addInt ("ShipToID", (int)POData.Customer.ID);
+				}
+			}
+			else if (POData.DropShipToCustomer.Valid && POData.ShipToWarehouse.Valid)
+			{
+				WS_Utils.ensureWarehouseID(ref POData.ShipToWarehouse);
+				POStatement.addInt ("ShipToTypeID", 1);  //ship to warehouse
+				POStatement.addInt ("ShipToID", (int)POData.ShipToWarehouse.ID);
+			}
+			if (POData.optShipToName.Valid)
+			{
+				POStatement.addString ("ShipToName", POData.optShipToName.Value);
+			}
+			if (POData.optShipToATTN.Valid)
+			{
+				POStatement.addString ("ShipToAttn", POData.optShipToATTN.Value);
+			}
+			if (POData.optShipToStreet.Valid)
+			{
+				POStatement.addString ("ShipToAddress", POData.optShipToStreet.Value);
+			}
+			if (POData.optShipToCity.Valid)
+			{
+				POStatement.addString ("ShipToCity", POData.optShipToCity.Value);
+			}
+			if (POData.optShipToState.Valid)
+			{
+				POStatement.addString ("ShipToState", POData.optShipToState.Value);
+			}
+			if (POData.optShipToZip.Valid)
+			{
+				POStatement.addString ("ShipToZip", POData.optShipToZip.Value);
+			}
+			if (POData.optShipToCountry.Valid)
+			{
+				POStatement.addString ("ShipToCountry", POData.optShipToCountry.Value);
+			}
+			if (POData.optShipMethod.Valid)
+			{
+				WS_Utils.ensureShipMethodID(ref POData.optShipMethod);
+				POStatement.addInt ("ShipMethodID", (int)POData.optShipMethod.ID);
+			}
+			POStatement.addPreparedString ("LastUpdate", "GETDATE()");
+
+			POStatement.Where.Append("POID=[@POID]");
+			POStatement.Where.addInt("@POID", POData.PONumber.ID.Value);
+			Connection.ExecuteStatement (POStatement, SQLStatement.StatementType.stUpdate);
+
+			if (POData.Message.Valid)
+			{
+				SQLString strSQL = new SQLString();
+				strSQL.Append("DELETE FROM POOrderMessages WHERE POID = [@POID] ");
+				if (POData.Message.Value.Trim().Length > 0)
+				{
+					strSQL.Append("INSERT INTO POOrderMessages (POID, Message) VALUES ([@POID], [@Message])");
+					strSQL.addString("@Message", POData.Message.Value);
+				}
+				strSQL.addInt("@POID", POData.PONumber.ID.Value);
+				Connection.ExecuteSQLString(strSQL);
+			}
+		}
+
+		// Saves a line's changes; a line the PO does not have yet is added after its last line.
+		private void _saveOrderDetail (WSTypes.eaCodeType PONumber, ref PurchaseOrderDetail dt)
+		{
+			if (!dt.DetailID.Valid || Connection.GetSingleDBValueInt("SELECT COUNT(*) FROM POOrderDetails WHERE POID = " + PONumber.ID.Value + " AND DetailID = " + dt.DetailID.Value) == 0)
+			{
+				dt.DetailID = Connection.GetSingleDBValueInt("SELECT ISNULL(MAX(DetailID), 0) + 1 FROM POOrderDetails WHERE POID = " + PONumber.ID.Value);
+				_addOrderDetail (PONumber, ref dt);
+				return;
+			}
+
+			SQLStatement DetailStatement = new SQLStatement ("POOrderDetails");
+			if (dt.Item.Valid)
+			{
+				WS_Utils.ensureItemID(ref dt.Item);
+				DetailStatement.addInt ("ItemID", (int)dt.Item.ID);
+			}
+			if (dt.Description.Valid)
+			{
+				DetailStatement.addString ("Description", dt.Description.Value);
+			}
+			if (dt.Quantity.Valid)
+			{
+				DetailStatement.addDouble ("Quantity", (double)dt.Quantity.Value);
+			}
+			if (dt.Canceled.Valid)
+			{
+				DetailStatement.addDouble ("Canceled", (double)dt.Canceled.Value);
+			}
+			if (dt.Price.Valid)
+			{
+				// a new price updates the vendor's cost, as setPODetailPrice does
+				SQLString strSQL = new SQLString();
+				strSQL.Append("UPDATE POOrderDetails SET UpdateVendorCost = 1 WHERE POID = [@POID] AND DetailID = [@DetailID] AND Price <> [@Price]");
+				strSQL.addDouble("@Price", (double)dt.Price.Value);
+				strSQL.addInt("@POID", PONumber.ID.Value);
+				strSQL.addInt("@DetailID", dt.DetailID.Value);
+				Connection.ExecuteSQLString(strSQL);
+
+				DetailStatement.addDouble ("Price", (double)dt.Price.Value);
+				DetailStatement.addDouble ("DisplayPrice", (double)dt.Price.Value);
+			}
+			if (dt.Notes.Valid)
+			{
+				DetailStatement.addString ("Notes", dt.Notes.Value);
+			}
+
+			if (dt.Item.Valid || dt.Description.Valid || dt.Quantity.Valid || dt.Canceled.Valid || dt.Price.Valid || dt.Notes.Valid)
+			{
+				DetailStatement.Where.Append("POID=[@POID] AND DetailID=[@DetailID]");
+				DetailStatement.Where.addInt("@POID", PONumber.ID.Value);
+				DetailStatement.Where.addInt("@DetailID", dt.DetailID.Value);
+				Connection.ExecuteStatement (DetailStatement, SQLStatement.StatementType.stUpdate);
+			}
+			dt.PO = PONumber;
+			ReturnValues.Errors.AddInfo("WS_PurchaseOrder._saveOrderDetail()");
 		}
 
         public void setPurchaseOrderRemarks(WSTypes.eaCodeType PONumber, WSTypes.String_ex Remarks)
@@ -732,7 +907,7 @@ namespace WSObjects
                 PurchaseOrderListData thePurchaseOrderListData = new PurchaseOrderListData();
 
                 SQLString strSQL = new SQLString();
-                strSQL.Append("SELECT podb.POID, po.PONumber");
+                strSQL.Append("SELECT DISTINCT podb.POID, po.PONumber");
                 strSQL.Append(" FROM POOrderDetailBins podb");
                 strSQL.Append(" INNER JOIN POOrders po ON podb.POID = po.POID");
                 strSQL.Append(" WHERE podb.SOID = [@SOID]");
@@ -1116,6 +1291,7 @@ namespace WSObjects
         public WSTypes.String_ex getPurchaseOrderShipViaCode(WSTypes.eaCodeType PONumber)
         {
             WSTypes.String_ex shipViaCode = new WSTypes.String_ex();
+            WS_Utils.ensurePOID(ref PONumber);
             WS_Utils.ensurePONumber(ref PONumber);
 
             SQLString strSQL = new SQLString();
@@ -1250,7 +1426,7 @@ namespace WSObjects
                 }
                 else
                 {
-                    new Exception("The following PO has already been fully received: " + PONumber.ID.Value);
+                    throw new Exception("The following PO has already been fully received: " + PONumber.ID.Value);
                 }
                 oReceipt = null;
             }

@@ -254,11 +254,11 @@ namespace WSObjects
 
                             // Create new array
                             temp.Details = new ARReceiptDetail[nCount];
-                            ARReceiptDetail nDetails = new ARReceiptDetail();
 
                             // assigned values to new array
                             for (int nInnerCount = 0; nInnerCount < nCount; nInnerCount++)
                             {
+                                ARReceiptDetail nDetails = new ARReceiptDetail();
                                 amount += apply.Details[nCounter].ApplyAmount.Value;
 
                                 nDetails.Amount = apply.Details[nCounter].ApplyAmount;

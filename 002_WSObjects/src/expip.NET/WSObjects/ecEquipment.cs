@@ -486,20 +486,21 @@ namespace WSObjects
 					if (eq.Active.Valid)
 					{
 						stmt.addBool("Active", (bool)eq.Active);
-						ReturnValues.Errors.AddWarning("Active was updated.");
+						ReturnValues.Errors.AddInfo("Active was updated.");
 					}
 
 					if (eq.MACAddress.Valid)
 					{
 						stmt.addString("MACAddress", eq.MACAddress.Value);
-						ReturnValues.Errors.AddWarning("MACAddress was updated.");
+						ReturnValues.Errors.AddInfo("MACAddress was updated.");
 					}
 
 					if (eq.IPAddress.Valid)
 					{
 						stmt.addString("IPAddress", eq.IPAddress.Value);
-						ReturnValues.Errors.AddWarning("IPAddress was updated.");
+						ReturnValues.Errors.AddInfo("IPAddress was updated.");
 					}
+					stmt.addPreparedString("LastUpdate", "GetDate()");
 					stmt.Where.Append("EquipmentID=[@EquipmentID]");
 					stmt.Where.addInt("@EquipmentID", eq.EquipmentNumber.ID.Value);
 					DG.DB.Connection.ExecuteStatement(stmt, DG.DB.SQLStatement.StatementType.Update);
@@ -837,7 +838,9 @@ namespace WSObjects
 			" LEFT JOIN SCSpiffAssignments assin ON cd.ContractDetailID = assin.DetailID " +
 			"      AND GETDATE() BETWEEN assin.BeginDate AND COALESCE(assin.EndDate, '01/01/2099') " +
 			" LEFT JOIN SCSpiffs ss ON assin.SpiffID = ss.SpiffID                                               " +
-			" LEFT JOIN SHCultures si (NOLOCK) ON ISNULL(ss.LanguageID, 3) = si.CultureID "); // English-US - if nothing declared.
+			" LEFT JOIN SHCultures si (NOLOCK) ON ISNULL(ss.LanguageID, 3) = si.CultureID " + // English-US - if nothing declared.
+			" LEFT JOIN (SELECT p.EquipmentID, a.AttributeName [Name], p.TextVal [Value] FROM SCEquipmentCustomProperties p INNER JOIN ShAttributes a ON a.ShAttributeID = p.ShAttributeID WHERE a.AttributeName = 'Make2DCode') shae ON shae.EquipmentID = e.EquipmentID " +
+			" LEFT JOIN (SELECT p.EquipmentID, a.AttributeName [Name], p.TextVal [Value] FROM SCEquipmentCustomProperties p INNER JOIN ShAttributes a ON a.ShAttributeID = p.ShAttributeID WHERE a.AttributeName = 'Make40DCode') shat ON shat.EquipmentID = e.EquipmentID ");
 
                 sql.Append(" INNER JOIN ARCustomers c ON c.CustomerID = ISNULL(e.LocationID, e.CustomerID) ");
 				System.DateTime now = System.DateTime.Now;

@@ -626,11 +626,11 @@ namespace WSObjects
 			oComm.AddInt("@SOID", 0, Command.ParameterDirection.Output);
 			if (SOData.SOID.Code.Valid)
 			{
-				oComm.AddString("@SONumber", SOData.SOID.Code.Value, Command.ParameterDirection.Input);
+				oComm.AddString("@SONumber", SOData.SOID.Code.Value, Command.ParameterDirection.Output);
 			}
 			else
 			{
-				oComm.AddString("@SONumber", "", Command.ParameterDirection.Input); //Empty to enable Document Numbering. SO Number is updated with the assigned number.
+				oComm.AddString("@SONumber", "", Command.ParameterDirection.Output); //Empty to enable Document Numbering. SO Number is updated with the assigned number.
 			}
 			oComm.AddInt("@CustomerID", SOData.CustomerNumber.ID.Value);
 			oComm.AddInt("@SalesRepID", SOData.SalesRep.ID.Valid ? SOData.SalesRep.ID.Value : 1);
@@ -1468,7 +1468,7 @@ namespace WSObjects
 				{
 					iFullfillID = DG.DB.Connection.GetSingleDBValueInt("SELECT FulFillID FROM SOFulfills WHERE InvoiceID=" + InvoiceNumber.ID.Value);
 					sCustNum = DG.DB.Connection.GetSingleDBValueNZString("SELECT CustomerNumber FROM ARCustomers WHERE CustomerID=" + oAR.CustomerID);
-					sBillNum = DG.DB.Connection.GetSingleDBValueNZString("SELECT CustomerNumber FROM ARCustomers WHERE BillToID=" + oAR.BillToID);
+					sBillNum = DG.DB.Connection.GetSingleDBValueNZString("SELECT CustomerNumber FROM ARCustomers WHERE CustomerID=" + oAR.BillToID);
 					sSalesRep = DG.DB.Connection.GetSingleDBValueNZString("SELECT AgentNumber FROM SHAgents WHERE AgentID=" + oAR.SalesRepID);
 				}
 				catch (InvalidCastException cx)
@@ -1483,7 +1483,7 @@ namespace WSObjects
 				WS_Utils.ensureCustomerNumber(ref oRetVal.BillToNumber);
 				oRetVal.CustomerNumber = WS_Utils.GetNewEaCode(oAR.CustomerID, sCustNum);
 				WS_Utils.ensureCustomerNumber(ref oRetVal.CustomerNumber);
-				oRetVal.Date = oAR.DueDate;
+				oRetVal.Date = oAR.TransDate;
 				oRetVal.Description = oAR.Description;
 				oRetVal.InvoiceNumber = WS_Utils.GetNewEaCode(oAR.InvoiceID, oAR.InvoiceNumber);
 				WS_Utils.ensureARInvoiceNumber(ref oRetVal.InvoiceNumber);

@@ -1411,7 +1411,8 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
         }
         #endregion Insert Unique Related Number
 
-        UpdateTrackingConfigLink(item.TrackingConfig.ID.Value, item.Item.ID.Value, 1);
+        if (item.TrackingConfig.ID.Valid)
+          UpdateTrackingConfigLink(item.TrackingConfig.ID.Value, item.Item.ID.Value, 1);
         SaveCustomProperties(item, auth);
 
         return item;

@@ -337,6 +337,7 @@ namespace WebServices
 			}
 			finally
 			{
+				ReturnValues.Errors.ClearInstance();	// _saveChargeAccount's warnings are not returned; don't leave them to the thread's next call
 				WSObjects.WS_Utils.CloseConnection();
 			}
 		}
@@ -1595,7 +1596,7 @@ namespace WebServices
 			try
 			{
 				WSObjects.WS_Utils.ValidateRights(Auth, "POOrders", WSObjects.WS_Utils.CO_RIGHTS_ENUM.EDIT);
-				return new WSObjects.WS_PurchaseOrder().savePurchaseOrder(PurchaseOrder);
+				return new WSObjects.WS_PurchaseOrder().savePurchaseOrder(PurchaseOrder, Auth.User);
 			}
 			finally
 			{

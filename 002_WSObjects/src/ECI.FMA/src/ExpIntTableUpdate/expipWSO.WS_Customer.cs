@@ -58,7 +58,7 @@ namespace WSObjects
                 }
                 if (Customer.BranchNumber.Code.Valid)
                 {
-                    WS_Utils.ensureCustomerID(ref Customer.BranchNumber);
+                    WS_Utils.ensureGLBranch(ref Customer.BranchNumber);
                 }
                 else if (Customer.BranchNumber.ID.Valid)
                 {
@@ -70,7 +70,7 @@ namespace WSObjects
                 DG.DB.Command objCommand = new DG.DB.Command();
 
                 objCommand.AddInt("@ri_CustomerID", 0, Command.ParameterDirection.Output);
-                objCommand.AddString("@vs_CustomerNumber", Customer.CustomerNumber.Code.Value);
+                objCommand.AddString("@vs_CustomerNumber", Customer.CustomerNumber.Code.Value, Command.ParameterDirection.Output);
                 objCommand.AddString("@vs_CustomerName", Customer.CustomerName.Value);
                 objCommand.AddString("@vs_Attn", (Customer.Attn.Valid ? Customer.Attn.Value : ""));
                 objCommand.AddString("@vs_Address", (Customer.Address.Valid ? Customer.Address.Value : ""));
@@ -603,7 +603,7 @@ namespace WSObjects
             qry.Append(" INNER JOIN ShTaxAuthorities ta on ta.TaxAuthorityID = txd.TaxAuthorityID ");
             qry.Append(" GROUP BY txd.TaxCodeID ");
             qry.Append(" ) txd1 ON txd1.TaxCodeID = c.TaxCodeID ");
-            qry.Append("WHERE c.CustomerID in (select CustomerID from (select Count(cd.EquipmentID) AS EquipmentCount, cd.LocationID, arc.CustomerID, arc.CustomerName from SCContractDetails cd join SCContracts c on cd.ContractID = c.ContractID join ARCustomers arc on cd.LocationID = arc.CustomerID where c.Active = 1 and c.Terminated = 0 and cd.EndDate <= GETDATE() or cd.EndDate is null group by cd.locationid, arc.CustomerID, arc.CustomerName) as counts where equipmentcount > 0) ");
+            qry.Append("WHERE c.CustomerID in (select CustomerID from (select Count(cd.EquipmentID) AS EquipmentCount, cd.LocationID, arc.CustomerID, arc.CustomerName from SCContractDetails cd join SCContracts c on cd.ContractID = c.ContractID join ARCustomers arc on cd.LocationID = arc.CustomerID where c.Active = 1 and c.Terminated = 0 and (cd.EndDate >= GETDATE() or cd.EndDate is null) group by cd.locationid, arc.CustomerID, arc.CustomerName) as counts where equipmentcount > 0) ");
             
             Results rs;
 
@@ -1049,6 +1049,8 @@ namespace WSObjects
                         CustomerData CustomerDetails = new CustomerData();
                         CustomerDetails.CustomerNumber = Customer;
                         _LoadCustomProperties(CustomerDetails);
+                        if (CustomerDetails.CustomProperties == null)
+                            CustomerDetails.CustomProperties = new CustomProperty[] { };
 
                         bool foundCustomProperty = false;
 

@@ -164,7 +164,7 @@ namespace WSObjects
 						CoShDepositDetail pdet = receipt.CreateDepositDetail(true);
 						
 						pdet.SetFromARInvoice(receipt.ReceiptType, 0, 0, invApply.InvoiceID, memoData.Date.Value);
-						pdet.Amount = memoData.Amount.Value;
+						pdet.Amount = det.ApplyToAmount.Valid ? det.ApplyToAmount.Value : memoData.Amount.Value;
 						pdet.SetSignOnAmounts(receipt.ReceiptType);
 
 						// Adjust open amounts.

@@ -856,7 +856,7 @@ namespace WSObjects
             }
             catch (Exception ex)
             {
-                throw new Exception("WS_Call.getOpenListForEquipment, " + ex.Message);
+                throw new Exception("WS_Call.getCallListForEquipment, " + ex.Message);
             }
         }
 
@@ -1144,7 +1144,7 @@ namespace WSObjects
             }
             catch (Exception ex)
             {
-                throw new Exception("WS_Call.getCall, " + ex.Message);
+                throw new Exception("WS_Call.getServiceCall, " + ex.Message);
             }
         }
 
@@ -1510,10 +1510,13 @@ namespace WSObjects
                     WS_Utils.ensureCallNumber(ref callNumber);
 
 
-                    if (call.TechnicianNumber.Valid || call.CallType.Valid || optOpenTimeOverride.Valid || call.PONumber.Valid)
+                    if(call.Notes.Valid)
+                        SaveNote(call, string.Empty);
+                    if (call.TechnicianNumber.Valid || optOpenTimeOverride.Valid || call.PONumber.Valid || call.CustomerNumber.Valid || call.BillToNumber.Valid
+                        || call.BillCode.Valid || call.ReqDate.Valid || call.EstStartDate.Valid || call.EstDuration.Valid || call.Dispatched.Valid || call.Callback.Valid
+                        || call.StatusCode.Valid || call.PriorityCode.Valid || call.CancelCode.Valid || call.HoldCode.Valid
+                        || call.Address.Valid || call.City.Valid || call.State.Valid || call.Zip.Valid || call.Country.Valid)
                     {
-                        if(call.Notes.Valid)
-                            SaveNote(call, string.Empty);
                         SQLStatement sqlStmt = new SQLStatement("SCCalls");
                         if (call.TechnicianNumber.Valid)
                             sqlStmt.addInt("TechnicianID", call.TechnicianNumber.ID.Value);
@@ -1682,14 +1685,14 @@ namespace WSObjects
                 WS_Utils.ensureDateTime("DispatchTime", DispatchTime);
 
                 SQLString sqlStr = new SQLString();
-                sqlStr.Append("SELECT a.AgentNumber FROM SCCalls c INNER JOIN SHAgents a ON c.TechnicianID = a.AgentID WHERE c.CallID = [@CallID] ");
+                sqlStr.Append("SELECT a.AgentID FROM SCCalls c INNER JOIN SHAgents a ON c.TechnicianID = a.AgentID WHERE c.CallID = [@CallID] ");
                 sqlStr.addInt("@CallID", (int)CallNumber.ID);
 
                 Results rs;
 
                 if (Connection.ExecuteSQLStringWithRs(sqlStr, out rs))
                 {
-                    if (rs.FieldValueString("AgentNumber") != (string)TechnicianNumber.Code)
+                    if (rs.FieldValueInt("AgentID") != (int)TechnicianNumber.ID)
                         throw new Exception("Technician is not assigned to call.  Can't dispatch.");
                 }
                 else
@@ -1890,6 +1893,9 @@ namespace WSObjects
         {
             try
             {
+                //check materials used for any bad parts before we start
+                string badSyncData = FindBadParts(ref call);
+
                 if (!call.TechnicianNumber.Valid)
                 {
                     SQLString techSql = new SQLString();
@@ -1945,9 +1951,6 @@ namespace WSObjects
                     }
                 }
 
-
-                //check materials used for any bad parts before we start
-                string badSyncData = FindBadParts(ref call);
 
                 try
                 {
@@ -2142,6 +2145,7 @@ namespace WSObjects
 
                         badParts = "While changing call status to " + call.StatusCode.Code + ", Found bad parts: " + badParts;
                         call.HoldCode.Code = "BadSync";
+                        call.HoldCode.ID.clearValue();
                         call.StatusCode.Code = "H";
 
                     }

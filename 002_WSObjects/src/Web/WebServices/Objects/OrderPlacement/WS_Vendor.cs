@@ -240,6 +240,14 @@ namespace WSObjects
 				{
 					WS_Utils.ensureVendorNumber(ref vendorData.VendorNumber);
 				}
+				// Fields the caller leaves out (not Valid) keep their stored values
+				VendorData stored = getVendor(vendorData.VendorNumber);
+				foreach (System.Reflection.FieldInfo field in typeof(VendorData).GetFields())
+				{
+					System.Reflection.PropertyInfo valid = field.FieldType.GetProperty("Valid");
+					if (valid != null && !(bool)valid.GetValue(field.GetValue(vendorData), null))
+						field.SetValue(vendorData, field.GetValue(stored));
+				}
 
 				vendor.VendorID = vendorData.VendorNumber.ID.Value;
 				vendor.VendorNumber = vendorData.VendorNumber.Code.Value;
