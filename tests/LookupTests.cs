@@ -228,6 +228,7 @@ INSERT INTO CoRegValues (Name, Value) VALUES ('UseExtendeSalesTaxDB', '1')");
         [Fact]
         public void ListsHoldWhatChangedSinceTheTimeStamp()
         {
+            Thread.Sleep(1100);   // a stamp has whole seconds: nothing written earlier may share its second
             string stamp = V(Call("getProblemCodeList", Stamp()), "TimeStamp");
             string units = V(Call("getUnitList", Stamp()), "TimeStamp");
             Thread.Sleep(1100);
