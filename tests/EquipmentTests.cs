@@ -144,6 +144,7 @@ namespace Tests
             Assert.Equal(new[] { "EQT-HOST", "EQT-C1", "EQTMD", "EQTMK" }, new[] { "ItemNumber", "CustomerNumber", "ModelNumber", "MakeNumber" }.Select(n => Codes(e, n)[0]));
             Assert.Equal(new[] { "EQTBW", "EQTCLR" }, Codes(e, "MeterType").OrderBy(c => c));
 
+            System.Threading.Thread.Sleep(1100);   // a stamp has whole seconds: nothing written earlier may share its second
             var list = Call("getEquipmentList", Stamp());
             Assert.Contains("EQT-E2", Codes(list, "EquipmentNumber"));
             var mine = Codes(Call("getEquipmentListForCustomer", Stamp(), Cu("EQT-C1")), "EquipmentNumber");
@@ -179,7 +180,8 @@ namespace Tests
             Func<int> count = () => Convert.ToInt32(V(Call("getMeterDueCount", Cu("EQT-C1"), Ex("dtBillingCutoffDate", D(Today))), "getMeterDueCountResult"));
             var list = due(Today);
             Assert.Equal(new[] { "EQT-E1" }, Codes(list, "EquipmentNumber"));
-            Assert.Equal(D(Today.AddDays(-5)), V(list, "MeterDueDate").Substring(0, 19));
+            Assert.Equal(D(Today.AddDays(-5)), V(list, "MeterDueDate"));
+            Assert.Equal(new DateTimeOffset(Today.AddDays(-5)), System.Xml.XmlConvert.ToDateTimeOffset(V(list.Descendants().First(e => e.Name.LocalName == "MeterDueDate"), "ValueAsString")));
             Assert.Equal(new[] { "EQTBW", "EQTCLR" }, Codes(list, "eaCodeType"));
             Assert.Equal(2, count());
             Assert.Empty(Codes(due(Today.AddDays(-6)), "EquipmentNumber"));
@@ -188,7 +190,7 @@ namespace Tests
             Assert.Equal(new[] { "EQTCLR" }, Codes(due(Today), "eaCodeType"));
             Assert.Equal(1, count());
             var black = Call("getEquipment", Eq("EQT-E1")).Descendants().First(d => d.Name.LocalName == "EquipmentMeterDetail" && Codes(d, "MeterType")[0] == "EQTBW");
-            Assert.Equal(new[] { "1600", D(Today.AddHours(8)) }, new[] { V(black, "MostRecentReading"), V(black, "MostRecentReadingDate").Substring(0, 19) });
+            Assert.Equal(new[] { "1600", D(Today.AddHours(8)) }, new[] { V(black, "MostRecentReading"), V(black, "MostRecentReadingDate") });
 
             var low = new XElement("ReadingGroup", Eq("EQT-E1"), Ex("ReadingDate", D(Today.AddHours(9))), new XElement("Readings", Reading("EQTCLR", 100)));
             Assert.StartsWith("The reading 100 of meter type EQTCLR is lower than the previous reading 300 of ", Fault("addEquipmentMeterReadings2", low, Ex("optIgnoreCheck", "false")));
@@ -214,7 +216,7 @@ namespace Tests
             var c = Call("getContract", Code("ContractNumber", "EQT-CT1"));
             Assert.Equal(new[] { "EQT-CT1", "EQT-C1", "EQTCC", "EqT active", "EQTMON", "EQTBC" }, new[] { "ContractNumber", "Customer", "Type", "Status", "BillingCycle", "BillCode" }.Select(n => Codes(c, n)[0]));
             Assert.Equal(new[] { "EQT-E1" }, Codes(c, "EquipmentNumber"));
-            Assert.Equal(new[] { "99.5", D(Today.AddDays(9)), "North" }, new[] { V(c, "BaseRate"), V(c, "BillingPeriodThrough").Substring(0, 19), (string)Child(Child(c, "CustomProperty"), "Value") });
+            Assert.Equal(new[] { "99.5", D(Today.AddDays(9)), "North" }, new[] { V(c, "BaseRate"), V(c, "BillingPeriodThrough"), (string)Child(Child(c, "CustomProperty"), "Value") });
             var c2 = Call("getContract", Id("ContractNumber", ct2));
             Assert.Equal("EQT-CT2", Codes(c2, "ContractNumber")[0]);
             Assert.Equal(V(c2, "BillingPeriod"), V(c2, "BillingPeriodThrough"));
@@ -238,7 +240,7 @@ namespace Tests
             Assert.Equal(new[] { "5000", "999999" }, Site.Values(group, "Ending"));
             var meter = Child(group, "ContractMeterData");
             Assert.Equal(new[] { "EQTBW", "1000", "1500", D(Today.AddDays(-12)) }, new[] { V(meter, "MeterType"), V(Child(meter, "StartMeterReading"), "Actual"),
-                V(Child(meter, "EndMeterReading"), "Display"), V(Child(meter, "EndMeterReading"), "ReadingDate").Substring(0, 19) });
+                V(Child(meter, "EndMeterReading"), "Display"), V(Child(meter, "EndMeterReading"), "ReadingDate") });
 
             Assert.Equal(new[] { "EQT-CT2" }, byGroup(new object[] { new XElement("optGetSince"), new XElement("GetNew"), new XElement("GetModified"), Id("optContract", ct2) }).Select(x => Codes(x, "ContractNumber")[0]));
             Assert.Empty(byGroup(new object[] { Ex("optGetSince", D(Today.AddDays(1))), Ex("GetNew", "true"), Ex("GetModified", "true") }));
@@ -273,7 +275,7 @@ namespace Tests
             Assert.Contains("EQT-C1", Codes(Call("ECIFMACustomerList", Ex("OnlyWithMetersDue", "false"), Ex("IncludeNewEquipment", "false"), Opt()), "CustomerNumber"));
             var list = equipment(false);
             Assert.Equal(new[] { "EQT-E2", "EQTSN2", "EQTCC", "EQTBC", "true", D(Today.AddDays(-3)), "EqT Make", "en-US" }, new[] { Codes(list, "EquipmentNumber")[0], V(list, "SerialNumber"),
-                Codes(list, "ContractType")[0], Codes(list, "BillCode")[0], V(list, "IsContractActive"), V(list, "MeterDueDate").Substring(0, 19), V(list, "MakeDescription"), V(list, "Language") });
+                Codes(list, "ContractType")[0], Codes(list, "BillCode")[0], V(list, "IsContractActive"), V(list, "MeterDueDate"), V(list, "MakeDescription"), V(list, "Language") });
             Assert.Equal(new[] { "EQT-E2" }, Codes(equipment(true), "EquipmentNumber"));
 
             Assert.Equal(new[] { "Success", "1 meter reading(s) saved for asset EQT-E2." }, fma("ECIFMAInsertMeterReadings", asset("EQT-E2", D(Today.AddHours(8)), new[] { Reading("EQTBW", 500) })));

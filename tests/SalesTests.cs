@@ -129,6 +129,8 @@ INSERT INTO ShTrackingConfigAttributes (ShTrackingConfigEntryTypeID, ShAttribute
             string number = S(added, "SOID", "Code");
             Assert.Equal(number, S(added, "SONumber"));
             var drop = AddOrder(V("Description", "Drop-ship order"), new XElement("Details", Line("SLS-TONER", 2, 50, V("ShipToTypeID", 2))));
+            for (int i = 0; i < 6; i++)   // "Sales Order Number … Added." stays with its request, whichever worker thread answers the next
+                Assert.Empty(E(Call("saveItem", new XElement("Item", C("Item", "SLS-SVC"), V("Description", "Setup service"))), "Details").Elements());
 
             var got = Call("getSalesOrder", C("SalesOrderNumber", number));
             Assert.Equal(new[] { number, "SLS-LOC", "SLS-PARENT", "SLS-LOC", "Toner order", "PO-77", "Leave at dock", "Parent Co Branch", "9 Elm St", "Parent Co", "Open", "265" },

@@ -44,6 +44,7 @@ namespace WebServices
             {
                 DG.DB.Connection.SetCommandTimeout(commandTimeout);
             }
+            ReturnValues.Errors.ClearInstance();    // the worker thread's messages belong to its last request
             Stage1();
         }
     }

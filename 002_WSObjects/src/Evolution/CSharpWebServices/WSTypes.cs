@@ -255,7 +255,7 @@ namespace WSObjects.WSTypes {
 		public String_ex ValueAsString {
 			get {
 				String_ex retval = new String_ex();
-				retval.setValue(Value.ToString("yyyy-MM-ddTHH:mm:ss.fff" + TimeZone.CurrentTimeZone.GetUtcOffset(Value).ToString().Substring (0, TimeZone.CurrentTimeZone.GetUtcOffset(Value).ToString().Length -3)));
+				retval.setValue(Value.ToString("yyyy-MM-ddTHH:mm:ss.fff" + (TimeZone.CurrentTimeZone.GetUtcOffset(Value).Ticks < 0 ? "" : "+") + TimeZone.CurrentTimeZone.GetUtcOffset(Value).ToString().Substring (0, TimeZone.CurrentTimeZone.GetUtcOffset(Value).ToString().Length -3)));
 				return retval;
 			}
 			set {

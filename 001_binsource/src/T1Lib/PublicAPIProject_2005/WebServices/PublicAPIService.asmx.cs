@@ -337,7 +337,6 @@ namespace WebServices
 			}
 			finally
 			{
-				ReturnValues.Errors.ClearInstance();	// _saveChargeAccount's warnings are not returned; don't leave them to the thread's next call
 				WSObjects.WS_Utils.CloseConnection();
 			}
 		}
