@@ -16,7 +16,7 @@ namespace Tests
     public class AccountingTests
     {
         const string Api = ServiceTests.Api;
-        const int Cash = 1201, AR = 1202, Unapplied = 1203, Discount = 1204, Sales = 1205, Branch = 1201, Division = 1201;
+        const int Cash = 1201, AR = 1202, Unapplied = 1203, Discount = 1204, Sales = 1205, AP = 1206, Branch = 1201, Division = 1201;
         static readonly string Today = DateTime.Today.ToString("s");
         readonly Site site;
         readonly string db;
@@ -27,7 +27,7 @@ namespace Tests
             this.site = site;
             db = "pip_" + site.CompanyID;
             Sql("IF NOT EXISTS (SELECT * FROM GLAccounts WHERE AccountID = 1201) BEGIN "
-                + "INSERT INTO GLAccounts (AccountID, AccountNumber) VALUES (1201, 'ACC-CASH'), (1202, 'ACC-AR'), (1203, 'ACC-UNAPPLIED'), (1204, 'ACC-DISCOUNT'), (1205, 'ACC-SALES') "
+                + "INSERT INTO GLAccounts (AccountID, AccountNumber) VALUES (1201, 'ACC-CASH'), (1202, 'ACC-AR'), (1203, 'ACC-UNAPPLIED'), (1204, 'ACC-DISCOUNT'), (1205, 'ACC-SALES'), (1206, 'ACC-AP') "
                 + "INSERT INTO GLBranches (BranchID, BranchNumber, DefaultARBranchID) VALUES (1201, 'ACC-BR', 1201) "
                 + "INSERT INTO GLDivisions (DivisionID, DivisionNumber) VALUES (1201, 'ACC-DIV'), (1202, 'ACC-DIV2') "
                 + "INSERT INTO GLDepts (DeptId, DeptNumber) VALUES (1201, 'ACC-DEPT') "
@@ -37,6 +37,7 @@ namespace Tests
                 + "INSERT INTO ShTransactionTypes (TransactionTypeID, TransactionType) VALUES (1245, 'A/P Check') END");
             foreach (var reg in new[] { Tuple.Create("ARGLID", AR), Tuple.Create("ARCashGLID", Cash), Tuple.Create("ARUnappliedGLID", Unapplied), Tuple.Create("ARTermDiscountGLID", Discount) })
                 Sql("EXEC Co_SetRegValue 'admin', NULL, 'Config\\A/R', '" + reg.Item1 + "', 'D', '" + reg.Item2 + "'");
+            Sql("EXEC Co_SetRegValue 'admin', NULL, 'Config\\A/P', 'APGLID', 'D', '" + AP + "'");
             customer = Convert.ToInt32(Sql("SELECT CustomerID FROM ARCustomers WHERE CustomerNumber = 'ACC-C1'"));
             vendor = Convert.ToInt32(Sql("SELECT VendorID FROM APVendors WHERE VendorNumber = 'ACC-V1'"));
         }
@@ -205,8 +206,10 @@ namespace Tests
             object memos = Sql("SELECT COUNT(*) FROM ARInvoices WHERE Type = 'CM'");
             Assert.Equal("Memo amount does not equal the sum of the invoices to be applied to", Fault("AddARCreditMemoAndApplyToARInvoice", Memo(80, "ACC-SALES", Tuple.Create(invoice, 70m)), site.Auth()));
             Assert.Equal("GLAccount not identified.  Invalid Code (ACC-NOPE) specified.", Fault("AddARCreditMemoAndApplyToARInvoice", Memo(80, "ACC-NOPE", Tuple.Create(invoice, 80m)), site.Auth()));
+            int paid = Invoice(30);
+            Assert.Matches("^A/R receipt .* applies more than invoice " + InvoiceNumber(paid) + " has open.$", Fault("AddARCreditMemoAndApplyToARInvoice", Memo(80, "ACC-SALES", Tuple.Create(paid, 80m)), site.Auth()));
             Assert.Equal(memos, Sql("SELECT COUNT(*) FROM ARInvoices WHERE Type = 'CM'"));
-            Assert.Equal(100m, InvoiceOpen(invoice));
+            Assert.Equal(new[] { 100m, 30m }, new[] { InvoiceOpen(invoice), InvoiceOpen(paid) });
         }
 
         XElement Voucher(string number, string invoice, decimal total, string vendorCode = "ACC-V1", string division = "ACC-DIV")
@@ -214,7 +217,7 @@ namespace Tests
             Func<XElement[], XElement> line = amounts => new XElement("VoucherDetail", Ex("Description", "Toner"), Code("GLAccount", "ACC-SALES"), Code("GLDept", "ACC-DEPT"),
                 Code("GLBranch", "ACC-BR"), Code("GLDivision", division), amounts);
             return new XElement("voucher", Code("VoucherNumber", number), Code("VendorNumber", vendorCode), Ex("VendorInvoiceNumber", invoice), Ex("Total", total), Ex("Date", Today),
-                Ex("Description", "Supplies"), new XElement("Details", line(new[] { Ex("DebitAmount", total - 10) }), line(new[] { Ex("Amount", 10) })));
+                Ex("Description", "Supplies"), new XElement("Details", line(new[] { Ex(total < 10 ? "CreditAmount" : "DebitAmount", Math.Abs(total - 10)) }), line(new[] { Ex("Amount", 10) })));
         }
 
         [Fact]
@@ -227,6 +230,8 @@ namespace Tests
             Assert.Equal(first + "|" + vendor + "|I|40|200.00|200.00", Sql("SELECT v.VoucherNumber + '|' + CONVERT(nvarchar(10), v.VendorID) + '|' + v.Type + '|' + CONVERT(nvarchar(10), v.TransactionTypeID) + '|' + CONVERT(nvarchar(30), v.Total) + '|' "
                 + "+ CONVERT(nvarchar(30), rp.OpenAmount) FROM APVouchers v INNER JOIN ARAPReceivablePayables rp ON rp.ReceivablePayableID = v.ReceivablePayableID WHERE v.VoucherID = " + id));
             Assert.Equal(new[] { "190.00", "10.00" }, Rows("SELECT CONVERT(nvarchar(30), Amount) FROM APVoucherDetails WHERE VoucherID = " + id + " ORDER BY DetailID"));
+            Journal("Reference = '" + first + "' AND Module = 'A/P'", AP + ":-200.00", Sales + ":190.00", Sales + ":10.00");
+            Journal("Reference = '" + credit + "' AND Module = 'A/P'", AP + ":30.00", Sales + ":-40.00", Sales + ":10.00");
             Assert.Equal("CM", Sql("SELECT Type FROM APVouchers WHERE VoucherNumber = '" + credit + "'"));
 
             Assert.Equal("true", Site.Values(Call("getVoucherExists", site.Auth(), Code("VendorID", "ACC-V1"), Ex("InvoiceNumber", invoice)), "getVoucherExistsResult")[0]);
@@ -254,6 +259,10 @@ namespace Tests
         {
             Assert.Equal("WS_Vouchers.addAPVoucher, Vendor not identified.  Invalid Code (ACC-NOPE) specified.", Fault("AddAPVoucher", site.Auth(), Voucher(Unique("ACC-VO"), "X", 10, vendorCode: "ACC-NOPE")));
             Assert.Equal("WS_Vouchers.addAPVoucher, No balance sheet group is set up for G/L branch 1201 and division 1202.", Fault("AddAPVoucher", site.Auth(), Voucher(Unique("ACC-VO"), "X", 10, division: "ACC-DIV2")));
+            var unbalanced = Voucher(Unique("ACC-VO"), "X", 20);
+            unbalanced.Element("Total").SetElementValue("Value", 999);
+            Assert.Equal("WS_Vouchers.addAPVoucher, The journal does not balance: debits 20.00, credits 999.00 (difference -979.00).", Fault("AddAPVoucher", site.Auth(), unbalanced));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM APVouchers WHERE VoucherNumber = '" + (string)unbalanced.Element("VoucherNumber").Element("Code").Element("Value") + "'")));
             Assert.Equal("WS_Accounts.getVoucherExists, Vendor not identified.  Invalid Code (ACC-NOPE) specified.", Fault("getVoucherExists", site.Auth(), Code("VendorID", "ACC-NOPE"), Ex("InvoiceNumber", "X")));
         }
 

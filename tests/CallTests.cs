@@ -247,11 +247,12 @@ INSERT INTO MTMeters (MeterID, EquipmentID, Description, MeterTypeID) SELECT 970
             var invoiced = R("getServiceCall", Code("CallNumber", n));
             Assert.Equal(new[] { 1, 2 }, new[] { El(invoiced, "Labors").Elements().Count(), El(invoiced, "ProblemCodes").Elements().Count() });
 
-            // markCallComplete voids the dispatch of a dispatched call; setCallClosed closes it on its close date.
-            string m = NewCall(tech: "C7TECH2");
-            R("setCallDispatched", Code("CallNumber", m), Code("TechnicianNumber", "C7TECH2"), Date("DispatchTime", DateTime.Now));
+            // markCallComplete voids the dispatch of a dispatched call, not the technician's next one; setCallClosed closes it on its close date.
+            string m = NewCall(tech: "C7TECH2"), next = NewCall(tech: "C7TECH2");
+            foreach (string d in new[] { m, next }) R("setCallDispatched", Code("CallNumber", d), Code("TechnicianNumber", "C7TECH2"), Date("DispatchTime", DateTime.Now));
             Assert.Equal("true", (string)R("markCallComplete", Code("CallNumber", m), Date("CloseDate", new DateTime(2030, 1, 9))));
-            Assert.Equal(new object[] { "CMP", new DateTime(2030, 1, 9), 0 }, new[] { Col(m, "Status"), Col(m, "CloseDate"), Sql("SELECT COUNT(*) FROM SCDispatches WHERE TechnicianID = 9702") });
+            Assert.Equal(new object[] { "CMP", new DateTime(2030, 1, 9), "D", next }, new[] { Col(m, "Status"), Col(m, "CloseDate"), Col(next, "Status"),
+                Sql("SELECT c.CallNumber FROM SCDispatches d JOIN SCCalls c ON c.CallID = d.CallID WHERE d.TechnicianID = 9702") });
             R("setCallClosed", new XElement("Call", Code("CallNumber", m), Code("StatusCode", "C"), Date("CloseDate", new DateTime(2030, 1, 10))), new XElement("Reschedule"));
             Assert.Equal(new object[] { "C", new DateTime(2030, 1, 10) }, new[] { Col(m, "Status"), Col(m, "CloseDate") });
         }

@@ -74,12 +74,15 @@ namespace Tests
             Assert.Equal(CustomerID(auto).ToString(), auto);
 
             string contact = Codes(Call("addContact", new XElement("contact", Code("ContactNumber", "CU4C0"), S("PrefFullName", "Ann Alpha"))), "addContactResult").Single();
-            var saved = Call("saveCustomer", new XElement("customer", Code("CustomerNumber", "CU4A"), S("CustomerName", "Alpha Copiers Inc"), S("Active", false),
+            var saved = Call("saveCustomer", new XElement("customer", Code("CustomerNumber", "CU4A"), S("CustomerName", "Alpha Copiers Inc"), S("Active", false), Code("OnHoldCode", "BadSync"),
                 Code("ARContact", contact), new XElement("CustomProperties", new XElement("CustomProperty", new XElement("Name", "CU4Region"), new XElement("Value", "South")))));
             Assert.Equal("CU4A", Codes(saved, "saveCustomerResult").Single());
             c = Call("getCustomer", Id("CustomerNumber", CustomerID("CU4A")));
             Assert.Equal(new[] { "Alpha Copiers Inc", "false", "1 Main St", "South" }, new[] { "CustomerName", "Active", "Address", "CustomProperty" }.Select(f => V(c, f)));
             Assert.Equal("CU4C0", Codes(c, "ARContact").Single());
+            Assert.Equal(new[] { "BadSync", "true" }, new[] { Codes(c, "OnHoldCode").Single(), V(c, "OnHold") });
+            Call("saveCustomer", new XElement("customer", Code("CustomerNumber", "CU4A"), Code("OnHoldCode", "")));
+            Assert.Equal("false", V(Call("getCustomer", Code("CustomerNumber", "CU4A")), "OnHold"));
             Assert.Equal("admin", Site.Scalar(db, "SELECT UpdatorID FROM ARCustomers WHERE CustomerNumber = 'CU4A'"));
             Assert.Equal(1, Convert.ToInt32(Site.Scalar(db, "SELECT COUNT(*) FROM ARCustomerCustomProperties WHERE CustomerID = " + CustomerID("CU4A"))));
 

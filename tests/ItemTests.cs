@@ -129,6 +129,10 @@ namespace Tests
             Call("DGWSaveItem", new XElement("Item", C("Item", "IT5-A3"), V("Remarks", "second")));
             Assert.Equal("second", Get(Call("getItem", C("Item", "IT5-A3")), "Remarks/Value"));
             Assert.Equal("second|first", Sql("SELECT n.Note + '|' + d.Note FROM ICItems i INNER JOIN ICItemNotes n ON n.NoteID = i.NoteID INNER JOIN ICItemNoteDetails d ON d.NoteID = n.NoteID WHERE i.Item = 'IT5-A3'"));
+            // A save that changes only the custom properties still saves them.
+            Id("ShAttributes", "ShAttributeID", "AttributeName", "IT5Color");
+            Call("saveItem", new XElement("Item", C("Item", "IT5-A2"), new XElement("CustomProperties", new XElement("CustomProperty", E("ID", 0), E("Name", "IT5Color"), E("Value", "Cyan"), E("IDVal", 0)))));
+            Assert.Equal("Cyan", Sql("SELECT p.TextVal FROM ICItemCustomProperties p INNER JOIN ICItems i ON i.ItemID = p.ItemID WHERE i.Item = 'IT5-A2'"));
 
             // addSupply/addPart take their codes from web.config.
             Call("addSupply", E("ItemNumber", "IT5-S1"), E("Description", "Paper"), E("Cost", "3"), C("UnitOfMeasure", "IT5EA"));

@@ -240,12 +240,12 @@ CREATE PROCEDURE SC_VoidDispatch
   @vb_AllTechsOnCall bit = 0
 AS
 BEGIN
-  IF @vb_AllTechsOnCall = 1
-    DELETE FROM SCDispatches WHERE CallID IN (SELECT CallID FROM SCDispatches WHERE TechnicianID = @vi_TechnicianID)
-  ELSE
-    DELETE FROM SCDispatches WHERE TechnicianID = @vi_TechnicianID
+  -- The technician's current dispatch is the earliest he still holds: the call he is working.
+  DECLARE @CallID int
+  SELECT TOP 1 @CallID = CallID FROM SCDispatches WHERE TechnicianID = @vi_TechnicianID ORDER BY DispatchID
+  DELETE FROM SCDispatches WHERE CallID = @CallID AND (@vb_AllTechsOnCall = 1 OR TechnicianID = @vi_TechnicianID)
   UPDATE SCCalls SET Dispatched = 0, Status = CASE WHEN Status = 'D' THEN 'S' ELSE Status END
-  WHERE Dispatched = 1 AND NOT EXISTS (SELECT * FROM SCDispatches d WHERE d.CallID = SCCalls.CallID)
+  WHERE CallID = @CallID AND NOT EXISTS (SELECT * FROM SCDispatches d WHERE d.CallID = SCCalls.CallID)
 END
 GO
 

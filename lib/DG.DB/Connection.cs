@@ -199,6 +199,8 @@ namespace DG.DB
         public static int ExecuteStatement(SQLStatement statement, SQLStatement.StatementType type, bool returnIdentity)
         {
             string sql = statement.GetSQL(type);
+            if (sql == null)
+                return 0;
             if (!returnIdentity)
                 return NonQuery(sql);
             return Convert.ToInt32(SingleValue(sql + "\nSELECT SCOPE_IDENTITY()"));

@@ -113,6 +113,8 @@ namespace DG.DB
         {
             if (string.IsNullOrEmpty(_table))
                 throw new InvalidOperationException("The statement has no table.");
+            if (_columns.Count == 0 && type == StatementType.Update)
+                return null;    // nothing to set: the update is a no-op
             if (_columns.Count == 0)
                 throw new InvalidOperationException("The statement on " + _table + " has no columns.");
 

@@ -282,6 +282,8 @@ namespace DG.EA.BL
                 }
                 if (_poID != Basic.IDNull)
                     Connection.ExecuteSQLString(new SQLString("UPDATE POOrders SET LastUpdate = GETDATE() WHERE POID = " + _poID));
+                if (_poDetails.Count == 0)
+                    PostJournal();
 
                 Connection.CommitTrans("CoAPVoucher.Save");
             }
@@ -291,6 +293,30 @@ namespace DG.EA.BL
                 throw;
             }
             return VoucherID;
+        }
+
+        /// <summary>
+        /// The G/L entry of an A/P voucher: each line on its account, the voucher's amount against the A/P account
+        /// (registry Config\A/P, APGLID) on APBranchID. Lines that don't add up to the amount leave it unbalanced, and refused.
+        /// </summary>
+        void PostJournal()
+        {
+            CoAPVoucherDetail first = _apDetails[0];
+            CoGLJournal journal = new CoGLJournal();
+            journal.Module = "A/P";
+            journal.TransDate = TransDate;
+            journal.DatePeriod = DatePeriod;
+            journal.Period = Period;
+            journal.Reference = VoucherNumber;
+            journal.Description = (VoucherType == "CM" ? "A/P credit memo " : "A/P voucher ") + VoucherNumber + (string.IsNullOrEmpty(Description) ? "" : " " + Description);
+
+            string error = "";
+            int apGroupID = CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupID(APBranchID, first.DivisionID, ref error);
+            int apGLID = Convert.ToInt32(Core.GetRegValue(Basic.IDNull, @"Config\A/P", "APGLID"));
+            journal.AddLine(apGLID, Basic.IDNull, APBranchID, first.DivisionID, apGroupID, Basic.IDNull, journal.Description, -(double)Amount);
+            foreach (CoAPVoucherDetail det in _apDetails)
+                journal.AddLine(det.GLID, det.DeptID, det.BranchID, det.DivisionID, det.BalanceSheetGroupID, Basic.IDNull, det.Description, (double)det.Amount);
+            CoConnection.Instance.GL.PostJournal(journal);
         }
 
         SQLStatement DetailStatement(int detailID, string description, int glID, int deptID, int branchID, int divisionID, int balanceSheetGroupID, currency amount)

@@ -130,6 +130,7 @@ namespace DG.EA.BL
             st.addBool("AllowAutoOnHoldUpdates", AllowAutoOnHoldUpdates);
             st.addBool("RequirePONum", RequirePONum);
             st.addPreparedString("OnHoldCodeID", CoDBUtilities.IDValue(OnHoldCodeID));
+            st.addBool("Hold", OnHoldCodeID > 0);
             st.addString("Remarks", Remarks ?? "");
             st.addPreparedString("LocationID", CoDBUtilities.IDValue(LocationID));
             st.addPreparedString("BillToID", CoDBUtilities.IDValue(BillToID));

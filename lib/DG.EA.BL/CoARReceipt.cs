@@ -198,6 +198,9 @@ namespace DG.EA.BL
                     {
                         applicationID = app.Post(ReceivablePayable.ID, Period);
                         det.OpenAmount = app.ApplyToReceivablePayable.OpenAmount;
+                        decimal open = (decimal)det.OpenAmount;
+                        if (open * (open - (decimal)(currency)app.Amount - (decimal)app.TermDiscount) < 0)
+                            throw new InformationalException("A/R receipt " + ReceiptNumber + " applies more than invoice " + app.ApplyToReceivablePayable.Reference + " has open.");
                     }
                     SQLStatement st = new SQLStatement("ARReceiptDetails");
                     st.addInt("ReceiptID", ReceiptID);
