@@ -226,7 +226,7 @@ namespace Tests
             var ca = Call("getChargeAccount", Code("ChargeAccount", first));
             Assert.Equal(new[] { "XXXX1111", "Victor V", "Dover", "true" }, new[] { "MaskedCardNumber", "Name", "City", "Active" }.Select(f => V(ca, f)));
             Assert.Equal(new[] { "CU4Visa", "CU4V" }, new[] { "ChargeAccountType", "CustomerNumber" }.Select(f => Codes(ca, f).Single()));
-            Assert.StartsWith("2030-12-31", V(ca, "ExpDate"));
+            Assert.Equal("2030-12-31T00:00:00", V(ca, "ExpDate"));
 
             string second = Codes(Call("addChargeAccount", Card("XXXX2222", "tok-2")), "addChargeAccountResult").Single();
             // The same card (token) again finds the account it already has.

@@ -322,7 +322,7 @@ namespace Tests
             m = Call("getModelByMake", C("ModelCode", "IT5MD3"), C("MakeCode", "IT5MK2"));
             Assert.Equal(new[] { "Model three b", "IT5MK2", "true", "true", "true", "false", "Read the total" }, Gets(m, "Description/Value",
                 "Make/Code/Value", "Metered/Value", "Accessory/Value", "RequireMeteronServiceCalls/Value", "Host/Value", "MeterInstructions/Value"));
-            Assert.StartsWith("2021-03-04T00:00:00", Get(m, "IntroductionDate/Value"));
+            Assert.Equal("2021-03-04T00:00:00", Get(m, "IntroductionDate/Value"));
             Assert.Equal("", Get(Call("getModelByMake", C("ModelCode", "IT5MD3"), C("MakeCode", "IT5MAKE")), "Model/Code/Value"));
             Assert.Subset(Codes(Call("getModelList", E("TimeStamp", "")), "ModelListDetail", "Model").ToHashSet(), new[] { "IT5M1", "IT5MD2", "IT5MD3" }.ToHashSet());
 
