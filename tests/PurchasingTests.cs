@@ -100,7 +100,7 @@ namespace Tests
         static XElement Today => S("Date", DateTime.Today.ToString("s"));
         string Stamp() => (string)Call("getPurchaseOrderList", new XElement("TimeStamp", "")).Descendants().First(e => e.Name.LocalName == "TimeStamp");
         static XElement Receipt(string po, params XElement[] lines) => new XElement("POReceipt", C("PONumber", po), Today, new XElement("Details", lines));
-        static XElement RLine(int line, decimal qty) => new XElement("PurchaseOrderReceiptDetail", S("PODetailID", line), S("Quantity", qty), S("optCost", 10), new XElement("Received", "false"));
+        static XElement RLine(int line, decimal qty, decimal cost = 10) => new XElement("PurchaseOrderReceiptDetail", S("PODetailID", line), S("Quantity", qty), S("optCost", cost), new XElement("Received", "false"));
         static XElement Voucher(string po, string invoice, params XElement[] lines) => new XElement("POVoucher", C("PONumber", po), Today, S("VendorInvoiceNumber", invoice), new XElement("Details", lines));
         static XElement VLine(params XElement[] fields) => new XElement("PurchaseOrderVoucherDetail", fields, new XElement("ReceiptReceived", "false"));
         string VoucherValue(string col, string voucher) => Convert.ToString(Sql("SELECT " + col + " FROM APVouchers WHERE VoucherNumber = '" + voucher + "'"), System.Globalization.CultureInfo.InvariantCulture);
@@ -149,8 +149,13 @@ namespace Tests
         public void ReceivingAndVouchering()
         {
             int po = AddPO("PU9-C", Line("PU9-ITEM1", 5, 10), Line("PU9-ITEM2", 2, 50));
+            // 5 on hand at an average cost of 43; 3 received at 41 make it (5 * 43 + 3 * 41) / 8 = 42.25
+            Sql("UPDATE ICItems SET OnHandQty = 5, AvgCost = 43 WHERE ItemID = " + item1 + " DELETE FROM ICInventory WHERE ItemID = " + item1 +
+                " INSERT INTO ICInventory (ItemID, WarehouseID, BinID, Quantity) SELECT " + item1 + ", WarehouseID, BinID, 5 FROM ICBins WHERE BinID = " + bin);
+            Func<string> avgCost = () => V(Call("getItemOutCost", C("Item", "PU9-ITEM1"), C("SalesRep", "PU9REP")), "OutCost");
             double onHand = Convert.ToDouble(Sql("SELECT OnHandQty FROM ICItems WHERE ItemID = " + item1));
-            string receipt = Codes(Call("addPurchaseOrderReceipt", Receipt("PU9-C", RLine(1, 3))), "POReceiptNumber")[0];
+            string receipt = Codes(Call("addPurchaseOrderReceipt", Receipt("PU9-C", RLine(1, 3, 41))), "POReceiptNumber")[0];
+            Assert.Equal("42.25", avgCost());
             Assert.Equal(po, Int("SELECT POID FROM POReceipts WHERE ReceiptNumber = '" + receipt + "'"));
             Assert.Equal(onHand + 3, Convert.ToDouble(Sql("SELECT OnHandQty FROM ICItems WHERE ItemID = " + item1)));
             Assert.Equal(onHand + 3, Convert.ToDouble(Sql("SELECT Quantity FROM ICInventory WHERE ItemID = " + item1 + " AND BinID = " + bin)));
@@ -163,6 +168,7 @@ namespace Tests
             receipt = Codes(Call("autoReceivePurchaseOrder", Today, C("PONumber", "PU9-C")), "autoReceivePurchaseOrderResult")[0];
             Assert.Equal(po, Int("SELECT POID FROM POReceipts WHERE ReceiptNumber = '" + receipt + "'"));
             Assert.Equal(new[] { "5", "2" }, Site.Values(Call("getPurchaseOrder", C("PurchaseOrderNumber", "PU9-C")), "optReceived"));
+            Assert.Equal("35.8", avgCost());   // and the last 2 at the PO's 10: (8 * 42.25 + 2 * 10) / 10
             Assert.Equal(2, Int("SELECT StatusID FROM POOrders WHERE POID = " + po));
             // closed, with received lines not vouchered: receivable only when all open POs are asked for
             Func<bool, string[]> receivable = all => Codes(Call("getPurchaseOrdersReceivableByVendor", new XElement("vendor", "Purchasing Vendor"), new XElement("all", all ? "true" : "false")), "PONumber");

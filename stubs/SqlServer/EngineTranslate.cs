@@ -734,7 +734,7 @@ namespace SqlServerStandIn
                 string o = op == BinaryExpressionType.Add ? " + " : op == BinaryExpressionType.Subtract ? " - " : op == BinaryExpressionType.Multiply ? " * "
                     : op == BinaryExpressionType.Divide ? " / " : " % ";
                 string bs = op == BinaryExpressionType.Divide || op == BinaryExpressionType.Modulo ? "__nz(" + b.Sql + ")" : b.Sql;
-                if (op == BinaryExpressionType.Divide && t.Kind == K.Decimal && a.Type.IsInt && b.Type.IsInt == false)
+                if (op == BinaryExpressionType.Divide && (t.Kind == K.Decimal || t.Kind == K.Float))   // whole decimals are stored as SQLite integers
                     return new Expr("(CAST(" + a.Sql + " AS REAL) / " + bs + ")", t);
                 return new Expr("(" + a.Sql + o + bs + ")", t);
             }
