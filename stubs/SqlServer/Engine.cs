@@ -266,7 +266,14 @@ namespace SqlServerStandIn
 
         internal void Begin(Sess st)
         {
-            if (st.S.TranCount == 0) { Raw(st, "BEGIN IMMEDIATE"); st.Savepoints.Clear(); }
+            if (st.S.TranCount == 0)
+            {
+                // write-lock only the session's own database (BEGIN IMMEDIATE locks every attached file, CoSystem too, so all companies would
+                // wait on each other), before any read: a WAL snapshot that fell behind cannot take the write lock later (SQLITE_BUSY_SNAPSHOT)
+                Raw(st, "BEGIN");
+                try { Raw(st, "DELETE FROM " + Q(st.DbL) + ".__db WHERE 0"); } catch (SqliteException) { Raw(st, "ROLLBACK"); throw; }
+                st.Savepoints.Clear();
+            }
             st.S.TranCount++;
         }
 
