@@ -181,7 +181,7 @@ namespace Tests
             var list = due(Today);
             Assert.Equal(new[] { "EQT-E1" }, Codes(list, "EquipmentNumber"));
             Assert.Equal(D(Today.AddDays(-5)), V(list, "MeterDueDate"));
-            Assert.Equal(new DateTimeOffset(Today.AddDays(-5)), System.Xml.XmlConvert.ToDateTimeOffset(V(list.Descendants().First(e => e.Name.LocalName == "MeterDueDate"), "ValueAsString")));
+            Assert.Equal(new DateTimeOffset(Today.AddDays(-5)), System.Xml.XmlConvert.ToDateTimeOffset(V(Child(list, "MeterDueDate"), "ValueAsString")));
             Assert.Equal(new[] { "EQTBW", "EQTCLR" }, Codes(list, "eaCodeType"));
             Assert.Equal(2, count());
             Assert.Empty(Codes(due(Today.AddDays(-6)), "EquipmentNumber"));
