@@ -33,6 +33,7 @@ INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('ARReceipts'
 INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('CMContacts', 'Contacts')
 INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('CoUsers', 'Users')
 INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('GLBranches', 'Branches')
+INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('GLJournals', 'G/L Journals')
 INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('ICBins', 'Bins')
 INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('ICCategories', 'Item Categories')
 INSERT INTO CoSecuredObjects (SecuredObjectID, Description) VALUES ('ICEquipmentCodes', 'Equipment Codes')

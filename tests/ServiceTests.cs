@@ -76,5 +76,22 @@ namespace Tests
             var users = Site.Call("PublicAPIService.asmx", Api, "getUserList", clerk, new XElement("TimeStamp", "")).Item2;
             Assert.Contains("clerk", Site.Values(users, "UserName"));
         }
+
+        [Fact]
+        public void ChangesNeedTheirRights()
+        {
+            string db = "pip_" + site.CompanyID;
+            Site.Scalar(db, "INSERT INTO CoUsers (UserID, UserName, Password) VALUES ('viewer', 'Viewer', '" + Site.Hash("viewer", "Pw3") + "')");
+            Site.Scalar(db, "INSERT INTO CoRights (UserID, SecuredObjectID, Rights) VALUES ('viewer', 'ICItems', 1) INSERT INTO CoRights (UserID, SecuredObjectID, Rights) VALUES ('viewer', 'APVendors', 1)");
+            var viewer = site.Auth(user: "viewer", password: "Pw3");
+            foreach (var need in new[] { "setVendorItemCost:edit rights to Items", "setVendorShipMethod:edit rights to Vendors", "setMappedShipMethods:edit rights to Vendors",
+                "getPartnerConnectorAuth:view rights to Purchase Orders", "setPartnerConnectorAuth:edit rights to Purchase Orders", "addGLJournal:create rights to G/L Journals",
+                "AddAPVoucher:create rights to A/P Invoices", "AddARCreditMemoAndApplyToARInvoice:create rights to A/R Receipts", "AddEquipment:create rights to Equipment", "AddMake:create rights to Makes" })
+            {
+                string[] m = need.Split(':');
+                Assert.Equal("Insufficient rights for requested action.  (note: you need " + m[1] + " to perform the requested action.)",
+                    Site.Fault(Site.Call("PublicAPIService.asmx", Api, m[0], viewer).Item2));
+            }
+        }
     }
 }

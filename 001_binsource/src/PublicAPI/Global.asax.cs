@@ -8,7 +8,7 @@ namespace WebServices
 {
     public class Global : eci.stg.api.foundation.ExtendableHttpApplication
     {
-        Object rslv = null;
+        static Object rslv = null;
         Object Stage1()
         {
             if (rslv == null)

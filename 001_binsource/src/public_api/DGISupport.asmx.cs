@@ -559,12 +559,13 @@ namespace PublicAPI
 			for(int i = 0; i < columns.Length; i++)
 			{
 				if(i == columns.Length - 1)
-					sqlquery += columns[i];
+					sqlquery += QuoteName(columns[i]);
 				else
-					sqlquery += columns[i] + ",";
+					sqlquery += QuoteName(columns[i]) + ",";
 			}
 			
-			sqlquery = sqlquery + " FROM " + tableName;	
+			//a table join is taken as given, a table name is quoted
+			sqlquery = sqlquery + " FROM " + (tableName.ToLower().Contains("join") ? tableName : QuoteName(tableName));	
 			
 			if(wClause.Length > 0)
 			{
@@ -588,6 +589,18 @@ namespace PublicAPI
 			}
 			
 			return ds.Tables[0];
+		}
+		
+		//a name, or a dotted name such as dbo.APVendors, quoted part by part so that it reads as a name only
+		private static string QuoteName(string name)
+		{
+			string[] parts = name.Trim().Split('.');
+			for(int i = 0; i < parts.Length; i++)
+			{
+				if(parts[i] != "*")
+					parts[i] = "[" + parts[i].Trim().TrimStart('[').TrimEnd(']').Replace("]", "]]") + "]";
+			}
+			return String.Join(".", parts);
 		}
 		
 		private void CheckForMasterColumns(AuthInfo auth)
@@ -636,8 +649,8 @@ namespace PublicAPI
 						case 8:
 							query = "EXEC sp_pkeys '" + tablename.Replace("'", "''") + "'";
 						break;
-							//sql server 2005
-						case 9:
+							//sql server 2005 and later
+						default:
 							query = "SELECT sys.columns.name As COLUMN_NAME FROM sys.tables ";
 							query += "INNER JOIN sys.columns ON sys.tables.OBJECT_ID = sys.columns.OBJECT_ID ";
 							query += "LEFT JOIN sys.indexes ON sys.tables.OBJECT_ID = sys.indexes.OBJECT_ID AND sys.columns.COLUMN_id = sys.indexes.index_id ";
@@ -776,6 +789,7 @@ namespace PublicAPI
 			catch(Exception e)
 			{
 				e.ToString();
+				throw;
 			}
 			
 			return tempDs;

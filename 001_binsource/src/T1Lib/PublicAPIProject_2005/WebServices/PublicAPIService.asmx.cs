@@ -216,17 +216,31 @@ namespace WebServices
 		[WebMethod(Description="Returns a list of Contracts for a specified Date.", EnableSession=false)]
 		public WSObjects.ContractListData getContractList(WSObjects.AuthInfo Auth, String TimeStamp)
 		{
-			WSObjects.WS_Utils.ValidateRights(Auth, "SCContracts", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
+			try
+			{
+				WSObjects.WS_Utils.ValidateRights(Auth, "SCContracts", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
 
-			return (new WSObjects.WS_Contract()).getContractList(TimeStamp);
+				return (new WSObjects.WS_Contract()).getContractList(TimeStamp);
+			}
+			finally
+			{
+				WSObjects.WS_Utils.CloseConnection();
+			}
 		}
 
 		[WebMethod(Description="Returns a list of Contracts for the specified Customer.", EnableSession=false)]
 		public WSObjects.ContractListData getContractListForCustomer(WSObjects.AuthInfo Auth, WSObjects.WSTypes.eaCodeType CustomerNumber, String TimeStamp)
 		{
-			WSObjects.WS_Utils.ValidateRights(Auth, "SCContracts", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
+			try
+			{
+				WSObjects.WS_Utils.ValidateRights(Auth, "SCContracts", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
 
-			return (new WSObjects.WS_Contract()).getContractListForCustomer( TimeStamp, CustomerNumber );
+				return (new WSObjects.WS_Contract()).getContractListForCustomer( TimeStamp, CustomerNumber );
+			}
+			finally
+			{
+				WSObjects.WS_Utils.CloseConnection();
+			}
 		}
 
 		[WebMethod(Description="Returns the details for the specified Contract.", EnableSession=false)]
@@ -1193,7 +1207,7 @@ namespace WebServices
 		{
 			try
 			{
-				WSObjects.WS_Utils.ValidateRights(Auth, "ICItems", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
+				WSObjects.WS_Utils.ValidateRights(Auth, "ICItems", WSObjects.WS_Utils.CO_RIGHTS_ENUM.EDIT);
 				(new WSObjects.WS_Item()).setVendorItemCost(Vendor, Item, Cost);
 			}
 			finally
@@ -2100,7 +2114,7 @@ namespace WebServices
 		{
 			try
 			{
-				WSObjects.WS_Utils.ValidateRights(Auth, "APVendors", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW, true);
+				WSObjects.WS_Utils.ValidateRights(Auth, "APVendors", WSObjects.WS_Utils.CO_RIGHTS_ENUM.EDIT, true);
 				new WSObjects.WS_Vendor().setVendorShipMethod(VendorNumber, ShipMethod);
 			}
 			finally
@@ -2128,7 +2142,7 @@ namespace WebServices
 		{
 			try
 			{
-				WSObjects.WS_Utils.ValidateRights(Auth, "APVendors", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW, true);
+				WSObjects.WS_Utils.ValidateRights(Auth, "APVendors", WSObjects.WS_Utils.CO_RIGHTS_ENUM.EDIT, true);
 				new WSObjects.WS_Vendor().SetMappedShipMethods(shipMethods, optVCVendorName);
 			}
 			finally
@@ -3492,6 +3506,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);
+                WSObjects.WS_Utils.ValidateRights(Auth, "POOrders", WSObjects.WS_Utils.CO_RIGHTS_ENUM.VIEW);
                 return (new WSObjects.WS_Common()).getPartnerConnectorAuth();
             }
             finally
@@ -3507,6 +3522,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);
+                WSObjects.WS_Utils.ValidateRights(Auth, "POOrders", WSObjects.WS_Utils.CO_RIGHTS_ENUM.EDIT, true);
                 (new WSObjects.WS_Common()).setPartnerConnectorAuth(Auth,vendorConnectorAuth);
             }
             finally
@@ -3563,6 +3579,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);
+                WSObjects.WS_Utils.ValidateRights(Auth, "GLJournals", WSObjects.WS_Utils.CO_RIGHTS_ENUM.INSERT);
                 return new WSObjects.WS_GL().AddGLJournal(GLJournals, Auth);
             }
             finally
@@ -3578,6 +3595,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);
+                WSObjects.WS_Utils.ValidateRights(Auth, "APInvoices", WSObjects.WS_Utils.CO_RIGHTS_ENUM.INSERT);
                 return new WSObjects.WS_Voucher().AddAPVoucher(voucher);
             }
             finally
@@ -3593,6 +3611,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);
+                WSObjects.WS_Utils.ValidateRights(Auth, "ARReceipts", WSObjects.WS_Utils.CO_RIGHTS_ENUM.INSERT);
                 return new WSObjects.WS_AR().AddARCreditMemoAndApplyToARInvoice(memoData);
             }
             finally
@@ -3659,6 +3678,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);                
+                WSObjects.WS_Utils.ValidateRights(Auth, "ICMakes", WSObjects.WS_Utils.CO_RIGHTS_ENUM.INSERT);
                 return new WSObjects.WS_MakeModel().addMake(makeName,description,Auth);
             }
             finally
@@ -3709,6 +3729,7 @@ namespace WebServices
             {
                 WSObjects.WS_Utils.CreateConnection(Auth.CompanyID);
                 WSObjects.WS_Utils.Authorize(Auth);               
+                WSObjects.WS_Utils.ValidateRights(Auth, "SCEquipments", WSObjects.WS_Utils.CO_RIGHTS_ENUM.INSERT);
                 return new WSObjects.WS_Equipment().AddEquipment(eq, Auth);
             }
             finally
