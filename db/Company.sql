@@ -2171,12 +2171,11 @@ CREATE TABLE SOStatuses (
   Status nvarchar(32) NOT NULL,
   Description nvarchar(255) NOT NULL DEFAULT '',
   Active bit NOT NULL DEFAULT 1,
-  OrderStatusID int NULL,
   LastUpdate datetime NOT NULL DEFAULT GETDATE()
 )
 GO
--- A status for new orders (WS_SOAdd/SO_PostOrder need one); OrderStatusID repeats StatusID because getSalesOrderStatus filters on OrderStatusID.
-INSERT INTO SOStatuses (StatusID, Status, Description, OrderStatusID) VALUES (1, 'Open', 'Open', 1)
+-- A status for new orders (WS_SOAdd/SO_PostOrder need one).
+INSERT INTO SOStatuses (StatusID, Status, Description) VALUES (1, 'Open', 'Open')
 GO
 CREATE TABLE SOOrders (
   SOID int IDENTITY(1,1) PRIMARY KEY,

@@ -217,20 +217,22 @@ namespace Tests
         {
             AddCustomer("CU4V", "Victor Vending");
             Site.Scalar(db, "INSERT INTO ARChargeAccountTypes (ChargeAccountTypeID, [Type]) VALUES (4401, 'CU4Visa')");
-            string first = Codes(Call("addChargeAccount", Card("XXXX1111", "tok-1", S("Name", "Victor V"), S("City", "Dover"), S("Active", true),
+            string first = Codes(Call("addChargeAccount", Card("XXXX1111", "tok-1", S("Name", "Victor V"), S("City", "Dover"), S("Active", true), S("SecurityCode", "123"),
                 new XElement("ExpDate", new XElement("Value", "2030-12-31T00:00:00"), new XElement("Valid", true)))), "addChargeAccountResult").Single();
             Assert.Equal("XXXX1111 - CU4Visa", first);
             // The vault token is kept only as its upper-case hex SHA-256.
             Assert.Equal(Sha("tok-1"), Site.Scalar(db, "SELECT BnCdNumber FROM ARChargeAccounts WHERE ChargeAccountInfo = '" + first + "'"));
 
             var ca = Call("getChargeAccount", Code("ChargeAccount", first));
-            Assert.Equal(new[] { "XXXX1111", "Victor V", "Dover", "true" }, new[] { "MaskedCardNumber", "Name", "City", "Active" }.Select(f => V(ca, f)));
+            Assert.Equal(new[] { "XXXX1111", "Victor V", "Dover", "true", "" }, new[] { "MaskedCardNumber", "Name", "City", "Active", "SecurityCode" }.Select(f => V(ca, f)));
             Assert.Equal(new[] { "CU4Visa", "CU4V" }, new[] { "ChargeAccountType", "CustomerNumber" }.Select(f => Codes(ca, f).Single()));
             Assert.Equal("2030-12-31T00:00:00", V(ca, "ExpDate"));
 
             string second = Codes(Call("addChargeAccount", Card("XXXX2222", "tok-2")), "addChargeAccountResult").Single();
             // The same card (token) again finds the account it already has.
-            Assert.Equal(first, Codes(Call("addChargeAccount", Card("XXXX1111", "tok-1")), "addChargeAccountResult").Single());
+            Assert.Equal(first, Codes(Call("addChargeAccount", Card("XXXX1111", "tok-1", S("SecurityCode", "456"))), "addChargeAccountResult").Single());
+            // A card security code is not kept.
+            Assert.Equal("", Site.Scalar(db, "SELECT SecurityCode FROM ARChargeAccounts WHERE ChargeAccountInfo = '" + first + "'"));
             Assert.Equal(new[] { first, second }, Codes(Call("getChargeAccountListForCustomer", new XElement("TimeStamp", ""), Code("CustomerNumber", "CU4V")), "ChargeAccount"));
 
             Assert.Equal("{MaskedCardNumber is a required field you must supply to addChargeAccount.", Fault("addChargeAccount", new XElement("CAData", Code("CustomerNumber", "CU4V"))));

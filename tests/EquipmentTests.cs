@@ -283,6 +283,8 @@ namespace Tests
             Assert.Contains("EQT-C2", customers(true));
             Assert.Empty(Codes(equipment(true), "EquipmentNumber"));
 
+            Assert.Equal("Success", fma("ECIFMAUpdateDevice", asset("EQT-E2", null, new XElement[0]))[0]);
+            Assert.Equal("10.2.2.2", V(Call("getEquipment", Eq("EQT-E2")), "IPAddress"));
             Assert.Equal(new[] { "Success", "1 meter reading(s) saved for asset EQT-E2." }, fma("ECIFMAUpdateDevice", asset("EQT-E2", D(Today.AddHours(9)), new[] { Reading("EQTBW", 600) })));
             var e = Call("getEquipment", Eq("EQT-E2"));
             Assert.Equal(new[] { "10.2.2.2", "AA-BB", "600" }, new[] { V(e, "IPAddress"), V(e, "MACAddress"), V(e, "MostRecentReading") });

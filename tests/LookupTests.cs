@@ -41,7 +41,7 @@ INSERT INTO ShTrackingConfigs (ShTrackingConfigID, TrackingConfigName, Descripti
 INSERT INTO SHShipMethods (ShipMethodID, ShipMethod, Description) VALUES (6101, 'LK-SM1', 'Ground'), (6102, 'LK-SM2', 'Air')
 INSERT INTO SHTerms (TermID, Term, Description, DiscountPeriod, DiscountRate, DuePeriod) VALUES (6101, 'LK-TM1', 'Net 30', 10, 0.02, 30), (6102, 'LK-TM2', 'COD', 0, 0, 0)
 INSERT INTO SOOrderTypes (OrderTypeID, OrderType, Description) VALUES (6101, 'LK-OT1', 'Web order'), (6102, 'LK-OT2', '')
-INSERT INTO SOStatuses (StatusID, Status, Description, OrderStatusID) VALUES (6101, 'LK-ST1', 'Picking', 6101), (6102, 'LK-ST2', 'Packed', 6102)
+INSERT INTO SOStatuses (StatusID, Status, Description) VALUES (6101, 'LK-ST1', 'Picking'), (6102, 'LK-ST2', 'Packed')
 INSERT INTO GLBranches (BranchID, BranchNumber, BranchName, DefaultWarehouseID) VALUES (6101, 'LK-BR1', 'North', 6101), (6102, 'LK-BR2', 'South', 6102)
 INSERT INTO ShAttributes (ShAttributeID, AttributeName) VALUES (6101, 'LK-AT1'), (6102, 'LK-AT2')
 INSERT INTO SCBillCodes (BillCodeID, BillCode, Description, LaborRate, OvertimeRate, MinHours, TravelBase, TravelRate, MileageRate) VALUES (6101, 'LK-BC1', 'Standard', 95, 140, 1, 25, 50, 0.5), (6102, 'LK-BC2', 'Warranty', 0, 0, 0, 0, 0, 0)

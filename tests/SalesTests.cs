@@ -217,7 +217,8 @@ INSERT INTO ShTrackingConfigAttributes (ShTrackingConfigEntryTypeID, ShAttribute
                 return number;
             };
             invoice("SLS-INV1", fulfill1);
-            int fulfill2 = Id(Call("addShipment", new XElement("Shipment", I("SOID", soid), new XElement("Details", shipLine(1, 1)))), "FulFillmentID");
+            int fulfill2 = Id(Call("addShipment", new XElement("Shipment", I("SOID", soid), new XElement("Details", shipLine(1, 1),
+                new XElement("ShipmentDetail", I("SODetailID", 2), V("Quantity", 1), new XElement("SerialNumber", new XElement("Valid", "true")))))), "FulFillmentID");
             Assert.NotEqual(fulfill1, fulfill2);
             Assert.Equal(2, Call("getSOShipment", C("SONumber", S(order, "SOID", "Code"))).Elements().Count());
             invoice("SLS-INV2", fulfill2);

@@ -208,6 +208,7 @@ namespace WSObjects
                 Result.BillGroup = results.NZFieldValueString("BillGroup");
                 Result.Description = results.NZFieldValueString("Description");
 
+                Connection.CloseResults(results);
                 return Result;
             }
 

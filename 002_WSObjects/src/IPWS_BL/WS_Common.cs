@@ -115,7 +115,7 @@ namespace WSObjects
                         this.setPIPInternalURL(pipAuth, sURL);
                     }
                 }
-                catch (Exception e) { }
+                catch (Exception e) { throw new Exception("POProcessorPOExport configuration was not saved, " + e.Message); }
 
             }
             catch (Exception e)
@@ -472,7 +472,7 @@ namespace WSObjects
                         sqlRecord.addZNDateTime("ExpDate", ((ChargeAccount.ExpDate.Valid) ? ChargeAccount.ExpDate.Value : System.Data.SqlTypes.SqlDateTime.MinValue.Value));
                         sqlRecord.addString("Name", ((ChargeAccount.Name.Valid) ? ChargeAccount.Name.Value : ""));
                         sqlRecord.addString("Remarks", ((ChargeAccount.Remarks.Valid) ? ChargeAccount.Remarks.Value : ""));
-                        sqlRecord.addString("SecurityCode", ((ChargeAccount.SecurityCode.Valid) ? ChargeAccount.SecurityCode.Value : ""));
+                        sqlRecord.addString("SecurityCode", ""); //A card security code is not kept.
                         sqlRecord.addString("State", ((ChargeAccount.State.Valid) ? ChargeAccount.State.Value : ""));
                         sqlRecord.addString("Zip", ((ChargeAccount.Zip.Valid) ? ChargeAccount.Zip.Value : ""));
                         sqlRecord.addString("CreatorID", auth.User);
@@ -618,9 +618,9 @@ WHERE CustomerID = [@CustomerID]
                         ReturnValues.Errors.AddWarning("Remarks was updated.");
                     }
                     if (ChargeAccount.SecurityCode.Valid)
-                    {   //Updating the security code of the card.
-                        sqlRecord.addString("SecurityCode", ChargeAccount.SecurityCode.Value);
-                        ReturnValues.Errors.AddWarning("SecurityCode was updated.");
+                    {   //A card security code is not kept, clear any stored one.
+                        sqlRecord.addString("SecurityCode", "");
+                        ReturnValues.Errors.AddWarning("SecurityCode was cleared.");
                     }
                     if (ChargeAccount.State.Valid)
                     {   //Updating the state of the card.
@@ -991,6 +991,7 @@ WHERE CustomerID = [@CustomerID]
                     rzResult.MoveNext();
                     if (rzResult.HasMoreRecords())
                     {
+                        Connection.CloseResults(rzResult);
                         throw new Exception("There is more then one Tax Code matching the search criteria. The criteria must match only one Tax Code.");
                     }
                     Connection.CloseResults(rzResult);
@@ -1083,6 +1084,7 @@ WHERE CustomerID = [@CustomerID]
                     rzResult.MoveNext();
                     if (rzResult.HasMoreRecords())
                     {
+                        Connection.CloseResults(rzResult);
                         throw new Exception("There is more then one Tax Code matching the search criteria. The criteria must match only one Tax Code.");
                     }
                     Connection.CloseResults(rzResult);
@@ -1165,12 +1167,14 @@ WHERE CustomerID = [@CustomerID]
 
                     }
                 }
+                Connection.CloseResults(rzResult);
 
                 Connection.CommitTrans("ExtTaxCodeIns");
             }
             catch (Exception e)
             {
                 Connection.RollbackTrans("ExtTaxCodeIns");
+                throw new Exception("WS_Common._CopyTaxCodeFromExtDB, " + e.Message);
             }
 
         }
@@ -1711,7 +1715,7 @@ WHERE CustomerID = [@CustomerID]
         {
             WS_Utils.ensureSalesOrderStatusID(ref OrderStatus);
             string sql = "SELECT StatusID, Status, Description, Active FROM SOStatuses " +
-                "WHERE OrderStatusID = " + OrderStatus.ID.Value;
+                "WHERE StatusID = " + OrderStatus.ID.Value;
 
             SalesOrderStatusData Output = new SalesOrderStatusData();
             Results rZ;
@@ -2453,6 +2457,7 @@ WHERE CustomerID = [@CustomerID]
             {
                 if (rZ.RecordCount() > 1)
                 {
+                    Connection.CloseResults(rZ);
                     throw new Exception("getSHAttribute has returned more than 1 result.");
 
                 }
@@ -2463,6 +2468,7 @@ WHERE CustomerID = [@CustomerID]
                     Code = new WSTypes.String_ex() { Valid = true, Value = rZ.FieldValueString("AttributeName")}
                 };
             }
+            Connection.CloseResults(rZ);
 
             return ea;
         }

@@ -59,6 +59,7 @@ namespace WSObjects
             }
             if (Model.Make.Valid)
                 WS_Utils.ensureMakeID(ref Model.Make);
+            WS_Utils.ensureModelCategoryID(ref Model.Category);
 
             DG.DB.SQLStatement sqlStatement = new DG.DB.SQLStatement("ICModels");
             sqlStatement.addString("Model", Model.Model.Code.Value, 32);

@@ -170,7 +170,7 @@ namespace WSObjects
                 {
                     // Default true, however, for a single service call attempt to ship serialized items shipping multiple items with one defined serial
                     // number at a time.
-                    if (addShipmentDetail(detail, ship, true) == false && detail.SerialNumber.Value.Length > 0)
+                    if (addShipmentDetail(detail, ship, true) == false && (string)detail.SerialNumber != null && detail.SerialNumber.Value.Length > 0)
                     {
                         // In a single web service call, add quantity to the first serial numer management found.
                         addShipmentDetail(detail, ship, false);

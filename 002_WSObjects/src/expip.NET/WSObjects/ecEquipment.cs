@@ -221,6 +221,7 @@ namespace WSObjects
 
 						}
 					}
+					DG.DB.Connection.CloseResults(_rs);
 					return relatedItems;
 				}
 				return null;
@@ -304,6 +305,7 @@ namespace WSObjects
 		public EquipmentListAllData getEquipmentsFromSerialNumber(WSTypes.String_ex SerialNumber, WSTypes.String_ex Make
 			, WSTypes.String_ex Model)
 		{
+			DG.DB.Results rsEquipment = null;
 			try
 			{
 				EquipmentListAllData equipmentDetails = null;
@@ -333,7 +335,6 @@ namespace WSObjects
 				DG.DB.SQLString sql = new DG.DB.SQLString();
 				sql.Append(sqlSelectStatement);
 				addSerialNumberParameters(sql, SerialNumber.Value, makeValue, modelValue);
-				DG.DB.Results rsEquipment;
 				if (DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rsEquipment))
 				{
 					equipmentDetails = new EquipmentListAllData();
@@ -352,6 +353,10 @@ namespace WSObjects
 			{
 				throw new Exception("WS_Equipment.getEquipmentsFromSerialNumber, " +
 					ex.Message);
+			}
+			finally
+			{
+				DG.DB.Connection.CloseResults(rsEquipment);
 			}
 		}
 
@@ -1012,6 +1017,10 @@ namespace WSObjects
 						returnedData.CustomProperties[lower] = lastAudit;
 					}
 					saveEquipment(returnedData, true, "FMAudit");
+				}
+				else if (AssetMeterReadings.MACAddress.Valid || AssetMeterReadings.IPAddress.Valid)
+				{
+					saveEquipment(returnedData);
 				}
 
 

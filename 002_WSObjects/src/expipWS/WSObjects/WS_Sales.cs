@@ -295,6 +295,7 @@ namespace WSObjects
 						Temp.MoveNext();
 					}
 
+					Connection.CloseResults(Temp);
 					q.Reset();
 					q.Append("SELECT TOP 1 * FROM SOOrderMessages WHERE SOID = " + oRetVal.SOID.ID.Value + " AND MessageTypeID = 1");
 					if (Connection.ExecuteSQLStringWithRs(q, out Temp))
@@ -704,16 +705,15 @@ namespace WSObjects
 				q.addInt("@ChargeAccountID", (int)SOData.ChargeAccountID.ID);
 				q.addInt("@SOID", SOData.SOID.ID.Value);
 				Connection.ExecuteSQLString(q);
-
-
-				//	update the SOOrder that we just created to have the CreatorID and UpdatorID fields set to the UserID that was used to create this order
-				SQLStatement statement = new SQLStatement("SOOrders");
-				statement.addString("CreatorID", Auth.User.Trim());
-				statement.addString("UpdatorID", Auth.User.Trim());
-				statement.Where.Append("SOID=[@SOID]");
-				statement.Where.addInt("@SOID", SOData.SOID.ID.Value);
-				Connection.ExecuteStatement(statement);
 			}
+
+			//	update the SOOrder that we just created to have the CreatorID and UpdatorID fields set to the UserID that was used to create this order
+			SQLStatement statement = new SQLStatement("SOOrders");
+			statement.addString("CreatorID", Auth.User.Trim());
+			statement.addString("UpdatorID", Auth.User.Trim());
+			statement.Where.Append("SOID=[@SOID]");
+			statement.Where.addInt("@SOID", SOData.SOID.ID.Value);
+			Connection.ExecuteStatement(statement);
 			_saveOrderHeader(Auth, SOData);
 
 			Errors.AddInfo("Sales Order Number " + SOData.SONumber.Value.ToString() + " Added.");
@@ -758,7 +758,7 @@ namespace WSObjects
 				}
 
 				//	other fields that can be updated if wanted
-				if (SOData.PONumber.Valid) { s.addString("PONumber", SOData.PONumber.Value.Replace("'", "''")); Errors.AddInfo("PONumber was updated."); }
+				if (SOData.PONumber.Valid) { s.addString("PONumber", SOData.PONumber.Value); Errors.AddInfo("PONumber was updated."); }
 				if (SOData.Description.Valid) { s.addString("Description", SOData.Description.Value); Errors.AddInfo("Description was updated."); }
 				if (SOData.Remarks.Valid) { s.addString("Remarks", SOData.Remarks.Value); Errors.AddInfo("Remarks was updated."); }
 				if (SOData.Term.Valid)
@@ -831,13 +831,15 @@ namespace WSObjects
 						//	if there were none set, then we're going to have to go through the trouble of making one to hold it
 						q.Reset();
 						q.Append("INSERT INTO SOOrderMessages (SOID, MessageTypeID, Subject, Message, Recurring, CreatorID, UpdatorID, CreateDate, Active) " +
-							" VALUES (" + SOData.SOID.ID.Value.ToString() + ", 1, '', '', 1, 'demo', 'demo', '2008-10-10', 1)");
+							" VALUES (" + SOData.SOID.ID.Value.ToString() + ", 1, '', '', 1, [@User], [@User], GETDATE(), 1)");
+						q.addString("@User", Auth.User.Trim());
 						Connection.ExecuteSQLString(q);
 
 						//	need to make sure we've got the ID so that we can update it later on in the function
 						iMessageID = Connection.GetSingleDBValueInt("SELECT TOP 1 MessageID FROM SOOrderMessages " +
 							"WHERE SOID = " + SOData.SOID.ID.Value + " AND MessageTypeID = 1");
 					}
+					Connection.CloseResults(Message);
 
 					//	if there were messages associated with this order, then let's update it
 					if (iMessageID > 0)
@@ -923,6 +925,7 @@ namespace WSObjects
 			statement.Where.Append("SOID=[@SOID] AND DetailID=[@DetailID]");
 			statement.Where.addInt("@SOID", iSOID);
 			statement.Where.addInt("@DetailID", iDetailID);
+			Connection.ExecuteStatement(statement);
 		}
 
 		public void _saveOrderDetail(AuthInfo Auth, SalesOrderDetail dt, int iSOID, int iDetailID)
