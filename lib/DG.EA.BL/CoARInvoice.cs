@@ -237,12 +237,14 @@ namespace DG.EA.BL
                 throw new InformationalException("The A/R invoice has no lines.");
             if (BillToID == Basic.IDNull)
                 BillToID = CustomerID;
-            if (Period == 0)
+            if (Period == 0 || DatePeriod == 0)
             {
                 CoGL gl = new CoGL();
                 int postPeriod = CoDBUtilities.GL_GetPeriod(CoDBUtilities.GL_PERIOD_MODULE_ENUM.AR);
-                DatePeriod = gl.MakeDatePeriod(postPeriod, TransDate);
-                Period = gl.MakePostPeriod(postPeriod, DatePeriod);
+                if (DatePeriod == 0)
+                    DatePeriod = gl.MakeDatePeriod(postPeriod, TransDate);
+                if (Period == 0)
+                    Period = gl.MakePostPeriod(postPeriod, DatePeriod);
             }
             if (CoDBUtilities.PeriodClosed("ARClosed", Period))
                 throw new InformationalException("A/R period " + Period + " is closed.");

@@ -106,29 +106,34 @@ namespace WSObjects
 
                 Connection.ExecuteCommandWithRs(cmd, out results);                
 
-                while (results.HasMoreRecords())
+                try
                 {
-                    PaymentToApply temp = new PaymentToApply();                                       
+                    while (results.HasMoreRecords())
+                    {
+                        PaymentToApply temp = new PaymentToApply();                                       
 
-                    temp.Receipt.ID.Value = results.NZFieldValueInt("ReceiptID");
-                    WS_Utils.ensureARReceiptNumber(ref temp.Receipt);
+                        temp.Receipt.ID.Value = results.NZFieldValueInt("ReceiptID");
+                        WS_Utils.ensureARReceiptNumber(ref temp.Receipt);
 
-                    temp.SONumber.ID.Value = results.NZFieldValueInt("SOID");
-                    WS_Utils.ensureSONumber(ref temp.SONumber);
+                        temp.SONumber.ID.Value = results.NZFieldValueInt("SOID");
+                        WS_Utils.ensureSONumber(ref temp.SONumber);
 
-                    temp.Invoice.ID.Value = results.NZFieldValueInt("InvoiceID");
-                    WS_Utils.ensureARInvoiceNumber(ref temp.Invoice);
+                        temp.Invoice.ID.Value = results.NZFieldValueInt("InvoiceID");
+                        WS_Utils.ensureARInvoiceNumber(ref temp.Invoice);
 
-                    temp.InvoiceDueAmount = (decimal)results.NZFieldValue("InvoiceDueAmount");
-                    temp.ReceiptOpenAmount = (decimal)results.NZFieldValue("ReceiptOpenAmount");                    
-                    temp.ApplyAmount = (decimal)results.NZFieldValue("ApplyAmount");
-                    
-                    rv.addDetail(temp);
+                        temp.InvoiceDueAmount = (decimal)results.NZFieldValue("InvoiceDueAmount");
+                        temp.ReceiptOpenAmount = (decimal)results.NZFieldValue("ReceiptOpenAmount");                    
+                        temp.ApplyAmount = (decimal)results.NZFieldValue("ApplyAmount");
+                        
+                        rv.addDetail(temp);
 
-                    results.MoveNext();
+                        results.MoveNext();
+                    }
                 }
-
-                Connection.CloseResults(results);                
+                finally
+                {
+                    Connection.CloseResults(results);                
+                }
 
                 rv.TimeStamp = WS_Utils.StampFromTime(dtNow);                
                 return rv;

@@ -102,8 +102,10 @@ namespace WSObjects
 
 					WS_Utils.FilleaCode(ref invID, rs, "InvoiceID", "InvoiceNumber");
 					ret.Add(invID);
+					rs.MoveNext();
 				}
 			}
+			DG.DB.Connection.CloseResults(rs);
 			
 			if (ret == null) return null;
 			return (eaCodeType[]) ret.ToArray(typeof(eaCodeType));
@@ -333,9 +335,10 @@ namespace WSObjects
 				
 				return memoData.MemoID;
 			}
-			catch (Exception ex)
+			catch
 			{
-				throw ex;
+				Connection.RollbackTrans("WS_AR.AddARCreditMemoAndApplyToARInvoice");
+				throw;
 			}
 		}
 	}

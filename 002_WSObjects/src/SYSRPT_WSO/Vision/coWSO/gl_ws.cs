@@ -88,7 +88,7 @@ namespace WSObjects
 				Connection.BeginTrans("WS_GL.AddGLJournal");
 				
 				
-				foreach (GLJournal GLDetail in Journals.Details)
+				foreach (GLJournal GLDetail in Journals.Details ?? new GLJournal[0])
 				{
 					CoGLJournal journal = new CoGLJournal();
 					journal.TransDate = (DateTime)GLDetail.Date;
