@@ -175,13 +175,17 @@ namespace Tests
             Assert.True(!receivable(false).Contains("PU9-C") && receivable(true).Contains("PU9-C"));
             Assert.EndsWith("The following PO has already been fully received: " + po, Fault("autoReceivePurchaseOrder", Today, C("PONumber", "PU9-C")));
 
-            // receipt and voucher in one: the voucher names the item by the vendor's part number and adds freight
+            // receipt and voucher in one: the voucher names the item by the vendor's part number and adds freight,
+            // and keeps the host's own discount date at the term's 2% rate
             po = AddPO("PU9-V", Line("PU9-ITEM1", 4, 10), Line("PU9-ITEM2", 1, 50));
-            var r = Call("addPurchaseOrderReceiptAndVoucher", Receipt("PU9-V", RLine(1, 4)), Voucher("PU9-V", "PU9-INV2",
-                VLine(S("PODetailID", 1), S("Quantity", 4), S("optCost", 10), C("optItem", "VX-100")), VLine(S("Quantity", 1), S("optCost", 7.5), S("optDescription", "Freight"))));
-            voucher = Codes(r, "POVoucherNumber")[0];
+            Id("SHTerms", "TermID", "Term", "PU9-2N10", ", DuePeriod, DiscountPeriod, DiscountRate", ", 30, 10, 2");
+            var v = Voucher("PU9-V", "PU9-INV2",
+                VLine(S("PODetailID", 1), S("Quantity", 4), S("optCost", 10), C("optItem", "VX-100")), VLine(S("Quantity", 1), S("optCost", 7.5), S("optDescription", "Freight")));
+            v.Add(C("Term", "PU9-2N10"), S("TermDiscountRate", 2), S("TermDiscountDate", DateTime.Today.AddDays(15).ToString("s")));
+            voucher = Codes(Call("addPurchaseOrderReceiptAndVoucher", Receipt("PU9-V", RLine(1, 4)), v), "POVoucherNumber")[0];
             Assert.Equal(new[] { "4", "0" }, Site.Values(Call("getPurchaseOrder", C("PurchaseOrderNumber", "PU9-V")), "optReceived"));
-            Assert.Equal(new[] { "47.5000", DateTime.Today.AddDays(30).ToString(System.Globalization.CultureInfo.InvariantCulture) }, new[] { VoucherValue("Total", voucher), VoucherValue("DueDate", voucher) });
+            Assert.Equal(new[] { "47.5000", DateTime.Today.AddDays(30).ToString(System.Globalization.CultureInfo.InvariantCulture), DateTime.Today.AddDays(15).ToString(System.Globalization.CultureInfo.InvariantCulture) },
+                new[] { VoucherValue("Total", voucher), VoucherValue("DueDate", voucher), VoucherValue("TermDiscountDate", voucher) });
             Assert.Equal(4.0, Sql("SELECT SUM(Vouchered) FROM POReceiptDetails WHERE POID = " + po));
         }
 

@@ -2142,7 +2142,7 @@ namespace WSObjects
 
             if(POVData.TermDiscountRate.Valid && POVData.TermDiscountRate.Value > 0 && POVData.TermDiscountDate.Valid && POVData.TermDiscountDate.Value > POVData.Date.Value)
             {
-                if ((double)POVData.TermDiscountRate.Value != oVoucher.TermDiscountRate && POVData.TermDiscountDate.Value != oVoucher.TermDiscountDate)
+                if ((double)POVData.TermDiscountRate.Value != oVoucher.TermDiscountRate || POVData.TermDiscountDate.Value != oVoucher.TermDiscountDate)
                 {
                     oVoucher.TermDiscountDate = POVData.TermDiscountDate.Value;
                     oVoucher.TermDiscountRate = (double)POVData.TermDiscountRate.Value;
@@ -2387,6 +2387,7 @@ namespace WSObjects
             {
                 WS_Utils.FilleaCode(ref Item, rs, "ItemID", "Item");
             }
+            Connection.CloseResults(rs);
         }
 
         private void _ensurePOItemID(WSTypes.eaCodeType PONumber, WSTypes.Int_ex PODetailID, ref WSTypes.eaCodeType Item)

@@ -146,6 +146,7 @@ namespace WSObjects
                     bDispatched = rs.NZFieldValue("Status").ToString().ToUpper() == "D";
                     techID = rs.NZFieldValueInt("TechnicianID");
                 }
+                Connection.CloseResults(rs);
 
                 if (!bDispatched)
                 {
@@ -157,6 +158,7 @@ namespace WSObjects
                         bDispatched = true;
                         techID = rs.NZFieldValueInt("TechnicianID");
                     }
+                    Connection.CloseResults(rs);
                 }
 
                 if (bDispatched)
@@ -1688,17 +1690,22 @@ namespace WSObjects
                 sqlStr.Append("SELECT a.AgentID FROM SCCalls c INNER JOIN SHAgents a ON c.TechnicianID = a.AgentID WHERE c.CallID = [@CallID] ");
                 sqlStr.addInt("@CallID", (int)CallNumber.ID);
 
-                Results rs;
+                Results rs = null;
 
-                if (Connection.ExecuteSQLStringWithRs(sqlStr, out rs))
+                try
                 {
-                    if (rs.FieldValueInt("AgentID") != (int)TechnicianNumber.ID)
-                        throw new Exception("Technician is not assigned to call.  Can't dispatch.");
+                    if (Connection.ExecuteSQLStringWithRs(sqlStr, out rs))
+                    {
+                        if (rs.FieldValueInt("AgentID") != (int)TechnicianNumber.ID)
+                            throw new Exception("Technician is not assigned to call.  Can't dispatch.");
+                    }
+                    else
+                        throw new Exception("Call doesn't exist.  Can't dispatch.");
                 }
-                else
-                    throw new Exception("Call doesn't exist.  Can't dispatch.");
-
-                Connection.CloseResults(rs);
+                finally
+                {
+                    Connection.CloseResults(rs);
+                }
 
                 Command cmd = new Command();
                 cmd.SetProcedure("WS_DispatchCall");
@@ -2006,6 +2013,7 @@ namespace WSObjects
                             notes = rs.NZFieldValue("Notes").ToString();
                             call.NoteCount = rs.NZFieldValueInt("NoteCount");
                         }
+                        Connection.CloseResults(rs);
                     }
                     cmd.AddString("@Notes", notes);
                     cmd.AddString("@PONumber", call.PONumber);
@@ -2030,6 +2038,7 @@ namespace WSObjects
                             throw new Exception("Couldn't get CallID for new call.");
                         }
                     }
+                    Connection.CloseResults(rs);
                     cmd.ClearParameters();
 
 
@@ -2363,6 +2372,7 @@ namespace WSObjects
                                 Connection.ExecuteCommand(cmd);
                             }
                         }
+                        Connection.CloseResults(rs);
                     }
                 }
 
@@ -2548,6 +2558,7 @@ namespace WSObjects
                 {
                     WS_Utils.FilleaCode(ref HoldCode, rs, "OnHoldCodeID", "OnHoldCode");
                 }
+                Connection.CloseResults(rs);
             }
             catch (Exception ex)
             {

@@ -28,23 +28,29 @@ namespace WSObjects
 				DateTime thisTimeStamp = System.DateTime.Now;
 				DateTime lastDateTime = WS_Utils.TimeFromStamp(lastTimeStamp);
 
-				DG.DB.Results rs;
-				if (DG.DB.Connection.GetResults("SELECT VendorID, VendorNumber, VendorName, Active FROM APVendors WHERE LastUpdate BETWEEN '" +
-					DG.DB.Utils.Basic.GetSQLDateString(lastDateTime) + "' AND '" +
-					DG.DB.Utils.Basic.GetSQLDateString(thisTimeStamp) + "'",
-					out rs))
+				DG.DB.Results rs = null;
+				try
 				{
-					while(rs.HasMoreRecords())
+					if (DG.DB.Connection.GetResults("SELECT VendorID, VendorNumber, VendorName, Active FROM APVendors WHERE LastUpdate BETWEEN '" +
+						DG.DB.Utils.Basic.GetSQLDateString(lastDateTime) + "' AND '" +
+						DG.DB.Utils.Basic.GetSQLDateString(thisTimeStamp) + "'",
+						out rs))
 					{
-						VendorListDetail detail = new VendorListDetail();
-						WS_Utils.FilleaCode(ref detail.Vendor, rs, "VendorID", "VendorNumber");
-						detail.Name = rs.NZFieldValueString("VendorName");
-						detail.Active = rs.NZFieldValueBool("Active");
-						data.addDetail(detail);
-						rs.MoveNext();
+						while(rs.HasMoreRecords())
+						{
+							VendorListDetail detail = new VendorListDetail();
+							WS_Utils.FilleaCode(ref detail.Vendor, rs, "VendorID", "VendorNumber");
+							detail.Name = rs.NZFieldValueString("VendorName");
+							detail.Active = rs.NZFieldValueBool("Active");
+							data.addDetail(detail);
+							rs.MoveNext();
+						}
 					}
 				}
-				DG.DB.Connection.CloseResults(rs);
+				finally
+				{
+					DG.DB.Connection.CloseResults(rs);
+				}
 
 				data.TimeStamp = WS_Utils.StampFromTime(thisTimeStamp);
 				return data;
@@ -71,40 +77,46 @@ namespace WSObjects
 								 "WHERE VendorID = [@iID] ");
 			sqlVendorData.addInt("@iID", vendorID);
 
-			DG.DB.Results vendorResults;
+			DG.DB.Results vendorResults = null;
 			VendorData detail = new VendorData();
-			if (DG.DB.Connection.ExecuteSQLStringWithRs(sqlVendorData, out vendorResults))
+			try
 			{
-				WS_Utils.FilleaCode(ref detail.VendorNumber, vendorResults, "VendorID", "VendorNumber");
-				detail.Active = vendorResults.NZFieldValueBool("Active");
-				detail.Address = vendorResults.NZFieldValueString("Address");
-				detail.City = vendorResults.NZFieldValueString("City");
-				detail.Contact = vendorResults.NZFieldValueString("Contact");
-				detail.Country = vendorResults.NZFieldValueString("Country");
-				detail.CreditLimit = Convert.ToDecimal(vendorResults.NZFieldValueDouble("CreditLimit"));
-				detail.Do1099 = vendorResults.NZFieldValueBool("Do1099");
-				detail.EIN = vendorResults.NZFieldValueString("EIN");
-				detail.Email = vendorResults.NZFieldValueString("Email");
-				detail.Fax = vendorResults.NZFieldValueString("Fax");
-				detail.Hold = vendorResults.NZFieldValueBool("Hold");
-				detail.Name = vendorResults.NZFieldValueString("VendorName");
-                WS_Utils.FilleaCode(ref detail.OnHoldCode, vendorResults, "OnHoldCodeID", "OnHoldCode");
-				detail.Phone = vendorResults.NZFieldValueString("Phone");
-				detail.PurchaseContact = vendorResults.NZFieldValueString("PurchaseContact");
-				detail.PurchaseFax = vendorResults.NZFieldValueString("PurchaseFax");
-				detail.PurchasePhone = vendorResults.NZFieldValueString("PurchasePhone");
-				detail.Remarks = vendorResults.NZFieldValueString("Remarks");
-				WS_Utils.FilleaCode(ref detail.ShipMethod, vendorResults, "ShipMethodID", "ShipMethod");
-				detail.State = vendorResults.NZFieldValueString("State");
-				WS_Utils.FilleaCode(ref detail.Term, vendorResults, "TermID", "Term");
-				WS_Utils.FilleaCode(ref detail.VendorNumber, vendorResults, "VendorID", "VendorNumber");
-                detail.VendorAccountNumber = vendorResults.NZFieldValueString("VendorAccountNumber");
-                detail.WebSite = vendorResults.NZFieldValueString("WebSite");
-				detail.Zip = vendorResults.NZFieldValueString("Zip");
+				if (DG.DB.Connection.ExecuteSQLStringWithRs(sqlVendorData, out vendorResults))
+				{
+					WS_Utils.FilleaCode(ref detail.VendorNumber, vendorResults, "VendorID", "VendorNumber");
+					detail.Active = vendorResults.NZFieldValueBool("Active");
+					detail.Address = vendorResults.NZFieldValueString("Address");
+					detail.City = vendorResults.NZFieldValueString("City");
+					detail.Contact = vendorResults.NZFieldValueString("Contact");
+					detail.Country = vendorResults.NZFieldValueString("Country");
+					detail.CreditLimit = Convert.ToDecimal(vendorResults.NZFieldValueDouble("CreditLimit"));
+					detail.Do1099 = vendorResults.NZFieldValueBool("Do1099");
+					detail.EIN = vendorResults.NZFieldValueString("EIN");
+					detail.Email = vendorResults.NZFieldValueString("Email");
+					detail.Fax = vendorResults.NZFieldValueString("Fax");
+					detail.Hold = vendorResults.NZFieldValueBool("Hold");
+					detail.Name = vendorResults.NZFieldValueString("VendorName");
+                    WS_Utils.FilleaCode(ref detail.OnHoldCode, vendorResults, "OnHoldCodeID", "OnHoldCode");
+					detail.Phone = vendorResults.NZFieldValueString("Phone");
+					detail.PurchaseContact = vendorResults.NZFieldValueString("PurchaseContact");
+					detail.PurchaseFax = vendorResults.NZFieldValueString("PurchaseFax");
+					detail.PurchasePhone = vendorResults.NZFieldValueString("PurchasePhone");
+					detail.Remarks = vendorResults.NZFieldValueString("Remarks");
+					WS_Utils.FilleaCode(ref detail.ShipMethod, vendorResults, "ShipMethodID", "ShipMethod");
+					detail.State = vendorResults.NZFieldValueString("State");
+					WS_Utils.FilleaCode(ref detail.Term, vendorResults, "TermID", "Term");
+					WS_Utils.FilleaCode(ref detail.VendorNumber, vendorResults, "VendorID", "VendorNumber");
+                    detail.VendorAccountNumber = vendorResults.NZFieldValueString("VendorAccountNumber");
+                    detail.WebSite = vendorResults.NZFieldValueString("WebSite");
+					detail.Zip = vendorResults.NZFieldValueString("Zip");
 
-				_LoadVendorCustomProperties(detail);
+					_LoadVendorCustomProperties(detail);
+				}
 			}
-			DG.DB.Connection.CloseResults(vendorResults);
+			finally
+			{
+				DG.DB.Connection.CloseResults(vendorResults);
+			}
 			return detail;
 		}
 
