@@ -179,6 +179,8 @@ namespace Tests
             // A vendor's part number names the item: getItem, ExistsItem and getPOItem resolve it.
             Assert.Equal("IT5-L1", Get(Call("getItem", C("Item", "V1-L1")), "Item/Code/Value"));
             Assert.Equal(new[] { "true", "false" }, new[] { "V1-L1", "IT5-NONE" }.Select(n => Get(Call("ExistsItem", C("itemCode", n)), "ExistsItemResult")));
+            // An underscore in a part number is a character, not a wildcard: IT5-L_ is not IT5-L1.
+            Assert.Equal("false", Get(Call("ExistsItem", C("itemCode", "IT5-L_")), "ExistsItemResult"));
             Sql("INSERT INTO POOrders (PONumber, VendorID) VALUES ('IT5PO1', " + v1 + ")");
             Sql("INSERT INTO POOrderDetails (POID, DetailID, ItemID) SELECT o.POID, i.ItemID, i.ItemID FROM POOrders o, ICItems i WHERE o.PONumber = 'IT5PO1' AND i.Item IN ('IT5-L2', 'IT5-L1')");
             Assert.Equal("IT5-L1", Get(Call("getPOItem", C("PONumber", "IT5PO1"), C("Item", "V1-L1")), "Item/Code/Value"));
@@ -330,6 +332,8 @@ namespace Tests
             Assert.Equal("Model, Description, ModelCategory and Make are required fields.", Fault("AddModel", V("modelName", "IT5MD4"), C("make", "IT5MK2"), V("description", "x")));
             Assert.Equal("Make not identified.  Invalid Code (IT5NOMAKE) specified.", Fault("AddModel", V("modelName", "IT5MD4"), C("make", "IT5NOMAKE"), V("description", "x"), C("modelCategory", "IT5MC")));
             Assert.Equal("Model not identified.  Invalid Code (IT5NOMODEL) specified.", Fault("saveModel", new XElement("Model", C("Model", "IT5NOMODEL"), V("Description", "x"))));
+            Assert.Equal("ModelCategory not identified.  Invalid Code (IT5NOMC) specified.", Fault("AddModel2", new XElement("Model", C("Model", "IT5MD5"), V("Description", "x"), C("Category", "IT5NOMC"))));
+            Assert.Equal(0, Convert.ToInt32(Sql("SELECT COUNT(*) FROM ICModels WHERE Model = 'IT5MD5'")));
         }
     }
 }

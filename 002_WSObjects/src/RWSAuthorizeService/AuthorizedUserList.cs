@@ -12,6 +12,7 @@ namespace WSObjects
         /// class level holder of the list of authorized users
         /// </summary>
         private static List<AuthorizedUser> _objAuthorizedUsers;
+        private static readonly object _objLock = new object();
         private static List<AuthorizedUser> AuthorizedUsers
         {
             get
@@ -39,7 +40,7 @@ namespace WSObjects
         public static void AddAuthorizedUser(string UserName, string Password)
         {
             AuthorizedUser objAuthorizedUser = new AuthorizedUser { UserName = UserName, Password = Password, IPAddress = System.Web.HttpContext.Current.Request.UserHostAddress, HostName = System.Web.HttpContext.Current.Request.UserHostName, ExpirationDate = DateTime.Now.AddSeconds(_iTimeOut) };
-            AuthorizedUsers.Add(objAuthorizedUser);
+            lock (_objLock) AuthorizedUsers.Add(objAuthorizedUser);
 
             CleanUp();
         }
@@ -48,7 +49,8 @@ namespace WSObjects
         {
             bool bResult = false;
 
-            AuthorizedUser objAuthorizedUser = AuthorizedUsers.Find(auToFind => (auToFind.UserName == UserName && auToFind.Password == Password && auToFind.IPAddress == System.Web.HttpContext.Current.Request.UserHostAddress && auToFind.HostName == System.Web.HttpContext.Current.Request.UserHostName));
+            AuthorizedUser objAuthorizedUser;
+            lock (_objLock) objAuthorizedUser = AuthorizedUsers.Find(auToFind => (auToFind.UserName == UserName && auToFind.Password == Password && auToFind.IPAddress == System.Web.HttpContext.Current.Request.UserHostAddress && auToFind.HostName == System.Web.HttpContext.Current.Request.UserHostName));
             if (objAuthorizedUser != null)
             {
                 if (objAuthorizedUser.ExpirationDate > DateTime.Now)
@@ -57,7 +59,7 @@ namespace WSObjects
                 }
                 else
                 {
-                    AuthorizedUsers.Remove(objAuthorizedUser);
+                    lock (_objLock) AuthorizedUsers.Remove(objAuthorizedUser);
                 }
             }
 
@@ -66,7 +68,7 @@ namespace WSObjects
 
         public static void CleanUp()
         {
-            AuthorizedUsers.RemoveAll(auToRemove => (auToRemove.ExpirationDate < DateTime.Now));
+            lock (_objLock) AuthorizedUsers.RemoveAll(auToRemove => (auToRemove.ExpirationDate < DateTime.Now));
         }
 
         private class AuthorizedUser

@@ -248,7 +248,10 @@ namespace WSObjects.WSTypes {
 						_valid = false;
 						_value = SqlDateTime.MinValue.Value;
 					}
-					else _value = value;
+					else {
+						_value = value;
+						_valid = true;
+					}
 				}
 			}
 		}
@@ -261,6 +264,7 @@ namespace WSObjects.WSTypes {
 			set {
 				if (value.Valid) {
 					_valid = true;
+					_valueString.clearValue();
 					// oddly enough, even though we're jacking with binary data, we have to declare it ToLocalTime()
 					// otherwise it will be recorded with a fractional second value, which apparently Jet truncates when inserting records
 					// even though we specify the .fff
@@ -313,8 +317,8 @@ namespace WSObjects.WSTypes {
 			ID = new Int_ex();
 			Code.Value = code;
 			Code.Valid = true;
-			ID.Valid = false;
 			ID.Value = 0;
+			ID.Valid = false;
 		}
 		public eaCodeType(int id) {
 			Code = new String_ex();

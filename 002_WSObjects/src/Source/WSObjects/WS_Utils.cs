@@ -724,7 +724,7 @@ namespace WSObjects
     private static int getIDFromNumber(string EntityTable, string EntityID, string EntityCode, string EntityCodeValue)
     {
       SQLString ss = new SQLString();
-      ss.Append("SELECT [@EntityID] FROM [@EntityTable] WHERE [@EntityCode] LIKE [@EntityCodeValue]");
+      ss.Append("SELECT [@EntityID] FROM [@EntityTable] WHERE [@EntityCode] = [@EntityCodeValue]");
       ss.addPreparedString("@EntityID", EntityID);
       ss.addPreparedString("@EntityTable", EntityTable);
       ss.addPreparedString("@EntityCode", EntityCode);
@@ -1416,6 +1416,7 @@ namespace WSObjects
       }
       else
         oLockInfo.iLocked = 0;
+      DG.DB.Connection.CloseResults(rs);
     }
 
     #endregion
