@@ -241,7 +241,7 @@ namespace WSObjects {
         itemAdd.AddZNInt("@SalesCodeID", item.SalesCode.ID.Valid ? item.SalesCode.ID.Value : DG.DB.Utils.Basic.IDNull); // Sales code
         itemAdd.AddZNInt("@ServiceCodeID", item.ServiceCode.ID.Valid ? item.ServiceCode.ID.Value : DG.DB.Utils.Basic.IDNull); // Service code
         itemAdd.AddZNInt("@EquipmentCodeID", item.EquipmentCode.Valid ? item.EquipmentCode.ID.Value : DG.DB.Utils.Basic.IDNull); // Equipment code
-        itemAdd.AddZNInt("@ModelID", item.EquipmentCode.Valid ? item.Model.ID.Value : DG.DB.Utils.Basic.IDNull); // Model
+        itemAdd.AddZNInt("@ModelID", item.Model.Valid ? item.Model.ID.Value : DG.DB.Utils.Basic.IDNull); // Model
         itemAdd.AddDecimal("@Cost", item.Cost.Valid ? item.Cost.Value : 0.00m); // Cost
         itemAdd.AddInt("@UMID", item.UnitOfMeasure.ID.Value); // UM
         itemAdd.AddString("@UserID", auth.User); // user
@@ -828,6 +828,7 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
 				}
 				else
 				{
+					DG.DB.Connection.CloseResults( rs );
 					throw new System.Exception( "Technician's Branch has no default warehouse specified." );
 				}
 			  DG.DB.Connection.CloseResults( rs );
@@ -990,6 +991,7 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
             data.Message = "SalesRep not identified.";
             SalesRepID = 0;
           }
+          DG.DB.Connection.CloseResults(rs);
         }
         catch (Exception ex)
         {
@@ -1106,16 +1108,17 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
               lstd.Add(d);
               rs.MoveNext();
             } while (rs.HasMoreRecords());
-
-            idt.Details = lstd.ToArray();
-
-            // Add list to list collection
-            lst.Add(idt);
           }
+          DG.DB.Connection.CloseResults(rs);
+          idt.Details = lstd.ToArray();
+
+          // Add list to list collection
+          lst.Add(idt);
           filter.MoveNext();
         }
         while (filter.HasMoreRecords());
       }     
+      DG.DB.Connection.CloseResults(filter);
 
       return lst.ToArray();
     }
@@ -1318,6 +1321,7 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
             previousNote = ((object)rs.NZFieldValue("Remarks")).ToString();
             item.NoteCount = rs.NZFieldValueInt("NoteCount");
           }
+          DG.DB.Connection.CloseResults(rs);
           #endregion Get NoteID - single item
           itemUpdateStatement.addInt("NoteFlag", string.IsNullOrEmpty((string)item.Remarks) ? 0 : 1);
           itemUpdateStatement.addInt("NoteCount", item.NoteCount + 1);
@@ -1379,7 +1383,6 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
         itemUpdateStatement.Where.addInt( "@ItemID", item.Item.ID.Value );
 
         DG.DB.Connection.ExecuteStatement( itemUpdateStatement, DG.DB.SQLStatement.StatementType.Update );
-        DG.DB.Connection.CommitTrans("saveItem");
 
         #region Insert Unique Related Number
         if (item.OEMNumber.Valid)
@@ -1404,12 +1407,12 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
             SQL_rln.addString("CreateDate", DateTime.Now.ToString());
             SQL_rln.addString("LastUpdate", DateTime.Now.ToString());
             DG.DB.Connection.ExecuteStatement(SQL_rln, DG.DB.SQLStatement.StatementType.Insert, false);
-            DG.DB.Connection.CommitTrans("saveItem");
           }
 
           DG.DB.Connection.CloseResults(rs);
         }
         #endregion Insert Unique Related Number
+        DG.DB.Connection.CommitTrans("saveItem");
 
         if (item.TrackingConfig.ID.Valid)
           UpdateTrackingConfigLink(item.TrackingConfig.ID.Value, item.Item.ID.Value, 1);

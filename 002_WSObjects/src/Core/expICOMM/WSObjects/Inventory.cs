@@ -109,7 +109,7 @@ namespace WSObjects
 
 			set
 			{
-				_details.Clear();
+				_details = new ArrayList();
 				foreach(InventoryDetail  dt in value)
 				{
 					_details.Add(dt);
@@ -160,7 +160,7 @@ namespace WSObjects
 
             set
             {
-                _details.Clear();
+                _details = new ArrayList();
                 foreach (GroupedInventoryDetail dt in value)
                 {
                     _details.Add(dt);
@@ -271,7 +271,7 @@ namespace WSObjects
 
             set
             {
-                _details.Clear();
+                _details = new ArrayList();
                 foreach (ItemVendorListDetail dt in value)
                 {
                     _details.Add(dt);
