@@ -68,6 +68,8 @@ namespace Tests
                 new[] { "CustomerName", "Address", "City", "Phone1", "Prospect", "Active" }.Select(f => V(c, f)));
             Assert.Equal("CU4BR", Codes(c, "BranchNumber").Single());
             Assert.Equal("North", V(c, "CustomProperty"));
+            AddCustomer("CU4B", "Bravo Copiers", Id("BranchNumber", 4402));
+            Assert.Equal("CU4BR", Codes(Call("getCustomer", Code("CustomerNumber", "CU4B")), "BranchNumber").Single());
 
             // Without a number the procedure numbers the customer (its id) and the caller reads the number back.
             string auto = AddCustomer("", "Beta Imaging Ltd");
@@ -101,6 +103,7 @@ namespace Tests
             Assert.Contains("CU4L2", Codes(list, "CustomerNumber"));
             var ids = new XElement("Customers", new XElement("Details", new[] { "CU4L1", "CU4L2" }.Select(n => new XElement("CustomerListDetail", Id("CustomerNumber", CustomerID(n))))));
             Assert.Equal(new[] { "Lima Office Supply", "Lima  office Services" }, Site.Values(Call("getCustomerDataList", ids), "CustomerName"));
+            Assert.Empty(Site.Values(Call("getCustomerDataList", new XElement("Customers", new XElement("Details", new XElement("CustomerListDetail", Code("CustomerNumber", "CU4L1"))))), "CustomerName"));
             // Case and spaces are ignored when searching by name.
             Assert.Equal(new[] { "CU4L1", "CU4L2" }, Codes(Call("getCustomersByName", new XElement("CustomerName", "LIMAOFFICE")), "CustomerNumber").OrderBy(n => n));
 
@@ -168,6 +171,11 @@ namespace Tests
             Assert.Equal("CU4C1", Codes(Call("saveContact", new XElement("Contact", Code("ContactNumber", "CU4C1"), S("City", "Boston"), S("Active", false))), "saveContactResult").Single());
             c = Call("getContact", Code("ContactNumber", "CU4C1"));
             Assert.Equal(new[] { "Boston", "false", "Pat" }, new[] { "City", "Active", "FirstName" }.Select(f => V(c, f)));
+            Site.Scalar(db, "INSERT INTO SHAgents (AgentID, AgentNumber) VALUES (4405, 'CU4R5') INSERT INTO CMContactMethods (ContactMethodID, ContactMethod) VALUES (4401, 'CU4Fax')");
+            Call("saveContact", new XElement("Contact", Code("ContactNumber", "CU4C1"), S("Remarks", "Call first"), Code("SalesRep", "CU4R5"), Id("PreferredContactMethod", 4401), S("IncludeMeterInstructions", true), S("EmailType", "Plain Text")));
+            c = Call("getContact", Code("ContactNumber", "CU4C1"));
+            Assert.Equal(new[] { "Call first", "true", "Plain Text", "CU4R5", "CU4Fax" }, new[] { "Remarks", "IncludeMeterInstructions", "EmailType" }.Select(f => V(c, f))
+                .Concat(new[] { Codes(c, "SalesRep").Single(), Codes(c, "PreferredContactMethod").Single() }));
 
             Assert.Equal(new[] { "CU4C1", second }, Codes(Call("getContactListForCustomer", new XElement("TimeStamp", ""), Code("CustomerNumber", "CU4P")), "ContactNumber"));
             var all = Codes(Call("getContactList", new XElement("TimeStamp", "")), "ContactNumber");
@@ -176,6 +184,8 @@ namespace Tests
             var ids = new XElement("Contacts", new XElement("Details", new[] { "CU4C1", second }.Select(n =>
                 new XElement("ContactListDetail", Id("ContactNumber", Site.Scalar(db, "SELECT ContactID FROM CMContacts WHERE ContactNumber = '" + n + "'"))))));
             Assert.Equal(new[] { "Pat Papa", "Quinn" }, Site.Values(Call("getContactDataList", ids, new XElement("TimeStamp", "")), "PrefFullName"));
+            Assert.Empty(Site.Values(Call("getContactDataList", new XElement("Contacts", new XElement("Details", new XElement("ContactListDetail", Code("ContactNumber", "CU4C1")))), new XElement("TimeStamp", "")), "PrefFullName"));
+            Assert.Empty(Site.Values(Call("getContactDataList", new XElement("Contacts"), new XElement("TimeStamp", "")), "PrefFullName"));
 
             Assert.Equal("{PrefFullName is a required field you must supply to add a contact.", Fault("addContact", new XElement("contact", S("LastName", "Nobody"))));
             Assert.Equal("Contact number CU4C1 already exists.", Fault("addContact", new XElement("contact", Code("ContactNumber", "CU4C1"), S("PrefFullName", "Again"))));

@@ -238,6 +238,16 @@ namespace WSObjects
                     { sql.addString("Fax", Contact.Fax); }
                     if (Contact.Email.Valid)
                     { sql.addString("Email", Contact.Email); }
+                    if (Contact.Remarks.Valid)
+                    { sql.addString("Remarks", Contact.Remarks); }
+                    if (Contact.SalesRep.Valid)
+                    { WS_Utils.ensureSalesRepID(ref Contact.SalesRep); sql.addInt("SalesRepID", Contact.SalesRep.ID.Value); }
+                    if (Contact.PreferredContactMethod.ID.Valid)
+                    { sql.addInt("PreferedContactMethodID", Contact.PreferredContactMethod.ID.Value); }
+                    if (Contact.EmailType.Valid)
+                    { sql.addBool("EmailType", Contact.EmailType.Value == "HTML"); }
+                    if (Contact.IncludeMeterInstructions.Valid)
+                    { sql.addBool("IncludeMeterInstructions", Contact.IncludeMeterInstructions); }
                     sql.addString("UpdatorID", auth.User);
                     
                     sql.Where.Append("ContactID =[@ContactID]");
@@ -263,7 +273,7 @@ namespace WSObjects
             DateTime startTime = WS_Utils.TimeFromStamp(lastTimeStamp);
 
             SQLString sql = new SQLString();
-            sql.Append(" SELECT c.ContactID, c.ContactNumber, c.LastName, c.FirstName, c.Active "); 
+            sql.Append(" SELECT DISTINCT c.ContactID, c.ContactNumber, c.LastName, c.FirstName, c.Active "); 
             sql.Append(" FROM CMContacts c "); 
             sql.Append(" LEFT JOIN ARCustomerContact cuc ON c.ContactID = cuc.ContactID ");
             sql.Append(" WHERE (c.LastUpdate BETWEEN [@StartTime] AND [@EndTime] ) ");
@@ -388,6 +398,7 @@ namespace WSObjects
                     }
                 }
                 Connection.CloseResults(rs);
+                data.TimeStamp = WS_Utils.StampFromTime(currentTime);
             
                 return data;
             }
@@ -407,11 +418,13 @@ namespace WSObjects
                 DateTime startTime = WS_Utils.TimeFromStamp(lastTimeStamp);
 
                 String ids = "(";
-                foreach (ContactListDetail dt in Contacts.Details)
+                foreach (ContactListDetail dt in Contacts.Details ?? new ContactListDetail[0])
                 {
                     if (dt.ContactNumber.ID.Valid)
                     { ids = ids + dt.ContactNumber.ID.Value + ","; }
                 }
+                if (ids.Length == 1)
+                { data.TimeStamp = WS_Utils.StampFromTime(currentTime); return data; }
                 ids = ids.Substring(0, ids.Length - 1);
                 ids = ids + ")";
 

@@ -62,7 +62,7 @@ namespace WSObjects
                 }
                 else if (Customer.BranchNumber.ID.Valid)
                 {
-                    WS_Utils.ensureCustomerNumber(ref Customer.BranchNumber);
+                    Customer.BranchNumber.Code = Connection.GetSingleDBValueNZString("BranchNumber", "GLBranches", "BranchID = " + Customer.BranchNumber.ID.Value);
                 }
 
                 DG.DB.Connection.BeginTrans("WS_Customer.addCustomer");
@@ -450,6 +450,7 @@ namespace WSObjects
                     break;
                 }
             }
+            Connection.CloseResults(rs);
 
             return this.getCustomer(cusNum);
         }
@@ -638,13 +639,15 @@ namespace WSObjects
 		{		
 			string sIDs = "(";
 				
-			foreach(CustomerListDetail detail in Customers.Details)
+			foreach(CustomerListDetail detail in Customers.Details ?? new CustomerListDetail[0])
 			{
 				if (detail.CustomerNumber.ID.Valid)
 				{
 					sIDs += detail.CustomerNumber.ID.Value + ",";
 				}
 			}
+			if (sIDs.Length == 1)
+				return null;	//no IDs, so no customers
 			
 			sIDs = sIDs.Substring(0,sIDs.Length-1);		//lose last character (,)
 			sIDs += ")";
