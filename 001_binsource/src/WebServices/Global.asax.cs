@@ -8,24 +8,24 @@ namespace WebServices
 {
     public class Global : eci.stg.api.foundation.ExtendableHttpApplication
     {
-        static Object rslv = null;
-        Object Stage1()
+        static Object assemblyResolver = null;
+        Object EnsureAssemblyResolver()
         {
-            if (rslv == null)
+            if (assemblyResolver == null)
             {
-                DG.Utils.AsMgr x = new DG.Utils.AsMgr();
-                rslv = x;
-                x.Hook(AppDomain.CurrentDomain);
+                DG.Utils.AsMgr resolver = new DG.Utils.AsMgr();
+                assemblyResolver = resolver;
+                resolver.Hook(AppDomain.CurrentDomain);
                 string baseDir = System.Web.HttpContext.Current.Server.MapPath("");
                 baseDir = Path.GetDirectoryName(baseDir);
-                x.Init0( baseDir );
+                resolver.Init0( baseDir );
             }
-            return rslv;
+            return assemblyResolver;
         }
         protected override void Application_Start()
         {
             AppDomain.CurrentDomain.SetData("ORIGINATING_APPNAME", AppName);
-            Stage1();
+            EnsureAssemblyResolver();
             base.Application_Start();
         }
 
@@ -45,7 +45,7 @@ namespace WebServices
                 DG.DB.Connection.SetCommandTimeout(commandTimeout);
             }
             ReturnValues.Errors.ClearInstance();    // the worker thread's messages belong to its last request
-            Stage1();
+            EnsureAssemblyResolver();
         }
     }
 }
