@@ -248,10 +248,10 @@ namespace WSObjects
       }
       catch (Exception ex)
       {
-        WS_Utils objector = new WS_Utils();
+        WS_Utils wsu = new WS_Utils();
         string itemString = Item.Code.Value;
         int itemID;
-        if (objector.IdentifyPart(ref itemString, out itemID))
+        if (wsu.IdentifyPart(ref itemString, out itemID))
         {
           Item.Code = itemString;
           Item.ID = itemID;
@@ -1288,16 +1288,16 @@ namespace WSObjects
     /// <summary> Do a item transfer from one tech to another.</summary>
     public void TechToTechItemTransfer(WSObjects.WSTypes.eaCodeType Item, WSObjects.WSTypes.String_ex optSerialNumber, WSObjects.WSTypes.Double_ex Quantity, WSObjects.WSTypes.eaCodeType FromTechnicianNumber, WSObjects.WSTypes.eaCodeType ToTechnicianNumber)
     {
-      WS_Utils objector = new WS_Utils();
+      WS_Utils wsu = new WS_Utils();
 
       WSObjects.WSTypes.eaCodeType SrcWhs;
       WSObjects.WSTypes.eaCodeType SrcBin;
-      if (!objector.GetTechBin(FromTechnicianNumber, out SrcWhs, out SrcBin))
+      if (!wsu.GetTechBin(FromTechnicianNumber, out SrcWhs, out SrcBin))
         throw new Exception("Can't find Warehouse and Bin for Source Technician.");
 
       WSObjects.WSTypes.eaCodeType DestWhs;
       WSObjects.WSTypes.eaCodeType DestBin;
-      if (!objector.GetTechBin(ToTechnicianNumber, out DestWhs, out DestBin))
+      if (!wsu.GetTechBin(ToTechnicianNumber, out DestWhs, out DestBin))
         throw new Exception("Can't find Warehouse and Bin for Destination Technician.");
 
       TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, (WSObjects.WSTypes.String_ex)"Web Service Tech to Tech Part Transfer.");
@@ -1308,19 +1308,19 @@ namespace WSObjects
     {
       ensureItemID(ref Item);
 
-      WS_Utils objector = new WS_Utils();
+      WS_Utils wsu = new WS_Utils();
 
       WSObjects.WSTypes.eaCodeType SrcWhs;
       WSObjects.WSTypes.eaCodeType SrcBin;
-      if (!objector.GetTechBranchWhsBin(ToTechnicianNumber, Item, out SrcWhs, out SrcBin))
+      if (!wsu.GetTechBranchWhsBin(ToTechnicianNumber, Item, out SrcWhs, out SrcBin))
         throw new Exception("Can't find Source Warehouse and Bin.  This comes from the item's default bin in the default warehouse for the technician's branch.");
 
       WSObjects.WSTypes.eaCodeType DestWhs;
       WSObjects.WSTypes.eaCodeType DestBin;
-      if (!objector.GetTechBin(ToTechnicianNumber, out DestWhs, out DestBin))
+      if (!wsu.GetTechBin(ToTechnicianNumber, out DestWhs, out DestBin))
         throw new Exception("Can't find Warehouse and Bin for Destination Technician.");
 
-      objector.TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, (WSObjects.WSTypes.String_ex)"Web Service Warehouse to Tech Transfer.");
+      wsu.TransferItem(Item, optSerialNumber, Quantity, SrcWhs, SrcBin, DestWhs, DestBin, (WSObjects.WSTypes.String_ex)"Web Service Warehouse to Tech Transfer.");
     }
 
     /// <summary> Do a item transfer from one tech to another.</summary>
