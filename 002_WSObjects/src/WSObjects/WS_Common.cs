@@ -967,16 +967,16 @@ WHERE CustomerID = [@CustomerID]
             bool UseExtDB;
             UseExtDB = _getFlag_UseExtDB();
 
-            Command counterCommand = new Command();
-            counterCommand.SetProcedure("SH_GetTaxCodes");
-            counterCommand.AddString("@vs_State", State);
-            counterCommand.AddString("@vs_County", County);
-            counterCommand.AddString("@vs_City", City);
-            counterCommand.AddString("@vs_Zip", Zip);
-            counterCommand.AddBool("@vb_UseExtDB", UseExtDB);
+            Command taxCodeCommand = new Command();
+            taxCodeCommand.SetProcedure("SH_GetTaxCodes");
+            taxCodeCommand.AddString("@vs_State", State);
+            taxCodeCommand.AddString("@vs_County", County);
+            taxCodeCommand.AddString("@vs_City", City);
+            taxCodeCommand.AddString("@vs_Zip", Zip);
+            taxCodeCommand.AddBool("@vb_UseExtDB", UseExtDB);
 
             Results rzResult = null;
-            if (Connection.ExecuteCommandWithRs(counterCommand, out rzResult))
+            if (Connection.ExecuteCommandWithRs(taxCodeCommand, out rzResult))
             {
                 if (rzResult.HasMoreRecords())
                 {
@@ -1023,17 +1023,17 @@ WHERE CustomerID = [@CustomerID]
             bool UseExtDB;
             UseExtDB = _getFlag_UseExtDB();
 
-            Command counterCommand = new Command();
-            counterCommand.SetProcedure("SH_GetTaxCodes");
-            counterCommand.AddString("@vs_State", State);
-            counterCommand.AddString("@vs_County", County);
-            counterCommand.AddString("@vs_City", City);
-            counterCommand.AddString("@vs_Zip", Zip);
-            counterCommand.AddBool("@vb_UseExtDB", UseExtDB);
+            Command taxCodeCommand = new Command();
+            taxCodeCommand.SetProcedure("SH_GetTaxCodes");
+            taxCodeCommand.AddString("@vs_State", State);
+            taxCodeCommand.AddString("@vs_County", County);
+            taxCodeCommand.AddString("@vs_City", City);
+            taxCodeCommand.AddString("@vs_Zip", Zip);
+            taxCodeCommand.AddBool("@vb_UseExtDB", UseExtDB);
 
             Results rzResult = null;
             TaxCodeListData Output = null;
-            if (Connection.ExecuteCommandWithRs(counterCommand, out rzResult))
+            if (Connection.ExecuteCommandWithRs(taxCodeCommand, out rzResult))
             {
                 Output = new TaxCodeListData();
                 DateTime lastUpdateTime = DateTime.Now;
@@ -1059,16 +1059,16 @@ WHERE CustomerID = [@CustomerID]
             bool UseExtDB;
             UseExtDB = _getFlag_UseExtDB();
 
-            Command counterCommand = new Command();
-            counterCommand.SetProcedure("SH_GetTaxCodes");
-            counterCommand.AddString("@vs_State", State);
-            counterCommand.AddString("@vs_County", County);
-            counterCommand.AddString("@vs_City", City);
-            counterCommand.AddString("@vs_Zip", Zip);
-            counterCommand.AddBool("@vb_UseExtDB", UseExtDB);
+            Command taxCodeCommand = new Command();
+            taxCodeCommand.SetProcedure("SH_GetTaxCodes");
+            taxCodeCommand.AddString("@vs_State", State);
+            taxCodeCommand.AddString("@vs_County", County);
+            taxCodeCommand.AddString("@vs_City", City);
+            taxCodeCommand.AddString("@vs_Zip", Zip);
+            taxCodeCommand.AddBool("@vb_UseExtDB", UseExtDB);
 
             Results rzResult=null;
-            if(Connection.ExecuteCommandWithRs(counterCommand, out rzResult))
+            if(Connection.ExecuteCommandWithRs(taxCodeCommand, out rzResult))
             {
                 if(rzResult.HasMoreRecords())
                 {
