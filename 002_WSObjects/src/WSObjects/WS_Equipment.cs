@@ -614,13 +614,13 @@ namespace WSObjects
 				int customerID = (int)CustomerNumber.ID;
 				EquipmentListData eq = new EquipmentListData();
 				DateTime nowTime = DateTime.Now;
-				DateTime timeEnd = WS_Utils.TimeFromStamp(lastTimeStamp);
+				DateTime startTime = WS_Utils.TimeFromStamp(lastTimeStamp);
 				DG.DB.SQLString sql = new DG.DB.SQLString();
 				sql.Append("SELECT EquipmentID, EquipmentNumber, Active FROM SCEquipments " +
 					" WHERE CustomerID=[@CustomerID] " +
 					"AND LastUpdate BETWEEN [@StartTime] AND [@EndTime] ");
 				sql.addInt("@CustomerID", customerID);
-				sql.addDateTime("@StartTime", timeEnd);
+				sql.addDateTime("@StartTime", startTime);
 				sql.addDateTime("@EndTime", nowTime);
 				DG.DB.Results rs;
 				if (DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs))
@@ -648,12 +648,12 @@ namespace WSObjects
 		{
 			EquipmentListData eq = new EquipmentListData();
 			DateTime nowTime = DateTime.Now;
-			DateTime timeEnd = WS_Utils.TimeFromStamp(lastTimeStamp);
+			DateTime startTime = WS_Utils.TimeFromStamp(lastTimeStamp);
 			DG.DB.SQLString sql = new DG.DB.SQLString();
 			sql.Append("SELECT EquipmentID, EquipmentNumber, Active FROM SCEquipments " +
 				" WHERE " +
 				"LastUpdate BETWEEN [@StartTime] AND [@EndTime] ");
-			sql.addDateTime("@StartTime", timeEnd);
+			sql.addDateTime("@StartTime", startTime);
 			sql.addDateTime("@EndTime", nowTime);
 			DG.DB.Results rs;
 			if (DG.DB.Connection.ExecuteSQLStringWithRs(sql, out rs))
