@@ -342,8 +342,7 @@ namespace WSObjects
 					{
 						WS_Utils.FilleaCode(ref equipmentID, rsEquipment, "EquipmentID", 
 							"EquipmentNumber");
-						EquipmentData EquipmentDetails = getEquipment(equipmentID);
-						equipmentDetails.addDetail(EquipmentDetails);
+						equipmentDetails.addDetail(getEquipment(equipmentID));
 						rsEquipment.MoveNext();
 					}
 				}
