@@ -1011,9 +1011,9 @@ namespace WSObjects
 						CustomProperty lastAudit = new CustomProperty();
 						lastAudit.Name = "Last FMAudit";
 						lastAudit.Value = AssetMeterReadings.LastAuditDate.Value.ToShortDateString();
-						int lower = returnedData.CustomProperties.Length;
-						Array.Resize<CustomProperty>(ref returnedData.CustomProperties, lower + 1);
-						returnedData.CustomProperties[lower] = lastAudit;
+						int count = returnedData.CustomProperties.Length;
+						Array.Resize<CustomProperty>(ref returnedData.CustomProperties, count + 1);
+						returnedData.CustomProperties[count] = lastAudit;
 					}
 					saveEquipment(returnedData, true, "FMAudit");
 				}
