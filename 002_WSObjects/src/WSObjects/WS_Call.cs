@@ -2326,7 +2326,7 @@ namespace WSObjects
 
                         CalculateHours(labor, ref dblLaborHours, ref dblOvertimeHours, ref dblInterruptionHours);
 
-                        if (labor.LaborHours != (double)0.0)
+                        if (labor.LaborHours != 0.0)
                             dblLaborHours = labor.LaborHours;
 
                         Results rs = null;
