@@ -1000,7 +1000,7 @@ namespace WSObjects
 				if (AssetMeterReadings.LastAuditDate.Valid && AssetMeterReadings.LastAuditDate.Value > System.DateTime.MinValue) {
 					foreach (CustomProperty cp in returnedData.CustomProperties)
 					{
-						if (cp.Name == "Last FMAudit")
+						if (cp.Name == CustomPropertyTypes.EACUSTOMPROP_LASTFMAAUDITDATE)
 						{
 							foundLastAudit = true;
 							cp.Value = AssetMeterReadings.LastAuditDate.Value.ToShortDateString();
@@ -1009,7 +1009,7 @@ namespace WSObjects
 					}
 					if(!foundLastAudit){
 						CustomProperty lastAudit = new CustomProperty();
-						lastAudit.Name = "Last FMAudit";
+						lastAudit.Name = CustomPropertyTypes.EACUSTOMPROP_LASTFMAAUDITDATE;
 						lastAudit.Value = AssetMeterReadings.LastAuditDate.Value.ToShortDateString();
 						int count = returnedData.CustomProperties.Length;
 						Array.Resize<CustomProperty>(ref returnedData.CustomProperties, count + 1);
