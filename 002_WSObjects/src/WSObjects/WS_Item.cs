@@ -1318,7 +1318,7 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
           if (DG.DB.Connection.ExecuteSQLStringWithRs(sqlg, out rs))
           {
             item.NoteID = rs.NZFieldValueID("NoteID");
-            previousNote = ((object)rs.NZFieldValue("Remarks")).ToString();
+            previousNote = rs.NZFieldValue("Remarks").ToString();
             item.NoteCount = rs.NZFieldValueInt("NoteCount");
           }
           DG.DB.Connection.CloseResults(rs);

@@ -37,7 +37,7 @@ namespace WSObjects
             sqlStatement.addString("UpdatorID", auth.User, 8);
             sqlStatement.addString("CreatorID", auth.User, 8);
 
-            int ModelID = (int)DG.DB.Connection.ExecuteStatement(sqlStatement, DG.DB.SQLStatement.StatementType.Insert, true);
+            int ModelID = DG.DB.Connection.ExecuteStatement(sqlStatement, DG.DB.SQLStatement.StatementType.Insert, true);
 
             WSTypes.eaCodeType rtn = new WSTypes.eaCodeType();
             rtn.ID = new WSTypes.Int_ex() { Valid = true, Value = ModelID };
@@ -174,7 +174,7 @@ namespace WSObjects
             sqlStatement.addString("UpdatorID", auth.User, 8);
             sqlStatement.addString("CreatorID", auth.User, 8);
 
-            int MakeID = (int)DG.DB.Connection.ExecuteStatement(sqlStatement, DG.DB.SQLStatement.StatementType.Insert, true);
+            int MakeID = DG.DB.Connection.ExecuteStatement(sqlStatement, DG.DB.SQLStatement.StatementType.Insert, true);
 
             WSTypes.eaCodeType rtn = new WSTypes.eaCodeType();
             rtn.ID = new WSTypes.Int_ex() { Valid = true, Value = MakeID };

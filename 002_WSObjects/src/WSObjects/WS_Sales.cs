@@ -1518,7 +1518,7 @@ namespace WSObjects
 					//additional information from CoSCEquipment
 					CoSCEquipment oEquip = new CoSCEquipment();
 					oEquip.EquipmentNumber = oSO.Details[i].EquipmentNumber;
-					dt.Address = (string)oEquip.Address;
+					dt.Address = oEquip.Address;
 					dt.City = oEquip.City;
 					dt.InstallDate = oEquip.InstallDate;
 					dt.ProductCode = oEquip.Item;

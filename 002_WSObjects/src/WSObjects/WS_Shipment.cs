@@ -288,7 +288,7 @@ namespace WSObjects
                     CoSO.Load(shipmentID);
                     ShipmentData soshipment = new ShipmentData();
                     soshipment.Active = true;
-                    soshipment.Date = (DateTime)rs.NZFieldValueDateTime("Date");
+                    soshipment.Date = rs.NZFieldValueDateTime("Date");
                     soshipment.DeliveryDate = CoSO.DeliveryDate;
                     soshipment.EstDeliveryDate = CoSO.EstDeliveryDate;
                     soshipment.Freight = Convert.ToDecimal(CoSO.Freight.ToString("n2"));
