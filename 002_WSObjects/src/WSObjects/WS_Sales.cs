@@ -1286,7 +1286,7 @@ namespace WSObjects
 			{
 				WS_Utils.ensureSQNumber(ref SQData.QuoteID);
 
-				int iSOID = SQData.QuoteID.ID.Value;
+				int iQuoteID = SQData.QuoteID.ID.Value;
 
 				SQLString q = new SQLString();
 				q.Append(
@@ -1296,7 +1296,7 @@ namespace WSObjects
 					LEFT JOIN SCContracts c ON c.ContractID = sq.ContractID 
 					WHERE sq.QuoteID = [@QuoteID] "
 				);
-				q.addInt("@QuoteID", iSOID);
+				q.addInt("@QuoteID", iQuoteID);
 
 				Results rs;
 
@@ -1305,13 +1305,13 @@ namespace WSObjects
 					List<SalesQuoteDetail> data = new List<SalesQuoteDetail>();
 					while (rs.HasMoreRecords())
 					{
-						SalesQuoteDetail SODetail = new SalesQuoteDetail();
-						WS_Utils.FilleaCode(ref SODetail.Item, rs, "ItemID", "Item");
-						SODetail.Price = rs.NZFieldValueDouble("Price");
-						SODetail.Quantity = rs.NZFieldValueDouble("Quantity");
-						WS_Utils.FilleaCode(ref SODetail.optContractNumber, rs, "ContractID", "ContractNumber");
-						WS_Utils.FilleaCode(ref SODetail.optEquipmentNumber, rs, "EquipmentID", "EquipmentNumber");
-						data.Add(SODetail);
+						SalesQuoteDetail SQDetail = new SalesQuoteDetail();
+						WS_Utils.FilleaCode(ref SQDetail.Item, rs, "ItemID", "Item");
+						SQDetail.Price = rs.NZFieldValueDouble("Price");
+						SQDetail.Quantity = rs.NZFieldValueDouble("Quantity");
+						WS_Utils.FilleaCode(ref SQDetail.optContractNumber, rs, "ContractID", "ContractNumber");
+						WS_Utils.FilleaCode(ref SQDetail.optEquipmentNumber, rs, "EquipmentID", "EquipmentNumber");
+						data.Add(SQDetail);
 						rs.MoveNext();
 					}
 
