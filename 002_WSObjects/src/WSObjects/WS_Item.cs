@@ -1073,18 +1073,18 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
       }
 
       var lst = new List<PhysicalInventorySummary>();
-      DG.DB.Results filter;
-      if ( DG.DB.Connection.ExecuteSQLStringWithRs( sql, out filter ) )
+      DG.DB.Results rsLists;
+      if ( DG.DB.Connection.ExecuteSQLStringWithRs( sql, out rsLists ) )
       {
         
         do
         {
           var idt = new PhysicalInventorySummary();
-          var physicalInventoryID = filter.NZFieldValueInt("PhysicalInventoryListID");
-          idt.PhysicalInventoryNo = filter.NZFieldValueString("PhysicalInventoryNo");
-          idt.PhysicalInventoryDescription = filter.NZFieldValueString("Description");
-          idt.Adjustment = filter.FieldValueString("AdjustmentCode");
-          idt.CreateDate = filter.FieldValueDateTime("CreateDate").ToString();
+          var physicalInventoryID = rsLists.NZFieldValueInt("PhysicalInventoryListID");
+          idt.PhysicalInventoryNo = rsLists.NZFieldValueString("PhysicalInventoryNo");
+          idt.PhysicalInventoryDescription = rsLists.NZFieldValueString("Description");
+          idt.Adjustment = rsLists.FieldValueString("AdjustmentCode");
+          idt.CreateDate = rsLists.FieldValueDateTime("CreateDate").ToString();
 
           // Get details for each item in the physical inv
           var lstd = new List<PhysicalInventoryDetail>();
@@ -1114,11 +1114,11 @@ WHERE mo.Active = 1 and mo.IsHost = 1";
 
           // Add list to list collection
           lst.Add(idt);
-          filter.MoveNext();
+          rsLists.MoveNext();
         }
-        while (filter.HasMoreRecords());
+        while (rsLists.HasMoreRecords());
       }     
-      DG.DB.Connection.CloseResults(filter);
+      DG.DB.Connection.CloseResults(rsLists);
 
       return lst.ToArray();
     }
