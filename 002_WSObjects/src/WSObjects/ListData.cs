@@ -32,8 +32,7 @@ namespace WSObjects
 			{
         if ( _details == null )
           return null;
-        T[] dets = (T[])_details.ToArray( typeof( T ) );
-        return dets;
+        return (T[])_details.ToArray( typeof( T ) );
       }
 			set
 			{
