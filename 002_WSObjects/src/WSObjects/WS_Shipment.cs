@@ -120,8 +120,7 @@ namespace WSObjects
             // bOnly CreateShipDetail() with Quantity = 0, Sets "OrigQuantity" and zeros out "Quantity" to be filled in below.
             // so that we can perform the fill and ship in one call, and future qty's will correctly adjust for future shipments
             CoSOShip ship = new CoSOShip();
-            int soNumber = (int)Shipment.SOID.ID;
-            ship.CreateFromSalesOrder(soNumber, false);
+            ship.CreateFromSalesOrder((int)Shipment.SOID.ID, false);
 
             ship.TransDate = Shipment.Date.Value.Date;
             if (Shipment.DeliveryDate.Valid) { ship.DeliveryDate = Shipment.DeliveryDate.Value.Date; }
