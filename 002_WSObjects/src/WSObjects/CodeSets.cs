@@ -53,7 +53,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    TaxCodeListDetail[] typedValue = ((TaxCodeListDetail[])value);
+                    TaxCodeListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -133,7 +133,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    UnitListDetail[] typedValue = ((UnitListDetail[])value);
+                    UnitListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -199,7 +199,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    MeterSourceListDetail[] typedValue = ((MeterSourceListDetail[])value);
+                    MeterSourceListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -263,7 +263,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    MeterTypeListDetail[] typedValue = ((MeterTypeListDetail[])value);
+                    MeterTypeListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -344,7 +344,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    TechnicianListDetail[] typedValue = ((TechnicianListDetail[])value);
+                    TechnicianListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -413,7 +413,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    BillCodeListDetail[] typedValue = ((BillCodeListDetail[])value);
+                    BillCodeListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -482,7 +482,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    PriorityListDetail[] typedValue = ((PriorityListDetail[])value);
+                    PriorityListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -547,7 +547,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    TerritoryListDetail[] typedValue = ((TerritoryListDetail[])value);
+                    TerritoryListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
@@ -609,7 +609,7 @@ namespace WSObjects
                 if (value != null)
                 {
                     _details = new ArrayList();
-                    EquipmentTrackingListDetail[] typedValue = ((EquipmentTrackingListDetail[])value);
+                    EquipmentTrackingListDetail[] typedValue = value;
                     for (int i = 0;i < typedValue.Length;i++)
                     {
                         _details.Add(typedValue[i]);
