@@ -166,7 +166,7 @@ namespace WSObjects
                     }
                     else
                     {
-                        theContract.BillingPeriodThrough = results.NZFieldValueDateTime("BaseNextBillingDate").AddDays((double)-1);
+                        theContract.BillingPeriodThrough = results.NZFieldValueDateTime("BaseNextBillingDate").AddDays(-1);
                     }
 					theContract.Contact = results.NZFieldValueString("Contact");
 					theContract.ContactPhone = results.NZFieldValueString("Phone");
@@ -254,7 +254,7 @@ namespace WSObjects
                         }
                         else
                         {
-                            theContract.BillingPeriodThrough = results.NZFieldValueDateTime("BaseNextBillingDate").AddDays((double)-1);
+                            theContract.BillingPeriodThrough = results.NZFieldValueDateTime("BaseNextBillingDate").AddDays(-1);
                         }
                         theContract.Contact = results.NZFieldValueString("Contact");
                         theContract.ContactPhone = results.NZFieldValueString("Phone");
