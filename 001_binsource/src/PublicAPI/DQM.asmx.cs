@@ -81,7 +81,7 @@ namespace PublicAPI
             try
             {
                 // validate rights
-                WS_Utils.ValidateRights(Auth, null, WS_Utils.CO_RIGHTS_ENUM.AR_APPLICATION_WEBSERVICE);
+                WS_Utils.ValidateRights(Auth, null, WS_Utils.CO_RIGHTS_ENUM.VIEW);
 
                 return WS_Utils.CheckConfig();
             }
@@ -110,7 +110,7 @@ namespace PublicAPI
             try
             {
                 // validate rights
-                WS_Utils.ValidateRights(Auth, null, WS_Utils.CO_RIGHTS_ENUM.AR_APPLICATION_WEBSERVICE);
+                WS_Utils.ValidateRights(Auth, null, WS_Utils.CO_RIGHTS_ENUM.VIEW);
 
                 return WS_Utils.StampFromTime(DateTime.Now);
             }

@@ -106,7 +106,7 @@ namespace WSObjects
       rInsert = 2,
       rUpdate = 4,
       rDelete = 8,
-      VIEW = rSelect, INSERT = rInsert, EDIT = rUpdate, AR_APPLICATION_WEBSERVICE = rSelect
+      VIEW = rSelect, INSERT = rInsert, EDIT = rUpdate
     }
 
     public static void ValidateRights(AuthInfo Auth, string sSecuredObjectID, CO_RIGHTS_ENUM nRightsFlag)
