@@ -702,21 +702,21 @@ namespace PublicAPI
 								//query to see if there's a record in the table with
 								//the itemid and the relateditemid
 								query2 = "SELECT * FROM ICItemRelatedItems WHERE ItemID = " + itemIdValue + " AND RelatedItemID = " + relatedItemIdValue;
-								DataSet vehiclevariationchecker = new DataSet();
+								DataSet existingRelatedItems = new DataSet();
 								
 								//make the dataset to check the results
-								vehiclevariationchecker = WS_Utils.GetDSfromQuery(query2, auth.CompanyID, auth);
+								existingRelatedItems = WS_Utils.GetDSfromQuery(query2, auth.CompanyID, auth);
 								//determine if there is a itemid and related item idd
-								if(vehiclevariationchecker.Tables[0].Rows.Count.ToString().Equals("0"))
+								if(existingRelatedItems.Tables[0].Rows.Count.ToString().Equals("0"))
 								{
 									//no row was found so insert a new row into the ICItemsRelated items
-									string sss2 = "INSERT INTO ICItemRelatedItems (ItemID, RelatedItemID, CreatorID, UpdatorID, CreateDate, LastUpdate, Yield) VALUES (";
-									sss2 = sss2 + itemIdValue + ", " + relatedItemIdValue + ", 'admin', 'admin', getdate(), getdate(), 0)";
+									string statement = "INSERT INTO ICItemRelatedItems (ItemID, RelatedItemID, CreatorID, UpdatorID, CreateDate, LastUpdate, Yield) VALUES (";
+									statement = statement + itemIdValue + ", " + relatedItemIdValue + ", 'admin', 'admin', getdate(), getdate(), 0)";
 									
 									//try to insert
 									try
 									{
-										Execute(sss2);
+										Execute(statement);
 									}
 									catch(Exception e)
 									{
@@ -740,15 +740,15 @@ namespace PublicAPI
 
 								//for each row, build a query saying give this row in this table
 								//these new values
-								string sss2 = "UPDATE " + tablename + " SET MasterID = " + masterIdValue;
-								sss2 = sss2 + ", MasterNumber = '" + ds.Tables[i].Rows[j][MASTERNUMBER].ToString().Replace("'", "''");
-								sss2 = sss2 + "' WHERE " + keyname + " = " + keyValue;
+								string statement = "UPDATE " + tablename + " SET MasterID = " + masterIdValue;
+								statement = statement + ", MasterNumber = '" + ds.Tables[i].Rows[j][MASTERNUMBER].ToString().Replace("'", "''");
+								statement = statement + "' WHERE " + keyname + " = " + keyValue;
 							
 								//try it
 								try
 								{
 									//this just means the one update didn't work but others could have so try the next one
-									Execute(sss2);
+									Execute(statement);
 								}
 								catch(Exception)
 								{

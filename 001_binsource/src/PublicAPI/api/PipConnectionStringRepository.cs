@@ -18,7 +18,7 @@ namespace PublicAPI.api
             }
 
             string tenantIdFromToken, companyIDFromToken;
-            string stgConnectionString = null, user = null, password = null;
+            string server = null, user = null, password = null;
             try
             {
                 //tenantID should be the base64 encoded authentication token.
@@ -32,9 +32,9 @@ namespace PublicAPI.api
                 companyIDFromToken = splitID[1];
 
                 //get the server name from the current connection info.
-                WS_Utils.GetDBAuthInfo(out user, out password, out stgConnectionString);
+                WS_Utils.GetDBAuthInfo(out user, out password, out server);
 
-                if (tenantIdFromToken != stgConnectionString)
+                if (tenantIdFromToken != server)
                 {
                     return "";
                 }
