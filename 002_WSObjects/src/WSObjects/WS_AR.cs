@@ -37,9 +37,9 @@ namespace WSObjects
                 CoConnection.Instance.GL.Branches.DefaultBranchID, receipt.DivisionID, ref bsErrorCode);
 			
 			//Get Detail
-			CoShDepositDetail det = (CoShDepositDetail) receipt.CreateDepositDetail(true);
+			CoShDepositDetail det = receipt.CreateDepositDetail(true);
 			det.ApplyToID = inv.InvoiceID;
-			det.SetFromARInvoice(receipt.ReceiptType, receipt.Amount, (currency) inv.ReceivablePayable.OpenAmount - receipt.Amount, det.ApplyToID, receipt.CheckDate);
+			det.SetFromARInvoice(receipt.ReceiptType, receipt.Amount, inv.ReceivablePayable.OpenAmount - receipt.Amount, det.ApplyToID, receipt.CheckDate);
 			det.ReceivablePayableApplication.TermDiscountGLID = Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.RSK_GENERAL, "ARTermDiscountGLID");
 			det.ReceivablePayableApplication.TermDiscountDeptID = Core.GetRegValueEZInt(Core.REG_SUBKEY_ENUM.RSK_GENERAL, "ARTermDiscountDeptID");
 			det.TermDiscountGLID = det.ReceivablePayableApplication.TermDiscountGLID;
@@ -288,8 +288,8 @@ namespace WSObjects
 				if (receipt != null)
 				{
 					// Unadjust open amounts.
-					CoShDepositDetail rdet = (CoShDepositDetail) receipt.CreateDepositDetail(true);
-					rdet = (CoShDepositDetail) receipt.CreateDepositDetail(true);
+					CoShDepositDetail rdet = receipt.CreateDepositDetail(true);
+					rdet = receipt.CreateDepositDetail(true);
 
 					rdet.SetFromARInvoice(receipt.ReceiptType, totalAmount, -totalAmount, memoData.MemoID.ID, memo.TransDate);
 					rdet.GLID = receipt.UnappliedGLID;
@@ -313,7 +313,7 @@ namespace WSObjects
 					receipt.Period = memo.Period;
 					if (receipt.ReceiptType == "AI")
                     {
-                        receipt.Description = (string) siInvType + ": " + memo.InvoiceNumber + " " + memo.Description;
+                        receipt.Description = siInvType + ": " + memo.InvoiceNumber + " " + memo.Description;
                     }
 					receipt.Method = "CA";
 					receipt.CheckNumber = "";
