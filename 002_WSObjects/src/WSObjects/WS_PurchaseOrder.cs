@@ -881,7 +881,7 @@ namespace WSObjects
 				cmd.AddString("@rs_Counter", "", 255, Command.ParameterDirection.dpOutput);
 
                 Connection.ExecuteCommand(cmd);
-				return (string)cmd.ParameterString("@rs_Counter").Trim();
+				return cmd.ParameterString("@rs_Counter").Trim();
 		    }
             catch (Exception theException)
             {
@@ -1859,7 +1859,7 @@ namespace WSObjects
                     if (oDetail.PODetailID == dt.PODetailID.Value)
                     {
                         oDetail.BranchID = oDetail.POBranchID;
-                        oDetail.DivisionID = (int)BL.CoConnection.Instance.GL.Divisions.MainDivisionID;
+                        oDetail.DivisionID = BL.CoConnection.Instance.GL.Divisions.MainDivisionID;
                         oDetail.BalanceSheetGroupID = BL.CoConnection.Instance.GL.BalanceSheetGroups.GetBalanceSheetGroupIDOrThrow(oDetail.BranchID, oDetail.DivisionID, "");
 
                         if (remainingQty > 0) 

@@ -232,7 +232,7 @@ namespace WSObjects
 
                 voucher.VoucherNumber = (voucherData.VoucherNumber.Code.Valid) ? voucherData.VoucherNumber.Code.Value : "";//if we're writing a voucher, number should be supplied
                 voucher.InvoiceNumber = (voucherData.VendorInvoiceNumber.Valid) ? voucherData.VendorInvoiceNumber.Value : "";//if we're writing a voucher, number should be supplied
-                voucher.Amount = (currency)((voucherData.Total.Valid) ? currency.Parse(voucherData.Total.Value.ToString()) : 0);//amount should be valid
+                voucher.Amount = (voucherData.Total.Valid) ? currency.Parse(voucherData.Total.Value.ToString()) : 0;//amount should be valid
                 voucher.DueDate = (voucherData.Date.Valid ? voucherData.Date.Value : new DateTime());//date should be valid
                 voucher.Description = (voucherData.Description.Valid) ? voucherData.Description.Value : "";
                 voucher.PONumber = (voucherData.PONumber.Valid) ? voucherData.PONumber.Value : ""; ;
