@@ -124,15 +124,15 @@ namespace WSObjects
 		{
 			try
 			{
-				SQLString orderCustomProp = new SQLString();
-				orderCustomProp.Append(" SELECT cp.VendorCustomPropertyID, a.AttributeName, cp.TextVal, cp.IDVal");
-				orderCustomProp.Append(" FROM APVendorCustomProperties cp");
-				orderCustomProp.Append(" JOIN ShAttributes a on cp.ShAttributeID = a.ShAttributeID");
-				orderCustomProp.Append(" WHERE cp.VendorID = [@VendorID]");
-				orderCustomProp.addInt("@VendorID", (int)vData.VendorNumber.ID);
+				SQLString vendorCustomProp = new SQLString();
+				vendorCustomProp.Append(" SELECT cp.VendorCustomPropertyID, a.AttributeName, cp.TextVal, cp.IDVal");
+				vendorCustomProp.Append(" FROM APVendorCustomProperties cp");
+				vendorCustomProp.Append(" JOIN ShAttributes a on cp.ShAttributeID = a.ShAttributeID");
+				vendorCustomProp.Append(" WHERE cp.VendorID = [@VendorID]");
+				vendorCustomProp.addInt("@VendorID", (int)vData.VendorNumber.ID);
 
 				DG.DB.Results rs;
-				if (DG.DB.Connection.ExecuteSQLStringWithRs(orderCustomProp, out rs))
+				if (DG.DB.Connection.ExecuteSQLStringWithRs(vendorCustomProp, out rs))
 				{
 					System.Collections.ArrayList props = new System.Collections.ArrayList();
 					while(rs.HasMoreRecords())
@@ -167,43 +167,43 @@ namespace WSObjects
 				}
 				DG.DB.Connection.BeginTrans("WS_Vendor.addVendor");
 
-				Command cmdAddOrder = new Command();
+				Command cmdAddVendor = new Command();
 				// Vendor Table fields
-				cmdAddOrder.AddInt("@ri_VendorID", 0, DG.DB.Command.ParameterDirection.Output);
-				cmdAddOrder.AddString("@vs_VendorNumber"		, vendorData.VendorNumber.Code.Value);
-				cmdAddOrder.AddString("@vs_VendorName"			, vendorData.Name.Value);
-				cmdAddOrder.AddString("@vs_Address"				, vendorData.Address.Valid ? vendorData.Address.Value : "");
-				cmdAddOrder.AddString("@vs_City"				, vendorData.City.Valid ? vendorData.City.Value : "");
-				cmdAddOrder.AddString("@vs_State"				, vendorData.State.Valid ? vendorData.State.Value : "");
-				cmdAddOrder.AddString("@vs_Zip"					, vendorData.Zip.Valid ? vendorData.Zip.Value : "");
-				cmdAddOrder.AddString("@vs_Contact"				, vendorData.Contact.Valid ? vendorData.Contact.Value : "");
-				cmdAddOrder.AddString("@vs_Country"				, vendorData.Country.Valid ? vendorData.Country.Value : "");
-				cmdAddOrder.AddString("@vs_Phone"				, vendorData.Phone.Valid ? vendorData.Phone.Value : "");
-				cmdAddOrder.AddString("@vs_Fax"					, vendorData.Fax.Valid ? vendorData.Fax.Value : "");
-				cmdAddOrder.AddString("@vs_Email"				, vendorData.Email.Valid ? vendorData.Email.Value : "");
-				cmdAddOrder.AddString("@vs_WebSite"				, vendorData.WebSite.Valid ? vendorData.WebSite.Value : "");
-				cmdAddOrder.AddBool("@vb_Active"				, vendorData.Active.Valid ? vendorData.Active.Value : false);
-				cmdAddOrder.AddZNInt("@vi_TermID"				, vendorData.Term.ID.Valid ? vendorData.Term.ID.Value : DG.DB.Utils.Basic.IDNull);
-				cmdAddOrder.AddZNInt("@vi_ShipMethodID"			, vendorData.ShipMethod.ID.Valid ? vendorData.ShipMethod.ID.Value : DG.DB.Utils.Basic.IDNull);
-				cmdAddOrder.AddString("@vs_PurchaseContact"		, vendorData.PurchaseContact.Valid ? vendorData.PurchaseContact.Value : "");
-				cmdAddOrder.AddString("@vs_PurchasePhone"		, vendorData.PurchasePhone.Valid ? vendorData.PurchasePhone.Value : "");
-				cmdAddOrder.AddString("@vs_PurchaseFax"			, vendorData.PurchaseFax.Valid ? vendorData.PurchaseFax.Value : "");
-				cmdAddOrder.AddString("@vs_EIN"					, vendorData.EIN.Valid ? vendorData.EIN.Value : "");
-				cmdAddOrder.AddString("@vs_VendorAccountNumber"	, vendorData.VendorAccountNumber.Valid ? vendorData.VendorAccountNumber.Value : "");
-				cmdAddOrder.AddDecimal("@vm_CreditLimit"		, vendorData.CreditLimit.Valid ? vendorData.CreditLimit.Value : 0);
-				cmdAddOrder.AddBool("@vb_Do1099"				, vendorData.Do1099.Valid ? vendorData.Do1099.Value : false);
-				cmdAddOrder.AddBool("@vb_Hold"					, vendorData.Hold.Valid ? vendorData.Hold.Value : false);
-				cmdAddOrder.AddString("@vs_Remarks"				, vendorData.Remarks.Valid ? vendorData.Remarks.Value : "");
-				cmdAddOrder.AddZNInt("@vi_OnHoldCodeID"			, vendorData.OnHoldCode.ID.Valid ? vendorData.OnHoldCode.ID.Value : DG.DB.Utils.Basic.IDNull);
+				cmdAddVendor.AddInt("@ri_VendorID", 0, DG.DB.Command.ParameterDirection.Output);
+				cmdAddVendor.AddString("@vs_VendorNumber"		, vendorData.VendorNumber.Code.Value);
+				cmdAddVendor.AddString("@vs_VendorName"			, vendorData.Name.Value);
+				cmdAddVendor.AddString("@vs_Address"				, vendorData.Address.Valid ? vendorData.Address.Value : "");
+				cmdAddVendor.AddString("@vs_City"				, vendorData.City.Valid ? vendorData.City.Value : "");
+				cmdAddVendor.AddString("@vs_State"				, vendorData.State.Valid ? vendorData.State.Value : "");
+				cmdAddVendor.AddString("@vs_Zip"					, vendorData.Zip.Valid ? vendorData.Zip.Value : "");
+				cmdAddVendor.AddString("@vs_Contact"				, vendorData.Contact.Valid ? vendorData.Contact.Value : "");
+				cmdAddVendor.AddString("@vs_Country"				, vendorData.Country.Valid ? vendorData.Country.Value : "");
+				cmdAddVendor.AddString("@vs_Phone"				, vendorData.Phone.Valid ? vendorData.Phone.Value : "");
+				cmdAddVendor.AddString("@vs_Fax"					, vendorData.Fax.Valid ? vendorData.Fax.Value : "");
+				cmdAddVendor.AddString("@vs_Email"				, vendorData.Email.Valid ? vendorData.Email.Value : "");
+				cmdAddVendor.AddString("@vs_WebSite"				, vendorData.WebSite.Valid ? vendorData.WebSite.Value : "");
+				cmdAddVendor.AddBool("@vb_Active"				, vendorData.Active.Valid ? vendorData.Active.Value : false);
+				cmdAddVendor.AddZNInt("@vi_TermID"				, vendorData.Term.ID.Valid ? vendorData.Term.ID.Value : DG.DB.Utils.Basic.IDNull);
+				cmdAddVendor.AddZNInt("@vi_ShipMethodID"			, vendorData.ShipMethod.ID.Valid ? vendorData.ShipMethod.ID.Value : DG.DB.Utils.Basic.IDNull);
+				cmdAddVendor.AddString("@vs_PurchaseContact"		, vendorData.PurchaseContact.Valid ? vendorData.PurchaseContact.Value : "");
+				cmdAddVendor.AddString("@vs_PurchasePhone"		, vendorData.PurchasePhone.Valid ? vendorData.PurchasePhone.Value : "");
+				cmdAddVendor.AddString("@vs_PurchaseFax"			, vendorData.PurchaseFax.Valid ? vendorData.PurchaseFax.Value : "");
+				cmdAddVendor.AddString("@vs_EIN"					, vendorData.EIN.Valid ? vendorData.EIN.Value : "");
+				cmdAddVendor.AddString("@vs_VendorAccountNumber"	, vendorData.VendorAccountNumber.Valid ? vendorData.VendorAccountNumber.Value : "");
+				cmdAddVendor.AddDecimal("@vm_CreditLimit"		, vendorData.CreditLimit.Valid ? vendorData.CreditLimit.Value : 0);
+				cmdAddVendor.AddBool("@vb_Do1099"				, vendorData.Do1099.Valid ? vendorData.Do1099.Value : false);
+				cmdAddVendor.AddBool("@vb_Hold"					, vendorData.Hold.Valid ? vendorData.Hold.Value : false);
+				cmdAddVendor.AddString("@vs_Remarks"				, vendorData.Remarks.Valid ? vendorData.Remarks.Value : "");
+				cmdAddVendor.AddZNInt("@vi_OnHoldCodeID"			, vendorData.OnHoldCode.ID.Valid ? vendorData.OnHoldCode.ID.Value : DG.DB.Utils.Basic.IDNull);
 				
-				cmdAddOrder.AddString("@vs_CreatorID", Auth.User);
-				cmdAddOrder.AddString("@vs_UpdatorID", Auth.User);
-				cmdAddOrder.SetProcedure("WS_APVendorAdd");
+				cmdAddVendor.AddString("@vs_CreatorID", Auth.User);
+				cmdAddVendor.AddString("@vs_UpdatorID", Auth.User);
+				cmdAddVendor.SetProcedure("WS_APVendorAdd");
 
-				DG.DB.Connection.ExecuteCommand(cmdAddOrder);
+				DG.DB.Connection.ExecuteCommand(cmdAddVendor);
 
 				vendorData.VendorNumber = new eaCodeType();
-				vendorData.VendorNumber.ID = cmdAddOrder.ParameterInt("@ri_VendorID");
+				vendorData.VendorNumber.ID = cmdAddVendor.ParameterInt("@ri_VendorID");
 				WS_Utils.ensureVendorNumber(ref vendorData.VendorNumber);
 
 				DG.DB.Connection.CommitTrans("WS_Vendor.addVendor");
@@ -348,14 +348,14 @@ namespace WSObjects
 				}
 				int vendorID = (int)VendorNumber.ID;
 
-				SQLString vendorData = new SQLString();
-				vendorData.Append("SELECT v.*, sm.ShipMethod FROM APVendors v LEFT JOIN SHShipMethods sm ON sm.ShipMethodID = v.ShipMethodID " +
+				SQLString sqlVendorData = new SQLString();
+				sqlVendorData.Append("SELECT v.*, sm.ShipMethod FROM APVendors v LEFT JOIN SHShipMethods sm ON sm.ShipMethodID = v.ShipMethodID " +
 								  "WHERE VendorID = [@iID] ");
-				vendorData.addInt("@iID", vendorID);
+				sqlVendorData.addInt("@iID", vendorID);
 
 				DG.DB.Results vendorResults;
 				eaCodeType detail = new eaCodeType();
-				if (DG.DB.Connection.ExecuteSQLStringWithRs(vendorData, out vendorResults))
+				if (DG.DB.Connection.ExecuteSQLStringWithRs(sqlVendorData, out vendorResults))
 				{
 					WS_Utils.FilleaCode(ref detail, vendorResults, "ShipMethodID", "ShipMethod");
 				}
