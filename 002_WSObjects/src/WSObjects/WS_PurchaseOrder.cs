@@ -989,20 +989,20 @@ namespace WSObjects
                         strSQL.addInt("@POID", POData.PONumber.ID.Value);
                         strSQL.addInt("@DetailID", thePurchaseOrderDetail.DetailID.Value);
 
-                        Results rsDetails3;
-                        if (Connection.ExecuteSQLStringWithRs(strSQL, out rsDetails3))
+                        Results rsDetailBins;
+                        if (Connection.ExecuteSQLStringWithRs(strSQL, out rsDetailBins))
                         {
-                            thePurchaseOrderDetail.DefaultBin.ID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("BinID");
-                            thePurchaseOrderDetail.DefaultWarehouse.ID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("WarehouseID");
-                            thePurchaseOrderDetail.optSalesOrder.ID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("SOID");
-                            thePurchaseOrderDetail.DropShipToCustomer = rsDetails3.NZFieldValueInt("WarehouseTypeID") == 6 ? (WSTypes.Bool_ex)true : (WSTypes.Bool_ex)false;
-                            if (!rsDetails3.FieldValueIsNull("SODetailID"))
+                            thePurchaseOrderDetail.DefaultBin.ID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("BinID");
+                            thePurchaseOrderDetail.DefaultWarehouse.ID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("WarehouseID");
+                            thePurchaseOrderDetail.optSalesOrder.ID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("SOID");
+                            thePurchaseOrderDetail.DropShipToCustomer = rsDetailBins.NZFieldValueInt("WarehouseTypeID") == 6 ? (WSTypes.Bool_ex)true : (WSTypes.Bool_ex)false;
+                            if (!rsDetailBins.FieldValueIsNull("SODetailID"))
                             {
-                                thePurchaseOrderDetail.SODetailID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("SODetailID");
+                                thePurchaseOrderDetail.SODetailID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("SODetailID");
                             }
-                            if (!rsDetails3.FieldValueIsNull("CustPONumber"))
+                            if (!rsDetailBins.FieldValueIsNull("CustPONumber"))
                             {
-                                thePurchaseOrderDetail.optCustPONumber = (WSTypes.String_ex)rsDetails3.NZFieldValueString("CustPONumber");
+                                thePurchaseOrderDetail.optCustPONumber = (WSTypes.String_ex)rsDetailBins.NZFieldValueString("CustPONumber");
                             }
 
                             if (thePurchaseOrderDetail.DefaultBin.ID.Valid && (int)thePurchaseOrderDetail.DefaultBin.ID != 0)
@@ -1020,7 +1020,7 @@ namespace WSObjects
 
                             //Retrieve Customer info
                             WSTypes.eaCodeType customer = new WSTypes.eaCodeType();
-                            WS_Utils.FilleaCode(ref customer, rsDetails3, "CustomerID", "CustomerNumber");
+                            WS_Utils.FilleaCode(ref customer, rsDetailBins, "CustomerID", "CustomerNumber");
                             if (customer.Valid)
                             {
                                 POData.Customer = customer;
@@ -1037,18 +1037,18 @@ namespace WSObjects
                                 bin.optCustomer = customer;
                             }
                             var theBinList = new List<PurchaseOrderDetailBin> { bin };
-                            rsDetails3.MoveNext();
+                            rsDetailBins.MoveNext();
                             
-                            while (rsDetails3.HasMoreRecords())
+                            while (rsDetailBins.HasMoreRecords())
                             {
                                 bin = new PurchaseOrderDetailBin();
-                                bin.Bin.ID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("BinID");
-                                bin.Warehouse.ID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("WarehouseID");
-                                bin.optSalesOrder.ID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("SOID");
-                                bin.DropShipToCustomer = rsDetails3.NZFieldValueInt("WarehouseTypeID") == 6 ? (WSTypes.Bool_ex)true : (WSTypes.Bool_ex)false;
-                                if (!rsDetails3.FieldValueIsNull("SODetailID"))
+                                bin.Bin.ID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("BinID");
+                                bin.Warehouse.ID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("WarehouseID");
+                                bin.optSalesOrder.ID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("SOID");
+                                bin.DropShipToCustomer = rsDetailBins.NZFieldValueInt("WarehouseTypeID") == 6 ? (WSTypes.Bool_ex)true : (WSTypes.Bool_ex)false;
+                                if (!rsDetailBins.FieldValueIsNull("SODetailID"))
                                 {
-                                    bin.optSODetailID = (WSTypes.Int_ex)rsDetails3.NZFieldValueInt("SODetailID");
+                                    bin.optSODetailID = (WSTypes.Int_ex)rsDetailBins.NZFieldValueInt("SODetailID");
                                 }
 
                                 if (bin.Bin.ID.Valid && (int)bin.Bin.ID != 0)
@@ -1066,18 +1066,18 @@ namespace WSObjects
 
                                 //Retrieve Customer info
                                 customer = new WSTypes.eaCodeType();
-                                WS_Utils.FilleaCode(ref customer, rsDetails3, "CustomerID", "CustomerNumber");
+                                WS_Utils.FilleaCode(ref customer, rsDetailBins, "CustomerID", "CustomerNumber");
                                 if (customer.Valid)
                                 {
                                     bin.optCustomer = customer;
                                 }
 
                                 theBinList.Add(bin);
-                                rsDetails3.MoveNext();
+                                rsDetailBins.MoveNext();
                             }
                             thePurchaseOrderDetail.Bins = theBinList.ToArray();
                         }
-                        Connection.CloseResults(rsDetails3);
+                        Connection.CloseResults(rsDetailBins);
                     }
                     POData.Details = (PurchaseOrderDetail[])arrayDetails.ToArray(typeof(PurchaseOrderDetail));
                 }
@@ -1813,13 +1813,13 @@ namespace WSObjects
 				}
 			}
 
-			int invoiceId = oReceipt.Save();
+			int receiptId = oReceipt.Save();
 
 			var poReceiptCode = new WSTypes.eaCodeType();
 
 			poReceiptCode.Code = (WSTypes.String_ex)oReceipt.ReceiptNumber;
 			poReceiptCode.Code.Valid = true;
-			poReceiptCode.ID = (WSTypes.Int_ex)invoiceId;
+			poReceiptCode.ID = (WSTypes.Int_ex)receiptId;
 			poReceiptCode.ID.Valid = true;
 
 			PORData.POReceiptNumber = poReceiptCode;
