@@ -263,14 +263,14 @@ namespace WSObjects
                             // assigned values to new array
                             for (int nInnerCount = 0; nInnerCount < nCount; nInnerCount++)
                             {
-                                ARReceiptDetail nDetails = new ARReceiptDetail();
+                                ARReceiptDetail receiptDetail = new ARReceiptDetail();
                                 amount += apply.Details[nCounter].ApplyAmount.Value;
 
-                                nDetails.Amount = apply.Details[nCounter].ApplyAmount;
-                                nDetails.Invoice = apply.Details[nCounter].Invoice;
-                                nDetails.Receipt = apply.Details[nCounter].Receipt;
+                                receiptDetail.Amount = apply.Details[nCounter].ApplyAmount;
+                                receiptDetail.Invoice = apply.Details[nCounter].Invoice;
+                                receiptDetail.Receipt = apply.Details[nCounter].Receipt;
 
-                                temp.Details[nInnerCount] = nDetails;
+                                temp.Details[nInnerCount] = receiptDetail;
                                 nCounter++;
                             }
                             nCounter--;
