@@ -204,23 +204,23 @@ namespace WSObjects
 
             for (int i = 0; i < oShip.Details.Count; i++)
             {
-                CoSOShipDetail ship = oShip.Details[i];
-                if (ship.SODetailID == detail.SODetailID.ID.Value)
+                CoSOShipDetail shipDetail = oShip.Details[i];
+                if (shipDetail.SODetailID == detail.SODetailID.ID.Value)
                 {
                     // Quantities zero'd out in addShipment() above
-                    double shipQuantityAdjustment = ship.OrigQuantity - ship.Quantity;
+                    double shipQuantityAdjustment = shipDetail.OrigQuantity - shipDetail.Quantity;
                     if (shipQuantityAdjustment > 0)
                     {
                         double shipQuantitytoUse = 0;
 
-                        if (ship.Serialized)
+                        if (shipDetail.Serialized)
                         {
-                            if (bExactSerialNumberMatch && ship.SerialNumber == detail.SerialNumber.Value && shipQuantityAdjustment == 1)
+                            if (bExactSerialNumberMatch && shipDetail.SerialNumber == detail.SerialNumber.Value && shipQuantityAdjustment == 1)
                             {
                                 shipQuantitytoUse = 1;
                             }
                             // Action available for single pass to pick up blank serial numbers and ignore supplied serials
-                            else if (!bExactSerialNumberMatch && ship.SerialNumber == "" && detail.SerialNumber.Value.Length > 0 && shipQuantityAdjustment == 1)
+                            else if (!bExactSerialNumberMatch && shipDetail.SerialNumber == "" && detail.SerialNumber.Value.Length > 0 && shipQuantityAdjustment == 1)
                             {
                                 shipQuantitytoUse = 1;
                             }
@@ -239,15 +239,15 @@ namespace WSObjects
                         {
                             foundDetail = true;
                             quantityRemaining -= shipQuantitytoUse;
-                            ship.Quantity += shipQuantitytoUse;
-                            if (ship.Serialized) { ship.SerialNumber = detail.SerialNumber; }
+                            shipDetail.Quantity += shipQuantitytoUse;
+                            if (shipDetail.Serialized) { shipDetail.SerialNumber = detail.SerialNumber; }
 
                             double shipQuantitytoUse2 = shipQuantitytoUse;
-                            if (ship.Stocked)
+                            if (shipDetail.Stocked)
                             {
-                                for (int j = 0; j < ship.Bins.Count; j++)
+                                for (int j = 0; j < shipDetail.Bins.Count; j++)
                                 {
-                                    CoICDetailBin bin = ship.Bins[j];
+                                    CoICDetailBin bin = shipDetail.Bins[j];
                                     double binQuantityAdjustment = bin.OrigQuantity - bin.Quantity;
                                     double qty = Math.Min(shipQuantitytoUse2, binQuantityAdjustment);
                                     shipQuantitytoUse2 -= qty;
